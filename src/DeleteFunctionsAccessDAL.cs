@@ -1,0 +1,196 @@
+using System;
+using System.Data;
+using Bralerio.Shared;
+using Bralerio.Shared.VMGold.WM;
+using Bralerio.AppServices.DataAccess.IDAL.VMGold.WM;
+using Bralerio.Shared.DataAccess;
+
+namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
+{
+    /// <summary>
+    /// This class contains methods which deletes a record or multiple records based on specified conditions
+    /// </summary>
+    public class DeleteFunctionsAccessDAL : IDeleteFunctionsDAL
+    {
+        #region Private Variable
+        private DataLib dataLibrary = null;
+        #endregion
+
+        #region Constructor
+        public DeleteFunctionsAccessDAL(DataLib dataLib)
+        {
+            this.dataLibrary = dataLib;
+        }
+        #endregion
+
+        #region IDeleteFunctionsDAL Members
+
+        public bool DeleteCustomerAccount(int accoID, IDbTransaction transaction)
+        {
+            DeleteFunctionsDataAccessDAL deTranDataAccess = null;
+
+            try
+            {
+                deTranDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return deTranDataAccess.DeleteCustomerAccount(accoID, transaction);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                deTranDataAccess = null;
+            }
+        }
+
+        public bool DeleteBankAccountByCustomer(int accoID, IDbTransaction transaction)
+        {
+            throw new Exception("The method or operation is not implemented.");
+        }
+
+        public bool DeleteDeMatAccountByCustomer(int accoID, IDbTransaction transaction)
+        {
+            throw new Exception("The method or operation is not implemented.");
+        }
+
+        public bool DeleteCreditCardByCustomer(int accoID, IDbTransaction transaction)
+        {
+            throw new Exception("The method or operation is not implemented.");
+        }
+
+        public bool DeleteDocument(int RecordID, WMDocumentsType docType, IDbTransaction transaction)
+        {
+            DeleteFunctionsDataAccessDAL deTranDataAccess = null;
+
+            try
+            {
+                deTranDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return deTranDataAccess.DeleteDocument(RecordID, docType, transaction);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                deTranDataAccess = null;
+            }
+        }
+
+        public bool DeleteECSDetails(int investorID, int ecsCategoryID, IDbTransaction transaction)
+        {
+            DeleteFunctionsDataAccessDAL delDataAccess = null;
+
+            try
+            {
+                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return delDataAccess.DeleteECSDetails(investorID, ecsCategoryID, transaction);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                delDataAccess = null;
+            }
+        }
+
+        public bool DeleteNotes(int noteID, IDbTransaction transaction)
+        {
+            DeleteFunctionsDataAccessDAL delDataAccess = null;
+
+            try
+            {
+                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return delDataAccess.DeleteNotes(noteID, transaction);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                delDataAccess = null;
+            }
+        }
+
+        public bool DeleteAMCFromImpoDataMapp(int amcId, IDbTransaction transaction)
+        {
+            DeleteFunctionsDataAccessDAL delDataAccess = null;
+
+            try
+            {
+                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return delDataAccess.DeleteFromImpoDataMapp(amcId, (int)ImportTablesRef.AMC, transaction);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                delDataAccess = null;
+            }
+        }
+
+        public bool DeleteFundFromImpoDataMapp(int fundId, IDbTransaction transaction)
+        {
+            DeleteFunctionsDataAccessDAL delDataAccess = null;
+
+            try
+            {
+                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return delDataAccess.DeleteFromImpoDataMapp(fundId, (int)ImportTablesRef.Fund, transaction);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                delDataAccess = null;
+            }
+        }
+
+        public bool DeleteBrokerFromImpoDataMapp(int brokerId, IDbTransaction transaction)
+        {
+            DeleteFunctionsDataAccessDAL delDataAccess = null;
+
+            try
+            {
+                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return delDataAccess.DeleteFromImpoDataMapp(brokerId, (int)ImportTablesRef.Brokers, transaction);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                delDataAccess = null;
+            }
+        }
+
+        public bool DeleteAccountFromImpoDataMapp(int accountId, IDbTransaction transaction)
+        {
+            DeleteFunctionsDataAccessDAL delDataAccess = null;
+
+            try
+            {
+                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return delDataAccess.DeleteAccountFromImpoDataMapp(accountId, transaction);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                delDataAccess = null;
+            }
+        }
+        #endregion
+    }
+}
