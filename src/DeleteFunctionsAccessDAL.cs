@@ -46,17 +46,17 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 
         public bool DeleteBankAccountByCustomer(int accoID, IDbTransaction transaction)
         {
-            throw new Exception("The method or operation is not implemented.");
+            throw new System.Exception("The method or operation is not implemented.");
         }
 
         public bool DeleteDeMatAccountByCustomer(int accoID, IDbTransaction transaction)
         {
-            throw new Exception("The method or operation is not implemented.");
+            throw new System.Exception("The method or operation is not implemented.");
         }
 
         public bool DeleteCreditCardByCustomer(int accoID, IDbTransaction transaction)
         {
-            throw new Exception("The method or operation is not implemented.");
+            throw new System.Exception("The method or operation is not implemented.");
         }
 
         public bool DeleteDocument(int RecordID, WMDocumentsType docType, IDbTransaction transaction)

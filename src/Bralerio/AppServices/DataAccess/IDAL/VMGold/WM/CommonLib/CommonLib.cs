@@ -1,0 +1,3 @@
+namespace Bralerio.AppServices.DataAccess.IDAL.VMGold.WM.CommonLib
+{
+}

@@ -1,0 +1,3 @@
+namespace Bralerio.Shared.CommonLibrary.Exceptions
+{
+}

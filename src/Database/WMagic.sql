@@ -1,0 +1,420 @@
+-- WMagic.sql: the schema of the MS Access (Jet) database that the data-access layer expects,
+-- in Jet DDL, one statement each, ended by ';' at the end of its last line. Tables and views
+-- come first; the saved queries (CREATE PROCEDURE) follow them. No rows ship in it.
+
+-- Accounts and groups
+CREATE TABLE UWAccoMast (
+	AccoID COUNTER,
+	AccoName TEXT(100),
+	CustIdenNumb TEXT(50),
+	GrouID LONG
+);
+CREATE TABLE UWGrouMast (
+	GrouID COUNTER,
+	GrouName TEXT(100),
+	HeadMembID LONG
+);
+-- The account limit of the licence (spTotalAccountsAllowed); 0 or no row means no limit.
+CREATE TABLE UWAccoAllo (
+	TotaAccoAllo LONG
+);
+-- The account identification details (spAccountIDDetailsGet/Save): the latest row is current.
+CREATE TABLE UWAccoIDDeta (
+	AccoIDDetaID COUNTER,
+	CustIdenNumb TEXT(50),
+	ChecSum TEXT(255)
+);
+CREATE TABLE UWBankAccoMast (
+	BankAccoID COUNTER,
+	AccoID LONG
+);
+CREATE TABLE UWDemaAccoMast (
+	DemaAccoID COUNTER,
+	AccoID LONG
+);
+CREATE TABLE UWNotes (
+	NoteID COUNTER,
+	AccoID LONG
+);
+CREATE TABLE UWDocuments (
+	DocuID COUNTER,
+	RecoID LONG,
+	DocuType BYTE
+);
+CREATE TABLE UWAssetTransaction (
+	TranID COUNTER,
+	AccoID LONG
+);
+CREATE TABLE UWAgenInfo (
+	AgenID COUNTER,
+	AgenLiceKey TEXT(255),
+	RepoHead MEMO
+);
+CREATE TABLE UWBrokMast (
+	BrokID COUNTER,
+	BrokName TEXT(100)
+);
+
+-- Application settings, licence scheme, versions, holidays, report colours
+CREATE TABLE UWApplSett (
+	SettID LONG,
+	SettValue TEXT(255),
+	CONSTRAINT PK_UWApplSett PRIMARY KEY (SettID)
+);
+CREATE TABLE UWScheme (
+	ScheID COUNTER,
+	ScheInfo TEXT(255),
+	OtheInfo MEMO
+);
+CREATE TABLE UWWEBEXTScheDeta (
+	ScheInfo TEXT(255),
+	[NAV Upto] DATETIME,
+	CONSTRAINT PK_UWWEBEXTScheDeta PRIMARY KEY (ScheInfo)
+);
+CREATE TABLE SWDBVers (
+	DBVersID COUNTER,
+	DBMajoVers BYTE,
+	DBMinoVers BYTE,
+	DBBuilVers BYTE
+);
+CREATE TABLE SWApplDBVers (
+	ApplMajoVers BYTE,
+	ApplMinoVers BYTE,
+	ApplBuilVers BYTE,
+	DBMajoVers BYTE,
+	DBMinoVers BYTE,
+	DBBuilVers BYTE,
+	CONSTRAINT PK_SWApplDBVers PRIMARY KEY (ApplMajoVers, ApplMinoVers, ApplBuilVers)
+);
+CREATE TABLE SWHoliMast (
+	HoliDate DATETIME,
+	CONSTRAINT PK_SWHoliMast PRIMARY KEY (HoliDate)
+);
+CREATE TABLE UWRepoThemColo (
+	RepoName TEXT(100),
+	ElemName TEXT(50),
+	ColoValue LONG,
+	CONSTRAINT PK_UWRepoThemColo PRIMARY KEY (RepoName, ElemName)
+);
+
+-- Deletion log
+CREATE TABLE SWTablMast (
+	TablID LONG,
+	TablName TEXT(64),
+	CONSTRAINT PK_SWTablMast PRIMARY KEY (TablID)
+);
+CREATE TABLE UWTablDataDeleLog (
+	DeleLogID COUNTER,
+	TablID LONG,
+	PrimKeyValue LONG,
+	DeleBy LONG
+);
+
+-- Alerts
+CREATE TABLE UWAlerSett (
+	AlerTypeID BYTE,
+	SettValue LONG,
+	PrevDays INTEGER,
+	CONSTRAINT PK_UWAlerSett PRIMARY KEY (AlerTypeID)
+);
+CREATE TABLE UWAlerts (
+	AlerID COUNTER,
+	AlerTypeID BYTE,
+	AlertTypeMasterID LONG,
+	DueDate DATETIME,
+	StatusID BYTE
+);
+
+-- ECS plans and their debit schedules
+CREATE TABLE UWECSMast (
+	ECSID COUNTER,
+	ECSDesc TEXT(100),
+	BankAccoID LONG,
+	EcsType TEXT(1),
+	Amount DOUBLE,
+	ECSFreq TEXT(1),
+	ECSStarDate DATETIME,
+	ECSExpiDate DATETIME,
+	ECSCeasDate DATETIME,
+	DebiDay BYTE,
+	DebiMont TEXT(100),
+	ECSCate BYTE,
+	InveID LONG,
+	AutoPost YESNO,
+	ModiBy LONG,
+	SIPID LONG,
+	PoliKey LONG,
+	FIInveID LONG
+);
+CREATE TABLE UWECSDeta (
+	ECSDetaID COUNTER,
+	ECSID LONG,
+	DueDate DATETIME,
+	PropDate DATETIME,
+	ECSStat TEXT(1)
+);
+
+-- Mutual funds
+CREATE TABLE SWMFAMCMast (
+	AMCID LONG,
+	AMCShorName TEXT(50),
+	CONSTRAINT PK_SWMFAMCMast PRIMARY KEY (AMCID)
+);
+CREATE TABLE SWMFFundMast (
+	FundID LONG,
+	AMCID LONG,
+	FundShorName TEXT(100),
+	ConsNAVOf BYTE,
+	DateCons BYTE,
+	CONSTRAINT PK_SWMFFundMast PRIMARY KEY (FundID)
+);
+CREATE TABLE SWMFTranType (
+	TranTypeID BYTE,
+	IsInward YESNO,
+	CONSTRAINT PK_SWMFTranType PRIMARY KEY (TranTypeID)
+);
+CREATE TABLE SWMFNAV (
+	FundID LONG,
+	NAVDate DATETIME,
+	NAV DOUBLE,
+	SaleNAV DOUBLE,
+	RepuNAV DOUBLE,
+	UpdaActi TEXT(1),
+	ActiDateTime DATETIME,
+	CONSTRAINT PK_SWMFNAV PRIMARY KEY (FundID, NAVDate)
+);
+CREATE TABLE UWMFDIVIMast (
+	DIVIID COUNTER,
+	FundID LONG,
+	RecoDate DATETIME,
+	DIVIRate DOUBLE,
+	CorpDIVIRate DOUBLE,
+	DIVIAmou DOUBLE,
+	CorpDIVIAmou DOUBLE,
+	EntrMode BYTE,
+	CreaOn DATETIME,
+	ModiOn DATETIME,
+	ModiBy LONG,
+	UpdaActi TEXT(1),
+	ActiDateTime DATETIME
+);
+CREATE TABLE UWMFFolio (
+	FoliID COUNTER,
+	AccoID LONG,
+	FundID LONG,
+	FoliNumb TEXT(50),
+	BankAccoID LONG
+);
+CREATE TABLE UWMFSIP (
+	SIPID COUNTER,
+	FoliID LONG,
+	StarDate DATETIME,
+	EndDate DATETIME,
+	CeasDate DATETIME,
+	Frequency TEXT(1),
+	SIPDay BYTE,
+	Amount DOUBLE,
+	EntrLoad DOUBLE,
+	DiviOpti BYTE,
+	BankAccoID LONG,
+	PaymMode BYTE,
+	BrokID LONG,
+	ECSID LONG,
+	ModiBy LONG
+);
+CREATE TABLE UWMFTransaction (
+	TranID COUNTER,
+	FoliID LONG,
+	TranDate DATETIME,
+	TranTypeID BYTE,
+	Amount DOUBLE,
+	Units DOUBLE,
+	CBUnits DOUBLE,
+	NettNAV DOUBLE,
+	STT DOUBLE,
+	DiviOpti BYTE,
+	ApplNumb TEXT(50),
+	LockInPeri INTEGER,
+	LockInUnit TEXT(1),
+	WithAvaiDate DATETIME,
+	TranMode BYTE,
+	TranRefeNumb TEXT(50),
+	EntrMode BYTE,
+	SystematicID LONG,
+	BankAccoID LONG,
+	BrokID LONG,
+	PropDate DATETIME,
+	ShorRema TEXT(255),
+	ModiBy LONG,
+	FMTranID LONG,
+	AgentFMTranID LONG,
+	AgentId LONG
+);
+CREATE TABLE UWMFImpoDataMapp (
+	ImpoDataMappID COUNTER,
+	WMDataID LONG,
+	ImpoType BYTE
+);
+
+-- Fixed income
+CREATE TABLE SWFIScheRate (
+	ScheCode LONG,
+	EffeDate DATETIME,
+	InteRate DOUBLE,
+	CONSTRAINT PK_SWFIScheRate PRIMARY KEY (ScheCode, EffeDate)
+);
+CREATE TABLE SWFISchePreMatuAmt (
+	ScheCode LONG,
+	EffeDate DATETIME,
+	Mont INTEGER,
+	WithAmou DOUBLE,
+	CONSTRAINT PK_SWFISchePreMatuAmt PRIMARY KEY (ScheCode, EffeDate, Mont)
+);
+CREATE TABLE UWFIInveMast (
+	InveID COUNTER,
+	AccoID LONG,
+	ScheCode LONG,
+	ECSID LONG
+);
+CREATE TABLE UWFIScheTranDeta (
+	InveTranID COUNTER,
+	InveID LONG,
+	TranType BYTE,
+	TranDate DATETIME,
+	Amount DOUBLE,
+	TranModeID BYTE,
+	TranRefeNumb TEXT(50),
+	BankAccoID LONG,
+	ReceTypeID BYTE,
+	ShorRema TEXT(255),
+	ModiBy LONG,
+	SSInveTranID LONG
+);
+
+-- Life insurance
+CREATE TABLE SWLIInsuMast (
+	InsuID LONG,
+	InsuShorName TEXT(50),
+	CONSTRAINT PK_SWLIInsuMast PRIMARY KEY (InsuID)
+);
+CREATE TABLE SWLIProdMast (
+	ProdID LONG,
+	ProdCode TEXT(50),
+	ProdShorName TEXT(100),
+	CONSTRAINT PK_SWLIProdMast PRIMARY KEY (ProdID)
+);
+CREATE TABLE SWLIFundMast (
+	FundID LONG,
+	VMProFundID LONG,
+	FundName TEXT(100),
+	FundShorName TEXT(50),
+	CONSTRAINT PK_SWLIFundMast PRIMARY KEY (FundID)
+);
+CREATE TABLE SWLIRideMast (
+	RideID LONG,
+	VMProRideID LONG,
+	RideShorName TEXT(50),
+	CONSTRAINT PK_SWLIRideMast PRIMARY KEY (RideID)
+);
+CREATE TABLE SWLIProdGrouMast (
+	ProdGrouID LONG,
+	ProdGrouName TEXT(100),
+	CONSTRAINT PK_SWLIProdGrouMast PRIMARY KEY (ProdGrouID)
+);
+CREATE TABLE SWLIProdGrouMapp (
+	ProdID LONG,
+	ProdGrouID LONG,
+	CONSTRAINT PK_SWLIProdGrouMapp PRIMARY KEY (ProdID, ProdGrouID)
+);
+CREATE TABLE SWLIProdCashFlowRule (
+	ProdID LONG,
+	Term INTEGER,
+	PoliYear INTEGER,
+	SumAssuPerc DOUBLE,
+	CONSTRAINT PK_SWLIProdCashFlowRule PRIMARY KEY (ProdID, Term, PoliYear)
+);
+CREATE TABLE SWLIPoliStat (
+	PoliStatID BYTE,
+	PoliStatName TEXT(50),
+	CONSTRAINT PK_SWLIPoliStat PRIMARY KEY (PoliStatID)
+);
+CREATE TABLE SWLINAVHist (
+	FundID LONG,
+	NAVDate DATETIME,
+	NAV DOUBLE,
+	UpdaActi TEXT(1),
+	ActiDateTime DATETIME,
+	CONSTRAINT PK_SWLINAVHist PRIMARY KEY (FundID, NAVDate)
+);
+CREATE TABLE UWLIPolicy (
+	PoliKey COUNTER,
+	PoliNumb TEXT(50),
+	AccoID LONG,
+	PoliStatCode BYTE,
+	FUPDate DATETIME,
+	DueDate DATETIME,
+	ECSID LONG,
+	FirsPremECSDate DATETIME
+);
+CREATE TABLE UWLIPoliFundBala (
+	PoliKey LONG,
+	FundID LONG,
+	CBUnits DOUBLE,
+	CONSTRAINT PK_UWLIPoliFundBala PRIMARY KEY (PoliKey, FundID)
+);
+CREATE TABLE UWLIPremDepo (
+	PremDepoKey COUNTER,
+	PoliKey LONG,
+	CreaOn DATETIME,
+	ModiOn DATETIME
+);
+CREATE TABLE UWLIPremSche (
+	PremScheID COUNTER,
+	PoliKey LONG,
+	DueDate DATETIME,
+	Amount DOUBLE
+);
+
+-- Stocks
+CREATE TABLE SWSTBhav (
+	ScriID LONG,
+	ExchType BYTE,
+	BhavDate DATETIME,
+	Bhav DOUBLE,
+	CONSTRAINT PK_SWSTBhav PRIMARY KEY (ScriID, ExchType, BhavDate)
+);
+CREATE TABLE UWSTTransaction (
+	TranID COUNTER,
+	DemaAccoID LONG,
+	ScriID LONG,
+	ExchID BYTE
+);
+
+-- Views
+-- Entries through a bank account or card: mutual fund and fixed income transactions.
+CREATE VIEW vwBankEntry AS
+	SELECT BankAccoID, TranMode FROM UWMFTransaction WHERE BankAccoID IS NOT NULL
+	UNION ALL
+	SELECT BankAccoID, TranModeID AS TranMode FROM UWFIScheTranDeta WHERE BankAccoID IS NOT NULL;
+-- Funds that some folio holds.
+CREATE VIEW vwMFInvestedFunds AS
+	SELECT DISTINCT FundID FROM UWMFFolio;
+-- Scrips, by exchange, that some stock transaction holds.
+CREATE VIEW vwSTInvestedStocks AS
+	SELECT DISTINCT ScriID, ExchID FROM UWSTTransaction;
+-- Life funds that some policy holds.
+CREATE VIEW vwLIInvestedFunds AS
+	SELECT DISTINCT FundID FROM UWLIPoliFundBala;
+-- Each life fund's latest NAV row.
+CREATE VIEW vwLILatestNavs AS
+	SELECT N.FundID, N.NAV, N.NAVDate AS AsOnDate
+	FROM SWLINAVHist AS N
+	WHERE N.NAVDate = (SELECT Max(H.NAVDate) FROM SWLINAVHist AS H WHERE H.FundID = N.FundID);
+CREATE VIEW vwPolicyStatus AS
+	SELECT PoliStatID, PoliStatName FROM SWLIPoliStat;
+CREATE VIEW vwLIInsurers AS
+	SELECT InsuID, InsuShorName FROM SWLIInsuMast;
+CREATE VIEW vwLIProducts AS
+	SELECT ProdID, ProdCode, ProdShorName FROM SWLIProdMast;
+CREATE VIEW vwProductFunds AS
+	SELECT FundID, VMProFundID, FundShorName FROM SWLIFundMast;
