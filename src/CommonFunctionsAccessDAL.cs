@@ -247,8 +247,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			try
 			{
 				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
-				// The result comes back through count rather than a return value; whatever count
-				// held before the call is overwritten.
+				// The result comes back through count rather than a return value; the steps are
+				// added to whatever count held before the call.
 				dataLib.GetDateDiffrence(diffrenceType, startDate, endDate, ref count);
 			}
 			catch

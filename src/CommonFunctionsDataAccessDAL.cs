@@ -78,11 +78,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 
 				result = dataLibrary.ExecuteScalar(CommandType.StoredProcedure, "spDateDiffGet", aprams);
 
-				// A DBNull result gives 0. Convert.ToInt16 throws OverflowException when the
-				// difference is outside -32768..32767, for example a day difference of more than
-				// about 89 years.
+				// A DBNull result gives 0.
 				if (result != DBNull.Value)
-					dateDiff = Convert.ToInt16(result);
+					dateDiff = Convert.ToInt32(result);
 			}
 			catch
 			{
@@ -584,6 +582,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                             // exactly the record that was just read.
                             strSql = "EXECUTE spWEBEXTSchemeDetailsDelete '" + EscapeSqlString(encryptedKey) + "'";
                             dataLibrary.ExecuteNonQuery(CommandType.Text, strSql);
+                            dataRow = null;
                         }
 
                     }

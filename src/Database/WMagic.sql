@@ -418,3 +418,51 @@ CREATE VIEW vwLIProducts AS
 	SELECT ProdID, ProdCode, ProdShorName FROM SWLIProdMast;
 CREATE VIEW vwProductFunds AS
 	SELECT FundID, VMProFundID, FundShorName FROM SWLIFundMast;
+
+-- Saved queries of the accounts, common functions, scheme and version jobs.
+
+-- Common functions
+-- The difference between two dates (sent as dd/MM/yyyy text) in the unit given (D, M or YYYY), as Jet's DateDiff counts it.
+CREATE PROCEDURE spDateDiffGet (prmUnit TEXT(4), prmFirstDate DATETIME, prmSecondDate DATETIME) AS
+	SELECT DateDiff(prmUnit, prmFirstDate, prmSecondDate) AS DateDiffValue;
+CREATE PROCEDURE spHolidaysGet AS
+	SELECT HoliDate FROM SWHoliMast ORDER BY HoliDate;
+CREATE PROCEDURE spApplicationSettingGet (prmSettID LONG) AS
+	SELECT SettID, SettValue FROM UWApplSett WHERE SettID = prmSettID;
+-- The database's version: the latest row of SWDBVers.
+CREATE PROCEDURE spCurrentDBVersionGet AS
+	SELECT TOP 1 DBMajoVers, DBMinoVers, DBBuilVers FROM SWDBVers ORDER BY DBVersID DESC;
+-- The least database version that the given application version needs.
+CREATE PROCEDURE spMinDBVersionGet (prmApplMajoVers BYTE, prmApplMinoVers BYTE, prmApplBuilVers BYTE) AS
+	SELECT DBMajoVers, DBMinoVers, DBBuilVers FROM SWApplDBVers WHERE ApplMajoVers = prmApplMajoVers AND ApplMinoVers = prmApplMinoVers AND ApplBuilVers = prmApplBuilVers;
+CREATE PROCEDURE spReportThemeColorsGet (prmRepoName TEXT(100)) AS
+	SELECT RepoName, ElemName, ColoValue FROM UWRepoThemColo WHERE RepoName = prmRepoName ORDER BY ElemName;
+-- An add-on's licence record, keyed by its encrypted licence key.
+CREATE PROCEDURE spSchemeDetailsGet (prmScheInfo TEXT(255)) AS
+	SELECT ScheInfo, [NAV Upto] FROM UWWEBEXTScheDeta WHERE ScheInfo = prmScheInfo;
+CREATE PROCEDURE spWEBEXTSchemeDetailsDelete (prmScheInfo TEXT(255)) AS
+	DELETE FROM UWWEBEXTScheDeta WHERE ScheInfo = prmScheInfo;
+
+-- Scheme: the account identification details; the latest row is current.
+CREATE PROCEDURE spAccountIDDetailsGet AS
+	SELECT TOP 1 CustIdenNumb, ChecSum FROM UWAccoIDDeta ORDER BY AccoIDDetaID DESC;
+CREATE PROCEDURE spAccountIDDetailsSave (prmCustIdenNumb TEXT(50), prmChecSum TEXT(255)) AS
+	INSERT INTO UWAccoIDDeta (CustIdenNumb, ChecSum) VALUES (prmCustIdenNumb, prmChecSum);
+
+-- Version: the current database version row.
+CREATE PROCEDURE spCurrDBVersionGet AS
+	SELECT TOP 1 DBMajoVers, DBMinoVers, DBBuilVers FROM SWDBVers ORDER BY DBVersID DESC;
+
+-- Accounts
+-- The account's ID when it holds an investment (a folio, policy, demat account or fixed income investment); no row when none.
+CREATE PROCEDURE spCheckIfPortFolioExists (prmAccoID LONG) AS
+	SELECT TOP 1 P.AccoID FROM (SELECT AccoID FROM UWMFFolio UNION ALL SELECT AccoID FROM UWLIPolicy UNION ALL SELECT AccoID FROM UWDemaAccoMast UNION ALL SELECT AccoID FROM UWFIInveMast) AS P WHERE P.AccoID = prmAccoID;
+CREATE PROCEDURE spAccountsCountGet AS
+	SELECT Count(*) FROM UWAccoMast;
+-- The licence's account limit; no row gives no value (read as 0: no limit).
+CREATE PROCEDURE spTotalAccountsAllowed AS
+	SELECT TOP 1 TotaAccoAllo FROM UWAccoAllo;
+CREATE PROCEDURE spAllAccountsHavingCustIdenNumbGet AS
+	SELECT AccoID, AccoName, CustIdenNumb FROM UWAccoMast WHERE CustIdenNumb IS NOT NULL AND CustIdenNumb <> '' ORDER BY AccoID;
+CREATE PROCEDURE spGroupHeadMemberUpdate (prmHeadMembID LONG, prmGrouID LONG) AS
+	UPDATE UWGrouMast SET HeadMembID = prmHeadMembID WHERE GrouID = prmGrouID;
