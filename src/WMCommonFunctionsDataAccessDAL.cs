@@ -747,7 +747,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         /// <summary>
         /// Finds the first debit date on the given day of the month. It always moves at least one
         /// period past the plan start; for example, monthly from 20 Jan with day 5 gives 20 Feb,
-        /// then 5 Feb.
+        /// which is past the 5th, so 20 Mar, then 5 Mar.
         /// </summary>
         private DateTime GetStartDate(DateTime planStartDate, int debitDay, char frequency)
         {
@@ -1431,8 +1431,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                                                        CommandType.Text,
                                                        "EXECUTE spAlertSettingsValueGet " + Convert.ToByte(alertTypeID));
 
-                // A missing setting gives 0. A DBNull result is not caught by this check, and
-                // Convert.ToInt32 turns it into 0 as well.
+                // A missing setting gives 0. A DBNull result is not caught by this check and
+                // Convert.ToInt32 would throw on it; spAlertSettingsValueGet gives 0 for an empty
+                // setting instead.
                 if (objAlertSetting == null)
                     return 0;
                 else

@@ -466,3 +466,124 @@ CREATE PROCEDURE spAllAccountsHavingCustIdenNumbGet AS
 	SELECT AccoID, AccoName, CustIdenNumb FROM UWAccoMast WHERE CustIdenNumb IS NOT NULL AND CustIdenNumb <> '' ORDER BY AccoID;
 CREATE PROCEDURE spGroupHeadMemberUpdate (prmHeadMembID LONG, prmGrouID LONG) AS
 	UPDATE UWGrouMast SET HeadMembID = prmHeadMembID WHERE GrouID = prmGrouID;
+
+-- The saved queries of WMCommonFunctionsDataAccessDAL (ECS plans and their debit
+-- schedules, alerts, groups, brokers, agent info, deletion log). Parameters are declared in the
+-- order that the callers send them. A debit row's status (ECSStat) is 'P' while it is pending;
+-- any other status means the debit took place.
+
+-- ECS plans
+CREATE PROCEDURE spECSPlanGet (prmECSID LONG) AS
+	SELECT ECSID, ECSDesc, BankAccoID, EcsType, Amount, ECSFreq, ECSStarDate, ECSExpiDate, ECSCeasDate, DebiDay, DebiMont, ECSCate, InveID, AutoPost, ModiBy, SIPID, PoliKey, FIInveID
+	FROM UWECSMast WHERE ECSID = prmECSID;
+CREATE PROCEDURE spECSPlanSave (prmECSDesc TEXT(100), prmBankAccoID LONG, prmEcsType TEXT(1), prmAmount DOUBLE, prmECSFreq TEXT(1), prmECSStarDate DATETIME, prmECSExpiDate DATETIME, prmECSCeasDate DATETIME, prmDebiDay BYTE, prmDebiMont TEXT(100), prmECSCate BYTE, prmInveID LONG, prmAutoPost YESNO, prmModiBy LONG, prmSIPID LONG, prmPoliKey LONG, prmFIInveID LONG) AS
+	INSERT INTO UWECSMast (ECSDesc, BankAccoID, EcsType, Amount, ECSFreq, ECSStarDate, ECSExpiDate, ECSCeasDate, DebiDay, DebiMont, ECSCate, InveID, AutoPost, ModiBy, SIPID, PoliKey, FIInveID)
+	VALUES (prmECSDesc, prmBankAccoID, prmEcsType, prmAmount, prmECSFreq, prmECSStarDate, prmECSExpiDate, prmECSCeasDate, prmDebiDay, prmDebiMont, prmECSCate, prmInveID, prmAutoPost, prmModiBy, prmSIPID, prmPoliKey, prmFIInveID);
+CREATE PROCEDURE spECSPlanUpdate (prmECSDesc TEXT(100), prmBankAccoID LONG, prmEcsType TEXT(1), prmAmount DOUBLE, prmECSFreq TEXT(1), prmECSStarDate DATETIME, prmECSExpiDate DATETIME, prmECSCeasDate DATETIME, prmDebiDay BYTE, prmDebiMont TEXT(100), prmECSCate BYTE, prmInveID LONG, prmAutoPost YESNO, prmModiBy LONG, prmSIPID LONG, prmPoliKey LONG, prmFIInveID LONG, prmECSID LONG) AS
+	UPDATE UWECSMast SET ECSDesc = prmECSDesc, BankAccoID = prmBankAccoID, EcsType = prmEcsType, Amount = prmAmount, ECSFreq = prmECSFreq, ECSStarDate = prmECSStarDate, ECSExpiDate = prmECSExpiDate, ECSCeasDate = prmECSCeasDate, DebiDay = prmDebiDay, DebiMont = prmDebiMont, ECSCate = prmECSCate, InveID = prmInveID, AutoPost = prmAutoPost, ModiBy = prmModiBy, SIPID = prmSIPID, PoliKey = prmPoliKey, FIInveID = prmFIInveID
+	WHERE ECSID = prmECSID;
+CREATE PROCEDURE spECSPlanDelete (prmECSID LONG) AS
+	DELETE FROM UWECSMast WHERE ECSID = prmECSID;
+CREATE PROCEDURE spECSExpiryDateGet (prmECSID LONG) AS
+	SELECT ECSExpiDate FROM UWECSMast WHERE ECSID = prmECSID;
+CREATE PROCEDURE spECSCeaseDateGet (prmECSID LONG) AS
+	SELECT ECSCeasDate FROM UWECSMast WHERE ECSID = prmECSID;
+CREATE PROCEDURE spECSCeaseDateUpdate (prmECSCeasDate DATETIME, prmECSID LONG) AS
+	UPDATE UWECSMast SET ECSCeasDate = prmECSCeasDate WHERE ECSID = prmECSID;
+-- The plans linked to an investment of a category (2 SIP, 1 policy, 4 fixed income).
+CREATE PROCEDURE spECSListForPlanGet (prmECSCate BYTE, prmInveID LONG) AS
+	SELECT ECSID, ECSDesc, BankAccoID, EcsType, Amount, ECSFreq, ECSStarDate, ECSExpiDate, ECSCeasDate, DebiDay, ECSCate, InveID
+	FROM UWECSMast WHERE ECSCate = prmECSCate AND InveID = prmInveID ORDER BY ECSID;
+
+-- Debit schedules
+CREATE PROCEDURE spECSDetailSave (prmECSID LONG, prmDueDate DATETIME, prmPropDate DATETIME, prmECSStat TEXT(1)) AS
+	INSERT INTO UWECSDeta (ECSID, DueDate, PropDate, ECSStat) VALUES (prmECSID, prmDueDate, prmPropDate, prmECSStat);
+-- The plan's debit rows due after the date; 1 Jan 1900 takes them all.
+CREATE PROCEDURE spECSDebitDetailsDelete (prmECSID LONG, prmDueDate DATETIME) AS
+	DELETE FROM UWECSDeta WHERE ECSID = prmECSID AND DueDate > prmDueDate;
+-- The debits of the plan that took place after the date.
+CREATE PROCEDURE spECSTransactionsCountGet (prmECSID LONG, prmDueDate DATETIME) AS
+	SELECT Count(*) FROM UWECSDeta WHERE ECSID = prmECSID AND DueDate > prmDueDate AND ECSStat <> 'P';
+CREATE PROCEDURE spECSDetailStatusUpdate (prmECSStat TEXT(1), prmECSDetaID LONG) AS
+	UPDATE UWECSDeta SET ECSStat = prmECSStat WHERE ECSDetaID = prmECSDetaID;
+CREATE PROCEDURE spECSDebitTranStatusUpdate (prmECSStat TEXT(1), prmECSID LONG, prmPropDate DATETIME) AS
+	UPDATE UWECSDeta SET ECSStat = prmECSStat WHERE ECSID = prmECSID AND PropDate = prmPropDate;
+-- The last debit that took place.
+CREATE PROCEDURE spECSLastTransactionDetailsGet (prmECSID LONG) AS
+	SELECT TOP 1 ECSDetaID, ECSID, DueDate, PropDate, ECSStat FROM UWECSDeta
+	WHERE ECSID = prmECSID AND ECSStat <> 'P' ORDER BY DueDate DESC, ECSDetaID DESC;
+-- The last debit scheduled.
+CREATE PROCEDURE spECSLastDebitGet (prmECSID LONG) AS
+	SELECT TOP 1 ECSDetaID, ECSID, DueDate, PropDate, ECSStat FROM UWECSDeta
+	WHERE ECSID = prmECSID ORDER BY DueDate DESC, ECSDetaID DESC;
+
+-- The plans that an ECS plan pays for
+CREATE PROCEDURE spMFSipECSUpdate (prmECSID LONG, prmSIPID LONG) AS
+	UPDATE UWMFSIP SET ECSID = prmECSID WHERE SIPID = prmSIPID;
+CREATE PROCEDURE spMFSIPBankAndPaymModeUpdate (prmBankAccoID LONG, prmPaymMode BYTE, prmSIPID LONG) AS
+	UPDATE UWMFSIP SET BankAccoID = prmBankAccoID, PaymMode = prmPaymMode WHERE SIPID = prmSIPID;
+CREATE PROCEDURE spPolicyECSUpdate (prmECSID LONG, prmPoliKey LONG) AS
+	UPDATE UWLIPolicy SET ECSID = prmECSID WHERE PoliKey = prmPoliKey;
+CREATE PROCEDURE spPolicyFirstPremECSDateUpdate (prmFirsPremECSDate DATETIME, prmPoliKey LONG) AS
+	UPDATE UWLIPolicy SET FirsPremECSDate = prmFirsPremECSDate WHERE PoliKey = prmPoliKey;
+CREATE PROCEDURE spFixedIncomeECSUpdate (prmECSID LONG, prmInveID LONG) AS
+	UPDATE UWFIInveMast SET ECSID = prmECSID WHERE InveID = prmInveID;
+CREATE PROCEDURE spECSSIPDetailsGet (prmECSID LONG) AS
+	SELECT S.SIPID, S.FoliID, F.FoliNumb, F.AccoID, F.FundID, S.StarDate, S.EndDate, S.CeasDate, S.Frequency, S.SIPDay, S.Amount, S.BankAccoID, S.PaymMode
+	FROM (UWECSMast AS E INNER JOIN UWMFSIP AS S ON E.SIPID = S.SIPID) INNER JOIN UWMFFolio AS F ON S.FoliID = F.FoliID
+	WHERE E.ECSID = prmECSID;
+CREATE PROCEDURE spECSPolicyDetailsGet (prmECSID LONG) AS
+	SELECT P.PoliKey, P.PoliNumb, P.AccoID, P.PoliStatCode, P.FUPDate, P.DueDate, P.FirsPremECSDate
+	FROM UWECSMast AS E INNER JOIN UWLIPolicy AS P ON E.PoliKey = P.PoliKey
+	WHERE E.ECSID = prmECSID;
+CREATE PROCEDURE spECSFixedIncomeDetailsGet (prmECSID LONG) AS
+	SELECT I.InveID, I.AccoID, I.ScheCode
+	FROM UWECSMast AS E INNER JOIN UWFIInveMast AS I ON E.FIInveID = I.InveID
+	WHERE E.ECSID = prmECSID;
+CREATE PROCEDURE spMFSIPTransactionsCountGet (prmSIPID LONG) AS
+	SELECT Count(*) FROM UWMFTransaction WHERE SystematicID = prmSIPID;
+CREATE PROCEDURE spPolicyPremDepositCountGet (prmPoliKey LONG) AS
+	SELECT Count(*) FROM UWLIPremDepo WHERE PoliKey = prmPoliKey;
+CREATE PROCEDURE spFixedIncomeTransactionsCountGet (prmInveID LONG) AS
+	SELECT Count(*) FROM UWFIScheTranDeta WHERE InveID = prmInveID;
+CREATE PROCEDURE spLifePremiumScheduleGet (prmPoliKey LONG) AS
+	SELECT PremScheID, PoliKey, DueDate, Amount FROM UWLIPremSche WHERE PoliKey = prmPoliKey ORDER BY DueDate;
+
+-- Alerts
+-- An empty setting gives 0.
+CREATE PROCEDURE spAlertSettingsValueGet (prmAlerTypeID BYTE) AS
+	SELECT Nz(SettValue, 0) FROM UWAlerSett WHERE AlerTypeID = prmAlerTypeID;
+CREATE PROCEDURE spAlertsDelete (prmAlerTypeID BYTE, prmAlertTypeMasterID LONG) AS
+	DELETE FROM UWAlerts WHERE AlerTypeID = prmAlerTypeID AND AlertTypeMasterID = prmAlertTypeMasterID;
+CREATE PROCEDURE spAlertUpdateStatus (prmStatusID BYTE, prmAlerTypeID BYTE, prmAlertTypeMasterID LONG, prmDueDate DATETIME) AS
+	UPDATE UWAlerts SET StatusID = prmStatusID
+	WHERE AlerTypeID = prmAlerTypeID AND AlertTypeMasterID = prmAlertTypeMasterID AND DueDate = prmDueDate;
+CREATE PROCEDURE spAlertsGet (prmFromDate DATETIME, prmToDate DATETIME) AS
+	SELECT AlerID, AlerTypeID, AlertTypeMasterID, DueDate, StatusID FROM UWAlerts
+	WHERE DueDate >= prmFromDate AND DueDate <= prmToDate ORDER BY DueDate, AlerID;
+-- Whether alerts of the type are due to be shown: one not yet acted on (no status) falls due
+-- within the type's previous days from today.
+CREATE PROCEDURE spAlertGenerate (prmAlerTypeID BYTE) AS
+	SELECT IIf(Count(*) > 0, True, False) FROM UWAlerts AS A INNER JOIN UWAlerSett AS S ON A.AlerTypeID = S.AlerTypeID
+	WHERE A.AlerTypeID = prmAlerTypeID AND A.StatusID IS NULL AND A.DueDate <= DateAdd('d', Nz(S.PrevDays, 0), Date());
+CREATE PROCEDURE spAlertsUpdateToNull AS
+	UPDATE UWAlerts SET StatusID = NULL WHERE StatusID IS NOT NULL;
+
+-- Groups, brokers, agent
+CREATE PROCEDURE spGroupOneGet AS
+	SELECT TOP 1 GrouID, GrouName, HeadMembID FROM UWGrouMast ORDER BY GrouID;
+CREATE PROCEDURE spGroupAccountsGet (prmGrouID LONG) AS
+	SELECT AccoID, AccoName, CustIdenNumb, GrouID FROM UWAccoMast WHERE GrouID = prmGrouID ORDER BY AccoName;
+CREATE PROCEDURE spAccountsHavingCustIdenNumbOfGroupGet (prmGrouID LONG) AS
+	SELECT AccoID, AccoName, CustIdenNumb, GrouID FROM UWAccoMast
+	WHERE GrouID = prmGrouID AND Nz(CustIdenNumb, '') <> '' ORDER BY AccoName;
+CREATE PROCEDURE spBrokersAllGet AS
+	SELECT BrokID, BrokName FROM UWBrokMast ORDER BY BrokName;
+CREATE PROCEDURE spAgentInfoGet AS
+	SELECT TOP 1 AgenID, AgenLiceKey, RepoHead FROM UWAgenInfo ORDER BY AgenID;
+
+-- Deletion log
+CREATE PROCEDURE spTableIDGet (prmTablName TEXT(64)) AS
+	SELECT TablID FROM SWTablMast WHERE TablName = prmTablName;
+CREATE PROCEDURE spTableDataDeleteLogSave (prmTablID LONG, prmPrimKeyValue LONG, prmDeleBy LONG) AS
+	INSERT INTO UWTablDataDeleLog (TablID, PrimKeyValue, DeleBy) VALUES (prmTablID, prmPrimKeyValue, prmDeleBy);
