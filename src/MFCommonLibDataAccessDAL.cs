@@ -851,6 +851,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             DateTime actualEndDate;
             DateTime actualStartDate;
             DateTime ceaseDate;
+            DateTime firstDueDate;
             DateTime modifiedTransactionDate;
             DateTime propDate;
             int transactionCount = 0;
@@ -876,7 +877,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     refreshSIPsInView = true;
                     // With no accounts, an empty table with the inward-transaction schema is
                     // returned instead of null.
-                    if (accountsView == null || accountsView.Table.Rows.Count == 0)
+                    if (accountsView == null || accountsView.Count == 0)
                     {
                         return CreateInwardTransactionTable(transaction);
                     }
@@ -915,6 +916,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                             sipStartDate = GetSIPStartDate(planStartDate, Convert.ToInt32(sipDataRow["SIPDay"]), frequency);
                         }
                     }
+                    firstDueDate = sipStartDate;
 
                     // A cease date only shortens the plan when it falls before toDate. The
                     // 1900-01-01 value means no cease date.
@@ -941,11 +943,17 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     validTransaction = true;
 
                     // Roll the first due date forward by whole frequency steps until it reaches
-                    // the requested range. If a step passes the effective end date, the plan has
-                    // no instalment in range and is skipped.
+                    // the requested range, monthly-style steps kept on the first due date's day.
+                    // If a step passes the effective end date, the plan has no instalment in range
+                    // and is skipped.
                     while (sipStartDate < fromDate)
                     {
                         sipStartDate = GetRequiredDate(sipStartDate, frequency);
+                        if (!(frequency == FREQUENCYTYPE_DAILY || frequency == FREQUENCYTYPE_WEEKLY
+                            || frequency == FREQUENCYTYPE_FORTHWEEKLY))
+                        {
+                            sipStartDate = GetTransactionDate(sipStartDate, firstDueDate);
+                        }
 
                         if (sipStartDate > actualEndDate)
                         {
@@ -1075,13 +1083,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                                 sipStartDate = GetRequiredDate(modifiedTransactionDate, frequency);
                             }
 
-                            // Monthly-style frequencies re-pin the day of month to the original
+                            // Monthly-style frequencies re-pin the day of month to the plan's first
                             // due date's day, clamped to the month length. Without this, one clamp
                             // to 28 Feb would leave every later instalment on the 28th.
                             if (!(frequency == FREQUENCYTYPE_DAILY || frequency == FREQUENCYTYPE_WEEKLY
                                 || frequency == FREQUENCYTYPE_FORTHWEEKLY))
                             {
-                                sipStartDate = GetTransactionDate(sipStartDate, modifiedTransactionDate);
+                                sipStartDate = GetTransactionDate(sipStartDate, firstDueDate);
                             }
                         }
                     }
@@ -1803,8 +1811,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         #region DeleteMFFolio(int folioID, IDbTransaction transaction)
 
         /// <summary>
-        /// Deletes a folio through spMFFolioDelete. When no transaction is passed it runs in its
-        /// own transaction, which is rolled back on failure.
+        /// Deletes a folio through spMFFolioDelete, with the ECS plans of its SIPs, read before the
+        /// folio goes. When no transaction is passed it runs in its own transaction, which is
+        /// rolled back on failure.
         /// </summary>
         internal bool DeleteMFFolio(int folioID, IDbTransaction transaction)
         {
@@ -1818,14 +1827,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     transaction = dataLibrary.GetConnection().BeginTransaction();
                     isItNewTransaction = true;
 
+                    ecsIDTable = GetMFFolioECS(folioID, transaction);
                     dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spMFFolioDelete " + folioID);
+                    DeleteFolioECS(ecsIDTable, transaction);
 
                     transaction.Commit();
                     rollback = false;
                 }
                 else
                 {
+                    ecsIDTable = GetMFFolioECS(folioID, transaction);
                     dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spMFFolioDelete " + folioID);
+                    DeleteFolioECS(ecsIDTable, transaction);
                 }
                 return true;
             }

@@ -587,3 +587,147 @@ CREATE PROCEDURE spTableIDGet (prmTablName TEXT(64)) AS
 	SELECT TablID FROM SWTablMast WHERE TablName = prmTablName;
 CREATE PROCEDURE spTableDataDeleteLogSave (prmTablID LONG, prmPrimKeyValue LONG, prmDeleBy LONG) AS
 	INSERT INTO UWTablDataDeleLog (TablID, PrimKeyValue, DeleBy) VALUES (prmTablID, prmPrimKeyValue, prmDeleBy);
+
+-- The saved queries of the mutual fund area (MFCommonLibDataAccessDAL),
+-- in Jet DDL, one statement each. Parameters are declared in the order the callers send them.
+
+-- SIP plans and their instalments
+-- The SIP instalments that are due: pending ECS debits of SIP plans up to today.
+CREATE PROCEDURE spSIPDueGet AS
+	SELECT S.SIPID, S.FoliID, F.FoliNumb, F.AccoID, A.AccoName, F.FundID, M.FundShorName, S.Amount,
+		D.ECSID, D.ECSDetaID, D.DueDate, D.PropDate
+	FROM ((((UWECSDeta AS D INNER JOIN UWECSMast AS E ON D.ECSID = E.ECSID)
+		INNER JOIN UWMFSIP AS S ON E.SIPID = S.SIPID)
+		INNER JOIN UWMFFolio AS F ON S.FoliID = F.FoliID)
+		LEFT JOIN UWAccoMast AS A ON F.AccoID = A.AccoID)
+		LEFT JOIN SWMFFundMast AS M ON F.FundID = M.FundID
+	WHERE E.ECSCate = 2 AND D.ECSStat = 'P' AND D.DueDate <= Date()
+	ORDER BY D.DueDate, S.SIPID;
+-- The SIP plans of an account, with the columns the SIP posting and its grid read.
+CREATE PROCEDURE spAccountSIPsGet (prmAccoID LONG) AS
+	SELECT S.SIPID, S.FoliID, S.StarDate, S.EndDate, S.CeasDate, S.Frequency, S.SIPDay, S.Amount,
+		S.EntrLoad, S.DiviOpti, S.BankAccoID, S.PaymMode, S.BrokID, S.ECSID, S.ModiBy,
+		F.FundID, F.FoliNumb, A.AccoName, M.FundShorName, C.AMCShorName
+	FROM (((UWMFSIP AS S INNER JOIN UWMFFolio AS F ON S.FoliID = F.FoliID)
+		INNER JOIN UWAccoMast AS A ON F.AccoID = A.AccoID)
+		LEFT JOIN SWMFFundMast AS M ON F.FundID = M.FundID)
+		LEFT JOIN SWMFAMCMast AS C ON M.AMCID = C.AMCID
+	WHERE F.AccoID = prmAccoID
+	ORDER BY S.SIPID;
+CREATE PROCEDURE spMFSIPGet (prmSIPID LONG) AS
+	SELECT S.SIPID, S.FoliID, S.StarDate, S.EndDate, S.CeasDate, S.Frequency, S.SIPDay, S.Amount,
+		S.EntrLoad, S.DiviOpti, S.BankAccoID, S.PaymMode, S.BrokID, S.ECSID, S.ModiBy,
+		F.FundID, F.FoliNumb, A.AccoName, M.FundShorName, C.AMCShorName
+	FROM (((UWMFSIP AS S INNER JOIN UWMFFolio AS F ON S.FoliID = F.FoliID)
+		LEFT JOIN UWAccoMast AS A ON F.AccoID = A.AccoID)
+		LEFT JOIN SWMFFundMast AS M ON F.FundID = M.FundID)
+		LEFT JOIN SWMFAMCMast AS C ON M.AMCID = C.AMCID
+	WHERE S.SIPID = prmSIPID;
+CREATE PROCEDURE spMFSIPBankAccountUpdate (prmBankAccoID LONG, prmSIPID LONG) AS
+	UPDATE UWMFSIP SET BankAccoID = prmBankAccoID WHERE SIPID = prmSIPID;
+CREATE PROCEDURE spMFSystematicIDNULLUpdate (prmSIPID LONG) AS
+	UPDATE UWMFTransaction SET SystematicID = NULL WHERE SystematicID = prmSIPID;
+CREATE PROCEDURE spMFSIPDelete (prmSIPID LONG) AS
+	DELETE FROM UWMFSIP WHERE SIPID = prmSIPID;
+
+-- Transactions
+CREATE PROCEDURE spMFTransactionGet (prmTranID LONG) AS
+	SELECT T.TranID, T.FoliID, T.TranDate, T.TranTypeID, T.Amount, T.Units, T.CBUnits, T.NettNAV, T.STT,
+		T.DiviOpti, T.ApplNumb, T.LockInPeri, T.LockInUnit, T.WithAvaiDate, T.TranMode, T.TranRefeNumb,
+		T.EntrMode, T.SystematicID, T.BankAccoID, T.BrokID, T.PropDate, T.ShorRema, T.ModiBy,
+		T.FMTranID, T.AgentFMTranID, T.AgentId, Y.IsInward
+	FROM UWMFTransaction AS T LEFT JOIN SWMFTranType AS Y ON T.TranTypeID = Y.TranTypeID
+	WHERE T.TranID = prmTranID;
+CREATE PROCEDURE spMFTransactionSave (prmFoliID LONG, prmTranDate DATETIME, prmTranTypeID BYTE, prmAmount DOUBLE,
+	prmUnits DOUBLE, prmCBUnits DOUBLE, prmNettNAV DOUBLE, prmSTT DOUBLE, prmDiviOpti BYTE, prmApplNumb TEXT(50),
+	prmLockInPeri INTEGER, prmLockInUnit TEXT(1), prmWithAvaiDate DATETIME, prmTranMode BYTE,
+	prmTranRefeNumb TEXT(50), prmEntrMode BYTE, prmSystematicID LONG, prmBankAccoID LONG, prmBrokID LONG,
+	prmPropDate DATETIME, prmShorRema TEXT(255), prmModiBy LONG, prmFMTranID LONG, prmAgentFMTranID LONG,
+	prmAgentId LONG) AS
+	INSERT INTO UWMFTransaction (FoliID, TranDate, TranTypeID, Amount, Units, CBUnits, NettNAV, STT, DiviOpti,
+		ApplNumb, LockInPeri, LockInUnit, WithAvaiDate, TranMode, TranRefeNumb, EntrMode, SystematicID,
+		BankAccoID, BrokID, PropDate, ShorRema, ModiBy, FMTranID, AgentFMTranID, AgentId)
+	VALUES (prmFoliID, prmTranDate, prmTranTypeID, prmAmount, prmUnits, prmCBUnits, prmNettNAV, prmSTT,
+		prmDiviOpti, prmApplNumb, prmLockInPeri, prmLockInUnit, prmWithAvaiDate, prmTranMode, prmTranRefeNumb,
+		prmEntrMode, prmSystematicID, prmBankAccoID, prmBrokID, prmPropDate, prmShorRema, prmModiBy,
+		prmFMTranID, prmAgentFMTranID, prmAgentId);
+CREATE PROCEDURE spMFTransactionUpdate (prmFoliID LONG, prmTranDate DATETIME, prmTranTypeID BYTE, prmAmount DOUBLE,
+	prmUnits DOUBLE, prmCBUnits DOUBLE, prmNettNAV DOUBLE, prmSTT DOUBLE, prmDiviOpti BYTE, prmApplNumb TEXT(50),
+	prmLockInPeri INTEGER, prmLockInUnit TEXT(1), prmWithAvaiDate DATETIME, prmTranMode BYTE,
+	prmTranRefeNumb TEXT(50), prmEntrMode BYTE, prmSystematicID LONG, prmBankAccoID LONG, prmBrokID LONG,
+	prmPropDate DATETIME, prmShorRema TEXT(255), prmModiBy LONG, prmFMTranID LONG, prmAgentFMTranID LONG,
+	prmAgentId LONG, prmTranID LONG) AS
+	UPDATE UWMFTransaction SET FoliID = prmFoliID, TranDate = prmTranDate, TranTypeID = prmTranTypeID,
+		Amount = prmAmount, Units = prmUnits, CBUnits = prmCBUnits, NettNAV = prmNettNAV, STT = prmSTT,
+		DiviOpti = prmDiviOpti, ApplNumb = prmApplNumb, LockInPeri = prmLockInPeri, LockInUnit = prmLockInUnit,
+		WithAvaiDate = prmWithAvaiDate, TranMode = prmTranMode, TranRefeNumb = prmTranRefeNumb,
+		EntrMode = prmEntrMode, SystematicID = prmSystematicID, BankAccoID = prmBankAccoID, BrokID = prmBrokID,
+		PropDate = prmPropDate, ShorRema = prmShorRema, ModiBy = prmModiBy, FMTranID = prmFMTranID,
+		AgentFMTranID = prmAgentFMTranID, AgentId = prmAgentId
+	WHERE TranID = prmTranID;
+-- A count of the folio's transactions of that type on the date; 0 means unique.
+CREATE PROCEDURE spMFTransactionUniqueCheck (prmFoliID LONG, prmTranTypeID BYTE, prmTranDate DATETIME) AS
+	SELECT Count(TranID) FROM UWMFTransaction
+	WHERE FoliID = prmFoliID AND TranTypeID = prmTranTypeID AND TranDate = prmTranDate;
+-- The closing units of the folio's last transaction on or before the date (the balance a new
+-- transaction on that date follows).
+CREATE PROCEDURE spMFPreviousCBUnitsGet (prmFoliID LONG, prmTranDate DATETIME) AS
+	SELECT TOP 1 CBUnits FROM UWMFTransaction
+	WHERE FoliID = prmFoliID AND TranDate <= prmTranDate
+	ORDER BY TranDate DESC, TranID DESC;
+-- The folio's transactions after the date, whose closing units a saved row shifts.
+CREATE PROCEDURE spMFProceedingTranCBUnitsGet (prmFoliID LONG, prmTranDate DATETIME) AS
+	SELECT TranID, CBUnits FROM UWMFTransaction
+	WHERE FoliID = prmFoliID AND TranDate > prmTranDate
+	ORDER BY TranDate, TranID;
+CREATE PROCEDURE spMFCBUnitsUpdate (prmCBUnits DOUBLE, prmTranID LONG) AS
+	UPDATE UWMFTransaction SET CBUnits = prmCBUnits WHERE TranID = prmTranID;
+CREATE PROCEDURE spMFTransactionsUptoGet (prmFoliID LONG, prmTranDate DATETIME) AS
+	SELECT T.TranID, T.FoliID, T.TranDate, T.TranTypeID, T.Amount, T.Units, T.CBUnits, T.NettNAV, T.STT,
+		T.DiviOpti, T.TranMode, T.EntrMode, T.SystematicID, T.BankAccoID, T.BrokID, T.PropDate, T.ShorRema, Y.IsInward
+	FROM UWMFTransaction AS T LEFT JOIN SWMFTranType AS Y ON T.TranTypeID = Y.TranTypeID
+	WHERE T.FoliID = prmFoliID AND T.TranDate <= prmTranDate
+	ORDER BY T.TranDate, T.TranID;
+CREATE PROCEDURE spAllTransactionsOfFolioGet (prmFoliID LONG) AS
+	SELECT T.TranID, T.FoliID, T.TranDate, T.TranTypeID, T.Amount, T.Units, T.CBUnits, T.NettNAV, T.STT,
+		T.DiviOpti, T.TranMode, T.EntrMode, T.SystematicID, T.BankAccoID, T.BrokID, T.PropDate, T.ShorRema, Y.IsInward
+	FROM UWMFTransaction AS T LEFT JOIN SWMFTranType AS Y ON T.TranTypeID = Y.TranTypeID
+	WHERE T.FoliID = prmFoliID
+	ORDER BY T.TranDate, T.TranID;
+
+-- Funds and NAVs
+CREATE PROCEDURE spConsiderNAVOfGet (prmFundID LONG) AS
+	SELECT ConsNAVOf FROM SWMFFundMast WHERE FundID = prmFundID;
+CREATE PROCEDURE spMFDateConsiderationGet (prmFundID LONG) AS
+	SELECT DateCons FROM SWMFFundMast WHERE FundID = prmFundID;
+CREATE PROCEDURE spNAVGet (prmFundID LONG, prmNAVDate DATETIME) AS
+	SELECT NAV FROM SWMFNAV WHERE FundID = prmFundID AND NAVDate = prmNAVDate;
+CREATE PROCEDURE spNAVEqualToOrGreaterThanDateGet (prmFundID LONG, prmNAVDate DATETIME) AS
+	SELECT TOP 1 FundID, NAVDate, NAV, SaleNAV, RepuNAV FROM SWMFNAV
+	WHERE FundID = prmFundID AND NAVDate >= prmNAVDate
+	ORDER BY NAVDate;
+CREATE PROCEDURE spMFNAVsOfFundGet (prmFundID LONG, prmFromDate DATETIME, prmToDate DATETIME) AS
+	SELECT FundID, NAVDate, NAV, SaleNAV, RepuNAV FROM SWMFNAV
+	WHERE FundID = prmFundID AND NAVDate >= prmFromDate AND NAVDate <= prmToDate
+	ORDER BY NAVDate;
+
+-- Folios
+-- The folios of the fund that hold a transaction up to the date.
+CREATE PROCEDURE spMFDistinctFoliosGet (prmFundID LONG, prmTillDate DATETIME) AS
+	SELECT DISTINCT F.FoliID, F.FoliNumb, F.AccoID FROM UWMFFolio AS F INNER JOIN UWMFTransaction AS T ON F.FoliID = T.FoliID
+	WHERE F.FundID = prmFundID AND T.TranDate <= prmTillDate;
+CREATE PROCEDURE spMFAccountFoliosGet (prmAccoID LONG) AS
+	SELECT F.FoliID, F.FoliNumb, F.FundID, M.FundShorName, F.BankAccoID
+	FROM UWMFFolio AS F LEFT JOIN SWMFFundMast AS M ON F.FundID = M.FundID
+	WHERE F.AccoID = prmAccoID
+	ORDER BY F.FoliNumb;
+CREATE PROCEDURE spMFAccountFundFoliosGet (prmAccoID LONG, prmFundID LONG) AS
+	SELECT FoliID FROM UWMFFolio WHERE AccoID = prmAccoID AND FundID = prmFundID;
+CREATE PROCEDURE spMFFolioBankAccountGet (prmFoliID LONG) AS
+	SELECT BankAccoID FROM UWMFFolio WHERE FoliID = prmFoliID;
+-- The ECS plans of the folio's SIPs.
+CREATE PROCEDURE spMFFolioECSGet (prmFoliID LONG) AS
+	SELECT E.ECSID FROM UWECSMast AS E INNER JOIN UWMFSIP AS S ON E.SIPID = S.SIPID
+	WHERE E.ECSCate = 2 AND S.FoliID = prmFoliID;
+CREATE PROCEDURE spMFFolioDelete (prmFoliID LONG) AS
+	DELETE FROM UWMFFolio WHERE FoliID = prmFoliID;
