@@ -96,12 +96,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 // earlier returns null.
                 if (dateDiff > 0)
                 {
-                    // This literal uses the numeric dd/MM/yyyy form, unlike the rate lookup above.
+                    // This literal uses the dd/MMM/yyyy form, as the rate lookup above does.
                     // For example, an investment on 5 March with a 14-month gap sends
-                    // #05/03/yyyy#, 14 and the scheme code.
+                    // #05/Mar/yyyy#, 14 and the scheme code.
                     tmpDataTable = dataLibrary.GetDataTable("EXECUTE "
                         + strSqlCommand
-                        + " #" + investmentDate.ToString("dd/MM/yyyy") + "#, "
+                        + " #" + investmentDate.ToString("dd/MMM/yyyy") + "#, "
                         + dateDiff.ToString() + ", "
                         + scheCode.ToString());
 
@@ -292,7 +292,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                         // Check it is New transaction Accepted (Receipt) or Withdrawal (Payment) & get the received ECS id
                         if (isInsertData && siTranType == SITranType.Payment)
                         {
-                            ecsID = dALCommonLib.GetECSID(Category.SingleInvestment, inveID, transaction);
+                            ecsID = dALCommonLib.GetECSID(Category.FixedIncome, inveID, transaction);
                         }
                         // If it is NEFT or RTGS then update for Pending status
                         if (ecsID > 0)

@@ -731,3 +731,62 @@ CREATE PROCEDURE spMFFolioECSGet (prmFoliID LONG) AS
 	WHERE E.ECSCate = 2 AND S.FoliID = prmFoliID;
 CREATE PROCEDURE spMFFolioDelete (prmFoliID LONG) AS
 	DELETE FROM UWMFFolio WHERE FoliID = prmFoliID;
+
+-- The saved queries of the fixed income, delete, stocks and policy jobs.
+
+-- Fixed income: the scheme's rate row in force on the investment date (the latest one that took effect by then).
+CREATE PROCEDURE spFixedIncomeScheRateGet (prmInveDate DATETIME, prmScheCode LONG) AS
+	SELECT TOP 1 ScheCode, EffeDate, InteRate FROM SWFIScheRate WHERE ScheCode = prmScheCode AND EffeDate <= prmInveDate ORDER BY EffeDate DESC;
+-- Fixed income: the premature-withdrawal row for a gap of that many months, from the rows in force on the investment date.
+CREATE PROCEDURE spFixedIncomeSchePreMatuAmtGet (prmInveDate DATETIME, prmMont LONG, prmScheCode LONG) AS
+	SELECT TOP 1 ScheCode, EffeDate, Mont, WithAmou FROM SWFISchePreMatuAmt WHERE ScheCode = prmScheCode AND Mont <= prmMont AND EffeDate <= prmInveDate ORDER BY EffeDate DESC, Mont DESC;
+-- Fixed income: one deposit transaction, with the RowStatus that SaveFixedIncomeTransaction reads (0: kept).
+CREATE PROCEDURE spFixedIncomeDepositsGet (prmInveTranID LONG) AS
+	SELECT InveTranID, InveID, TranType, TranDate, Amount, TranModeID, TranRefeNumb, BankAccoID, ReceTypeID, ShorRema, ModiBy, SSInveTranID, 0 AS RowStatus FROM UWFIScheTranDeta WHERE InveTranID = prmInveTranID;
+CREATE PROCEDURE spFixedIncomeScheTranSave (prmTranType BYTE, prmTranDate DATETIME, prmAmount DOUBLE, prmTranModeID BYTE, prmTranRefeNumb TEXT(50), prmBankAccoID LONG, prmReceTypeID BYTE, prmShorRema TEXT(255), prmInveID LONG, prmModiBy LONG, prmSSInveTranID LONG) AS
+	INSERT INTO UWFIScheTranDeta (TranType, TranDate, Amount, TranModeID, TranRefeNumb, BankAccoID, ReceTypeID, ShorRema, InveID, ModiBy, SSInveTranID) VALUES (prmTranType, prmTranDate, prmAmount, prmTranModeID, prmTranRefeNumb, prmBankAccoID, prmReceTypeID, prmShorRema, prmInveID, prmModiBy, prmSSInveTranID);
+CREATE PROCEDURE spFixedIncomeScheTranUpdate (prmTranType BYTE, prmTranDate DATETIME, prmAmount DOUBLE, prmTranModeID BYTE, prmTranRefeNumb TEXT(50), prmBankAccoID LONG, prmReceTypeID BYTE, prmShorRema TEXT(255), prmModiBy LONG, prmSSInveTranID LONG, prmInveTranID LONG) AS
+	UPDATE UWFIScheTranDeta SET TranType = prmTranType, TranDate = prmTranDate, Amount = prmAmount, TranModeID = prmTranModeID, TranRefeNumb = prmTranRefeNumb, BankAccoID = prmBankAccoID, ReceTypeID = prmReceTypeID, ShorRema = prmShorRema, ModiBy = prmModiBy, SSInveTranID = prmSSInveTranID WHERE InveTranID = prmInveTranID;
+CREATE PROCEDURE spFixedIncomeScheTranDelete (prmInveTranID LONG) AS
+	DELETE FROM UWFIScheTranDeta WHERE InveTranID = prmInveTranID;
+
+-- Deletes of an account and its dependants.
+CREATE PROCEDURE spCustomerAccountsDelete (prmAccoID LONG) AS
+	DELETE FROM UWAccoMast WHERE AccoID = prmAccoID;
+-- The account's ECS plans: those debited from one of its bank accounts.
+CREATE PROCEDURE spECSPlanDeleteByAccount (prmAccoID LONG) AS
+	DELETE FROM UWECSMast WHERE BankAccoID IN (SELECT BankAccoID FROM UWBankAccoMast WHERE AccoID = prmAccoID);
+CREATE PROCEDURE spNotesDeleteByAccount (prmAccoID LONG) AS
+	DELETE FROM UWNotes WHERE AccoID = prmAccoID;
+CREATE PROCEDURE spAssetTranDeleteByAccount (prmAccoID LONG) AS
+	DELETE FROM UWAssetTransaction WHERE AccoID = prmAccoID;
+-- The account's stock transactions: those held in one of its demat accounts.
+CREATE PROCEDURE spSTTransactionDeleteByAccount (prmAccoID LONG) AS
+	DELETE FROM UWSTTransaction WHERE DemaAccoID IN (SELECT DemaAccoID FROM UWDemaAccoMast WHERE AccoID = prmAccoID);
+CREATE PROCEDURE spDocumentsDelete (prmRecoID LONG, prmDocuType BYTE) AS
+	DELETE FROM UWDocuments WHERE RecoID = prmRecoID AND DocuType = prmDocuType;
+-- The ECS plans of one investment in one ECS category.
+CREATE PROCEDURE spECSDelete (prmInveID LONG, prmECSCate BYTE) AS
+	DELETE FROM UWECSMast WHERE InveID = prmInveID AND ECSCate = prmECSCate;
+CREATE PROCEDURE spNotesDelete (prmNoteID LONG) AS
+	DELETE FROM UWNotes WHERE NoteID = prmNoteID;
+-- The import mapping of one record of one kind (ImportTablesRef or ImportType).
+CREATE PROCEDURE spMFImpoDataMappDelete (prmWMDataID LONG, prmImpoType BYTE) AS
+	DELETE FROM UWMFImpoDataMapp WHERE WMDataID = prmWMDataID AND ImpoType = prmImpoType;
+
+-- Stocks
+-- How many prices are held for a scrip on an exchange.
+CREATE PROCEDURE spSTCheckPriceExists (prmScriID LONG, prmExchType BYTE) AS
+	SELECT Count(*) FROM SWSTBhav WHERE ScriID = prmScriID AND ExchType = prmExchType;
+CREATE PROCEDURE spSTBhavOfScripGet (prmScriID LONG, prmFromDate DATETIME, prmToDate DATETIME) AS
+	SELECT ScriID, ExchType, BhavDate, Bhav FROM SWSTBhav WHERE ScriID = prmScriID AND BhavDate >= prmFromDate AND BhavDate <= prmToDate ORDER BY BhavDate, ExchType;
+CREATE PROCEDURE spSTAccountScripTransactionsDelete (prmAccoID LONG, prmScriID LONG) AS
+	DELETE FROM UWSTTransaction WHERE ScriID = prmScriID AND DemaAccoID IN (SELECT DemaAccoID FROM UWDemaAccoMast WHERE AccoID = prmAccoID);
+
+-- Policies
+CREATE PROCEDURE spProductCashFlowRulesGet (prmProdID LONG, prmTerm INTEGER) AS
+	SELECT ProdID, Term, PoliYear, SumAssuPerc FROM SWLIProdCashFlowRule WHERE ProdID = prmProdID AND Term = prmTerm ORDER BY PoliYear;
+CREATE PROCEDURE spPremiumDepositsPolicyUpdate (prmFUPDate DATETIME, prmDueDate DATETIME, prmPoliKey LONG) AS
+	UPDATE UWLIPolicy SET FUPDate = prmFUPDate, DueDate = prmDueDate WHERE PoliKey = prmPoliKey;
+CREATE PROCEDURE spAllPoliciesGet AS
+	SELECT P.PoliKey, P.PoliNumb, P.AccoID, A.AccoName, P.PoliStatCode, S.PoliStatName, P.FUPDate, P.DueDate, P.ECSID FROM (UWLIPolicy AS P LEFT JOIN UWAccoMast AS A ON P.AccoID = A.AccoID) LEFT JOIN vwPolicyStatus AS S ON P.PoliStatCode = S.PoliStatID ORDER BY P.PoliNumb;
