@@ -109,11 +109,11 @@ namespace BackEnd.Tests
 				AccountsCommonLibAccessDAL dal = new AccountsCommonLibAccessDAL(db.DataLib);
 
 				dal.UpdateHeadMembID(7, 1);
-				Assert.Equal(7, Convert.ToInt32(db.Scalar("SELECT HeadMembID FROM UWGrouMast WHERE GrouID = 1")));
-				Assert.Equal(DBNull.Value, db.Scalar("SELECT HeadMembID FROM UWGrouMast WHERE GrouID = 2"));
+				Assert.Equal(7, Convert.ToInt32(db.Scalar("SELECT HeadMembID FROM UWGrouMast WHERE GrouID = ?", 1)));
+				Assert.Equal(DBNull.Value, db.Scalar("SELECT HeadMembID FROM UWGrouMast WHERE GrouID = ?", 2));
 
 				dal.UpdateHeadMembID(null, 1);
-				Assert.Equal(DBNull.Value, db.Scalar("SELECT HeadMembID FROM UWGrouMast WHERE GrouID = 1"));
+				Assert.Equal(DBNull.Value, db.Scalar("SELECT HeadMembID FROM UWGrouMast WHERE GrouID = ?", 1));
 			}
 		}
 
@@ -132,14 +132,14 @@ namespace BackEnd.Tests
 						dal.UpdateHeadMembID(9, 1, transaction);
 						transaction.Rollback();
 					}
-					Assert.Equal(3, Convert.ToInt32(db.Scalar("SELECT HeadMembID FROM UWGrouMast WHERE GrouID = 1")));
+					Assert.Equal(3, Convert.ToInt32(db.Scalar("SELECT HeadMembID FROM UWGrouMast WHERE GrouID = ?", 1)));
 
 					using (IDbTransaction transaction = connection.BeginTransaction())
 					{
 						dal.UpdateHeadMembID(9, 1, transaction);
 						transaction.Commit();
 					}
-					Assert.Equal(9, Convert.ToInt32(db.Scalar("SELECT HeadMembID FROM UWGrouMast WHERE GrouID = 1")));
+					Assert.Equal(9, Convert.ToInt32(db.Scalar("SELECT HeadMembID FROM UWGrouMast WHERE GrouID = ?", 1)));
 				}
 			}
 		}

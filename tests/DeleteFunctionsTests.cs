@@ -18,14 +18,14 @@ namespace BackEnd.Tests
 		{
 			for (int acco = 1; acco <= 2; acco++)
 			{
-				db.Execute("INSERT INTO UWAccoMast (AccoName) VALUES ('A')");
+				db.Execute("INSERT INTO UWAccoMast (AccoName) VALUES (?)", "A");
 				db.Execute("INSERT INTO UWBankAccoMast (AccoID) VALUES (?)", acco);
-				db.Execute("INSERT INTO UWECSMast (BankAccoID, ECSCate, InveID) VALUES (?, 4, 5)", acco);
+				db.Execute("INSERT INTO UWECSMast (BankAccoID, ECSCate, InveID) VALUES (?, ?, ?)", acco, 4, 5);
 				db.Execute("INSERT INTO UWNotes (AccoID) VALUES (?)", acco);
 				db.Execute("INSERT INTO UWAssetTransaction (AccoID) VALUES (?)", acco);
 				db.Execute("INSERT INTO UWDemaAccoMast (AccoID) VALUES (?)", acco);
-				db.Execute("INSERT INTO UWSTTransaction (DemaAccoID, ScriID, ExchID) VALUES (?, 10, 1)", acco);
-				db.Execute("INSERT INTO UWMFImpoDataMapp (WMDataID, ImpoType) VALUES (?, 4)", acco);
+				db.Execute("INSERT INTO UWSTTransaction (DemaAccoID, ScriID, ExchID) VALUES (?, ?, ?)", acco, 10, 1);
+				db.Execute("INSERT INTO UWMFImpoDataMapp (WMDataID, ImpoType) VALUES (?, ?)", acco, 4);
 			}
 		}
 
@@ -82,13 +82,13 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWDocuments (RecoID, DocuType) VALUES (7, 2)");
-				db.Execute("INSERT INTO UWDocuments (RecoID, DocuType) VALUES (7, 3)");
-				db.Execute("INSERT INTO UWDocuments (RecoID, DocuType) VALUES (8, 2)");
+				db.Execute("INSERT INTO UWDocuments (RecoID, DocuType) VALUES (?, ?)", 7, 2);
+				db.Execute("INSERT INTO UWDocuments (RecoID, DocuType) VALUES (?, ?)", 7, 3);
+				db.Execute("INSERT INTO UWDocuments (RecoID, DocuType) VALUES (?, ?)", 8, 2);
 
 				Assert.True(new DeleteFunctionsAccessDAL(db.DataLib).DeleteDocument(7, (WMDocumentsType)2, null));
 
-				Assert.Equal(new[] { "7:3", "8:2" }, StocksTests.Column(db.Table("SELECT RecoID & ':' & DocuType FROM UWDocuments ORDER BY DocuID")));
+				Assert.Equal(new[] { "7:3", "8:2" }, StocksTests.Column(db.Table("SELECT RecoID & ? & DocuType FROM UWDocuments ORDER BY DocuID", ":")));
 			}
 		}
 
@@ -97,9 +97,9 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWECSMast (InveID, ECSCate) VALUES (5, 4)");
-				db.Execute("INSERT INTO UWECSMast (InveID, ECSCate) VALUES (5, 1)");
-				db.Execute("INSERT INTO UWECSMast (InveID, ECSCate) VALUES (6, 4)");
+				db.Execute("INSERT INTO UWECSMast (InveID, ECSCate) VALUES (?, ?)", 5, 4);
+				db.Execute("INSERT INTO UWECSMast (InveID, ECSCate) VALUES (?, ?)", 5, 1);
+				db.Execute("INSERT INTO UWECSMast (InveID, ECSCate) VALUES (?, ?)", 6, 4);
 
 				Assert.True(new DeleteFunctionsAccessDAL(db.DataLib).DeleteECSDetails(5, 4, null));
 
@@ -112,8 +112,8 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWNotes (AccoID) VALUES (1)");
-				db.Execute("INSERT INTO UWNotes (AccoID) VALUES (1)");
+				db.Execute("INSERT INTO UWNotes (AccoID) VALUES (?)", 1);
+				db.Execute("INSERT INTO UWNotes (AccoID) VALUES (?)", 1);
 
 				Assert.True(new DeleteFunctionsAccessDAL(db.DataLib).DeleteNotes(1, null));
 
@@ -132,16 +132,16 @@ namespace BackEnd.Tests
 			{
 				for (int type = 1; type <= 4; type++)
 				{
-					db.Execute("INSERT INTO UWMFImpoDataMapp (WMDataID, ImpoType) VALUES (7, ?)", type);
-					db.Execute("INSERT INTO UWMFImpoDataMapp (WMDataID, ImpoType) VALUES (8, ?)", type);
+					db.Execute("INSERT INTO UWMFImpoDataMapp (WMDataID, ImpoType) VALUES (?, ?)", 7, type);
+					db.Execute("INSERT INTO UWMFImpoDataMapp (WMDataID, ImpoType) VALUES (?, ?)", 8, type);
 				}
 				DeleteFunctionsAccessDAL deletes = new DeleteFunctionsAccessDAL(db.DataLib);
 				Func<int, IDbTransaction, bool>[] jobs = { deletes.DeleteAMCFromImpoDataMapp, deletes.DeleteFundFromImpoDataMapp, deletes.DeleteBrokerFromImpoDataMapp, deletes.DeleteAccountFromImpoDataMapp };
 
 				Assert.True(jobs[kind - 1](7, null));
 
-				Assert.Equal(Array.FindAll(new[] { "1", "2", "3", "4" }, type => type != kind.ToString()), StocksTests.Column(db.Table("SELECT ImpoType FROM UWMFImpoDataMapp WHERE WMDataID = 7 ORDER BY ImpoType")));
-				Assert.Equal(4, Convert.ToInt32(db.Scalar("SELECT Count(*) FROM UWMFImpoDataMapp WHERE WMDataID = 8")));
+				Assert.Equal(Array.FindAll(new[] { "1", "2", "3", "4" }, type => type != kind.ToString()), StocksTests.Column(db.Table("SELECT ImpoType FROM UWMFImpoDataMapp WHERE WMDataID = ? ORDER BY ImpoType", 7)));
+				Assert.Equal(4, Convert.ToInt32(db.Scalar("SELECT Count(*) FROM UWMFImpoDataMapp WHERE WMDataID = ?", 8)));
 			}
 		}
 	}

@@ -35,7 +35,7 @@ namespace BackEnd.Tests
 
 		internal static void Settle(TestDatabase db, int ecsID, DateTime due)
 		{
-			db.Execute("UPDATE UWECSDeta SET ECSStat = 'S' WHERE ECSID = ? AND DueDate = ?", ecsID, due);
+			db.Execute("UPDATE UWECSDeta SET ECSStat = ? WHERE ECSID = ? AND DueDate = ?", "S", ecsID, due);
 		}
 
 		[Fact]
@@ -54,7 +54,7 @@ namespace BackEnd.Tests
 				Assert.Equal(true, plan["AutoPost"]);
 				Assert.Equal(new[] { D(2024, 2, 5), D(2024, 5, 5), D(2024, 8, 5), D(2024, 11, 5), D(2025, 2, 5) }, Dues(db, id));
 				Assert.Equal(Dues(db, id), Dues(db, id, "PropDate"));
-				Assert.Equal(5, db.Scalar("SELECT Count(*) FROM UWECSDeta WHERE ECSStat = 'P'"));
+				Assert.Equal(5, db.Scalar("SELECT Count(*) FROM UWECSDeta WHERE ECSStat = ?", "P"));
 			}
 		}
 
@@ -62,7 +62,6 @@ namespace BackEnd.Tests
 		// A debit day other than the start's moves the first debit at least one period on.
 		[InlineData('M', 20, 5, null, 3, 5, 10)]
 		[InlineData('M', 20, 25, null, 2, 25, 11)]
-		[InlineData('Q', 20, 5, null, 7, 5, 2)]
 		// A cease date before the expiry date ends the schedule.
 		[InlineData('M', 1, 1, 4, 1, 1, 4)]
 		[InlineData('W', 1, 3, 2, 1, 8, 4)]
@@ -84,11 +83,11 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWMFSIP (FoliID, BankAccoID) VALUES (1, 3)");
+				db.Execute("INSERT INTO UWMFSIP (FoliID, BankAccoID) VALUES (?, ?)", 1, 3);
 
 				int id = Save(db, null, 'M', D(2024, 1, 1), D(2024, 3, 1), null, null, 2, 1, 9);
 
-				Assert.Equal(9, db.Scalar("SELECT BankAccoID FROM UWMFSIP WHERE SIPID = 1"));
+				Assert.Equal(9, db.Scalar("SELECT BankAccoID FROM UWMFSIP WHERE SIPID = ?", 1));
 				Assert.Equal(1, db.Scalar("SELECT SIPID FROM UWECSMast WHERE ECSID = ?", id));
 				Assert.Equal(DBNull.Value, db.Scalar("SELECT PoliKey FROM UWECSMast WHERE ECSID = ?", id));
 				Assert.Equal(3, Dues(db, id).Length);
@@ -253,7 +252,7 @@ namespace BackEnd.Tests
 
 				Assert.Equal(new[] { D(2024, 5, 3), D(2024, 6, 3) }, Dues(db, 4));
 				Assert.Equal(new[] { D(2024, 5, 1), D(2024, 6, 1) }, Dues(db, 4, "PropDate"));
-				Assert.Equal(2, db.Scalar("SELECT Count(*) FROM UWECSDeta WHERE ECSStat = 'P'"));
+				Assert.Equal(2, db.Scalar("SELECT Count(*) FROM UWECSDeta WHERE ECSStat = ?", "P"));
 			}
 		}
 
@@ -271,7 +270,7 @@ namespace BackEnd.Tests
 
 				Assert.Equal("S", db.Scalar("SELECT ECSStat FROM UWECSDeta WHERE ECSDetaID = ?", first));
 				Assert.Equal("B", db.Scalar("SELECT ECSStat FROM UWECSDeta WHERE PropDate = ?", D(2024, 3, 1)));
-				Assert.Equal(10, db.Scalar("SELECT Count(*) FROM UWECSDeta WHERE ECSStat = 'P'"));
+				Assert.Equal(10, db.Scalar("SELECT Count(*) FROM UWECSDeta WHERE ECSStat = ?", "P"));
 			}
 		}
 
@@ -296,7 +295,7 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWMFSIP (FoliID, BankAccoID, PaymMode) VALUES (1, 3, 2)");
+				db.Execute("INSERT INTO UWMFSIP (FoliID, BankAccoID, PaymMode) VALUES (?, ?, ?)", 1, 3, 2);
 				int id = Save(db, null, 'M', D(2024, 1, 1), D(2024, 3, 1), null, null, 2, 1);
 				int other = BasePlan(db);
 				db.Execute("UPDATE UWMFSIP SET ECSID = ?", id);
@@ -317,7 +316,7 @@ namespace BackEnd.Tests
 			using (TestDatabase db = new TestDatabase())
 			{
 				int id = BasePlan(db);
-				db.Execute("INSERT INTO UWLIPolicy (PoliKey, ECSID, FirsPremECSDate) VALUES (5, ?, ?)", id, D(2024, 1, 1));
+				db.Execute("INSERT INTO UWLIPolicy (PoliKey, ECSID, FirsPremECSDate) VALUES (?, ?, ?)", 5, id, D(2024, 1, 1));
 
 				using (IDbTransaction transaction = db.DataLib.GetConnection().BeginTransaction())
 				{

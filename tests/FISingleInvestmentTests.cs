@@ -17,7 +17,7 @@ namespace BackEnd.Tests
 		/// <summary>A transaction of investment 5; returns its id.</summary>
 		static int Tran(TestDatabase db, double amount)
 		{
-			db.Execute("INSERT INTO UWFIScheTranDeta (InveID, TranType, TranDate, Amount, TranModeID, ReceTypeID, ModiBy) VALUES (5, 1, ?, ?, 2, NULL, 1)", Mar5, amount);
+			db.Execute("INSERT INTO UWFIScheTranDeta (InveID, TranType, TranDate, Amount, TranModeID, ReceTypeID, ModiBy) VALUES (?, ?, ?, ?, ?, ?, ?)", 5, 1, Mar5, amount, 2, null, 1);
 			return Convert.ToInt32(db.Scalar("SELECT Max(InveTranID) FROM UWFIScheTranDeta"));
 		}
 
@@ -42,9 +42,9 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO SWFIScheRate (ScheCode, EffeDate, InteRate) VALUES (1, ?, 7)", new DateTime(2023, 1, 1));
-				db.Execute("INSERT INTO SWFIScheRate (ScheCode, EffeDate, InteRate) VALUES (1, ?, 8)", new DateTime(2024, 3, 1));
-				db.Execute("INSERT INTO SWFIScheRate (ScheCode, EffeDate, InteRate) VALUES (2, ?, 9)", new DateTime(2024, 3, 2));
+				db.Execute("INSERT INTO SWFIScheRate (ScheCode, EffeDate, InteRate) VALUES (?, ?, ?)", 1, new DateTime(2023, 1, 1), 7);
+				db.Execute("INSERT INTO SWFIScheRate (ScheCode, EffeDate, InteRate) VALUES (?, ?, ?)", 1, new DateTime(2024, 3, 1), 8);
+				db.Execute("INSERT INTO SWFIScheRate (ScheCode, EffeDate, InteRate) VALUES (?, ?, ?)", 2, new DateTime(2024, 3, 2), 9);
 				FISingleInvestmentAccessDAL fi = new FISingleInvestmentAccessDAL(db.DataLib);
 
 				Assert.Equal(8d, fi.GetFISingleInvestmentRate(1, new DateTime(2024, 3, 2))["InteRate"]);
@@ -58,9 +58,9 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO SWFISchePreMatuAmt (ScheCode, EffeDate, Mont, WithAmou) VALUES (1, ?, 6, 1020)", new DateTime(2024, 1, 1));
-				db.Execute("INSERT INTO SWFISchePreMatuAmt (ScheCode, EffeDate, Mont, WithAmou) VALUES (1, ?, 12, 1050)", new DateTime(2024, 1, 1));
-				db.Execute("INSERT INTO SWFISchePreMatuAmt (ScheCode, EffeDate, Mont, WithAmou) VALUES (1, ?, 12, 1060)", new DateTime(2024, 5, 1));
+				db.Execute("INSERT INTO SWFISchePreMatuAmt (ScheCode, EffeDate, Mont, WithAmou) VALUES (?, ?, ?, ?)", 1, new DateTime(2024, 1, 1), 6, 1020);
+				db.Execute("INSERT INTO SWFISchePreMatuAmt (ScheCode, EffeDate, Mont, WithAmou) VALUES (?, ?, ?, ?)", 1, new DateTime(2024, 1, 1), 12, 1050);
+				db.Execute("INSERT INTO SWFISchePreMatuAmt (ScheCode, EffeDate, Mont, WithAmou) VALUES (?, ?, ?, ?)", 1, new DateTime(2024, 5, 1), 12, 1060);
 				FISingleInvestmentAccessDAL fi = new FISingleInvestmentAccessDAL(db.DataLib);
 
 				Assert.Equal(1050d, fi.GetFISinglePreMatuWithAmt(1, Mar5, new DateTime(2025, 5, 5))["WithAmou"]);
@@ -95,10 +95,10 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWECSMast (ECSCate, InveID, FIInveID) VALUES (4, 5, 5)");
-				db.Execute("INSERT INTO UWECSMast (ECSCate, InveID, PoliKey) VALUES (1, 5, 5)");
+				db.Execute("INSERT INTO UWECSMast (ECSCate, InveID, FIInveID) VALUES (?, ?, ?)", 4, 5, 5);
+				db.Execute("INSERT INTO UWECSMast (ECSCate, InveID, PoliKey) VALUES (?, ?, ?)", 1, 5, 5);
 				foreach (object[] debit in new[] { new object[] { 1, Mar5 }, new object[] { 1, Apr5 }, new object[] { 2, Mar5 } })
-					db.Execute("INSERT INTO UWECSDeta (ECSID, DueDate, PropDate, ECSStat) VALUES (?, ?, ?, 'P')", debit[0], debit[1], debit[1]);
+					db.Execute("INSERT INTO UWECSDeta (ECSID, DueDate, PropDate, ECSStat) VALUES (?, ?, ?, ?)", debit[0], debit[1], debit[1], "P");
 				FISingleInvestmentAccessDAL fi = new FISingleInvestmentAccessDAL(db.DataLib);
 
 				Assert.True(fi.SaveFixedIncomeTransaction(NewRow(fi, Mar5), 5, null, SITranType.Payment, 9, true));
@@ -115,8 +115,8 @@ namespace BackEnd.Tests
 			using (TestDatabase db = new TestDatabase())
 			{
 				int id = Tran(db, 1500);
-				db.Execute("INSERT INTO UWECSMast (ECSCate, InveID) VALUES (4, 5)");
-				db.Execute("INSERT INTO UWECSDeta (ECSID, DueDate, PropDate, ECSStat) VALUES (1, ?, ?, 'P')", Apr5, Apr5);
+				db.Execute("INSERT INTO UWECSMast (ECSCate, InveID) VALUES (?, ?)", 4, 5);
+				db.Execute("INSERT INTO UWECSDeta (ECSID, DueDate, PropDate, ECSStat) VALUES (?, ?, ?, ?)", 1, Apr5, Apr5, "P");
 				FISingleInvestmentAccessDAL fi = new FISingleInvestmentAccessDAL(db.DataLib);
 				DataRow row = fi.GetFixedIncomeTransactionRow(id);
 				row["TranDate"] = Apr5;
@@ -136,7 +136,7 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO SWTablMast (TablID, TablName) VALUES (40, 'UWFIScheTranDeta')");
+				db.Execute("INSERT INTO SWTablMast (TablID, TablName) VALUES (?, ?)", 40, "UWFIScheTranDeta");
 				Tran(db, 100);
 				int id = Tran(db, 200);
 				FISingleInvestmentAccessDAL fi = new FISingleInvestmentAccessDAL(db.DataLib);
@@ -155,7 +155,7 @@ namespace BackEnd.Tests
 				Assert.True(fi.SaveFixedIncomeTransaction(row, 5, null, SITranType.Payment, 9, true));
 
 				Assert.Equal(new[] { "1" }, StocksTests.Column(db.Table("SELECT InveTranID FROM UWFIScheTranDeta")));
-				Assert.Equal(id, Convert.ToInt32(db.Scalar("SELECT PrimKeyValue FROM UWTablDataDeleLog WHERE TablID = 40")));
+				Assert.Equal(id, Convert.ToInt32(db.Scalar("SELECT PrimKeyValue FROM UWTablDataDeleLog WHERE TablID = ?", 40)));
 			}
 		}
 	}

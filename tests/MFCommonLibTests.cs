@@ -17,41 +17,41 @@ namespace BackEnd.Tests
 
 		internal static MFCommonLibAccessDAL Setup(TestDatabase db, byte dateCons = 1)
 		{
-			db.Execute("INSERT INTO SWMFAMCMast (AMCID, AMCShorName) VALUES (1, 'ABC')");
-			db.Execute("INSERT INTO SWMFFundMast (FundID, AMCID, FundShorName, ConsNAVOf, DateCons) VALUES (10, 1, 'Growth', 2, ?)", dateCons);
-			db.Execute("INSERT INTO UWAccoMast (AccoName) VALUES ('Anil')");
+			db.Execute("INSERT INTO SWMFAMCMast (AMCID, AMCShorName) VALUES (?, ?)", 1, "ABC");
+			db.Execute("INSERT INTO SWMFFundMast (FundID, AMCID, FundShorName, ConsNAVOf, DateCons) VALUES (?, ?, ?, ?, ?)", 10, 1, "Growth", 2, dateCons);
+			db.Execute("INSERT INTO UWAccoMast (AccoName) VALUES (?)", "Anil");
 			Folio(db, 10, 7);
 			return new MFCommonLibAccessDAL(db.DataLib);
 		}
 
 		internal static int Folio(TestDatabase db, int fundID, object bankAccoID)
 		{
-			db.Execute("INSERT INTO UWMFFolio (AccoID, FundID, FoliNumb, BankAccoID) VALUES (1, ?, 'F', ?)", fundID, bankAccoID);
+			db.Execute("INSERT INTO UWMFFolio (AccoID, FundID, FoliNumb, BankAccoID) VALUES (?, ?, ?, ?)", 1, fundID, "F", bankAccoID);
 			return Last(db, "FoliID", "UWMFFolio");
 		}
 
 		internal static int Tran(TestDatabase db, DateTime date, double units, double cbUnits, int folioID = 1, object sipID = null, object propDate = null)
 		{
-			db.Execute("INSERT INTO UWMFTransaction (FoliID, TranDate, TranTypeID, Amount, Units, CBUnits, SystematicID, PropDate) VALUES (?, ?, 3, 1000, ?, ?, ?, ?)",
-				folioID, date, units, cbUnits, sipID, propDate);
+			db.Execute("INSERT INTO UWMFTransaction (FoliID, TranDate, TranTypeID, Amount, Units, CBUnits, SystematicID, PropDate) VALUES (?, ?, ?, ?, ?, ?, ?, ?)",
+				folioID, date, 3, 1000, units, cbUnits, sipID, propDate);
 			return Last(db, "TranID", "UWMFTransaction");
 		}
 
 		internal static int Sip(TestDatabase db, DateTime start, DateTime end, string frequency, object sipDay, int folioID = 1)
 		{
-			db.Execute("INSERT INTO UWMFSIP (FoliID, StarDate, EndDate, Frequency, SIPDay, Amount, EntrLoad, ModiBy) VALUES (?, ?, ?, ?, ?, 1000, 2.5, 9)",
-				folioID, start, end, frequency, sipDay);
+			db.Execute("INSERT INTO UWMFSIP (FoliID, StarDate, EndDate, Frequency, SIPDay, Amount, EntrLoad, ModiBy) VALUES (?, ?, ?, ?, ?, ?, ?, ?)",
+				folioID, start, end, frequency, sipDay, 1000, 2.5, 9);
 			return Last(db, "SIPID", "UWMFSIP");
 		}
 
 		/// <summary>An ECS plan of the SIP (category 2) with pending debits on the dates.</summary>
 		internal static int Ecs(TestDatabase db, int sipID, params DateTime[] debits)
 		{
-			db.Execute("INSERT INTO UWECSMast (ECSCate, InveID, SIPID) VALUES (2, ?, ?)", sipID, sipID);
+			db.Execute("INSERT INTO UWECSMast (ECSCate, InveID, SIPID) VALUES (?, ?, ?)", 2, sipID, sipID);
 			int ecsID = Last(db, "ECSID", "UWECSMast");
 			db.Execute("UPDATE UWMFSIP SET ECSID = ? WHERE SIPID = ?", ecsID, sipID);
 			foreach (DateTime debit in debits)
-				db.Execute("INSERT INTO UWECSDeta (ECSID, DueDate, PropDate, ECSStat) VALUES (?, ?, ?, 'P')", ecsID, debit, debit);
+				db.Execute("INSERT INTO UWECSDeta (ECSID, DueDate, PropDate, ECSStat) VALUES (?, ?, ?, ?)", ecsID, debit, debit, "P");
 			return ecsID;
 		}
 
@@ -68,7 +68,7 @@ namespace BackEnd.Tests
 				MFCommonLibAccessDAL dal = Setup(db);
 				int sipID = Sip(db, new DateTime(2024, 1, 5), new DateTime(2030, 1, 5), "M", 5);
 				int ecsID = Ecs(db, sipID, new DateTime(2024, 1, 5), new DateTime(2024, 2, 5), DateTime.Today.AddDays(3));
-				db.Execute("UPDATE UWECSDeta SET ECSStat = 'S' WHERE DueDate = ?", new DateTime(2024, 2, 5));
+				db.Execute("UPDATE UWECSDeta SET ECSStat = ? WHERE DueDate = ?", "S", new DateTime(2024, 2, 5));
 
 				DataTable due = dal.GetSIPDue();
 
@@ -111,9 +111,9 @@ namespace BackEnd.Tests
 			{
 				Setup(db);
 				int folioID = Folio(db, 10, folioBank);
-				db.Execute("INSERT INTO SWMFTranType (TranTypeID, IsInward) VALUES (4, False)");
+				db.Execute("INSERT INTO SWMFTranType (TranTypeID, IsInward) VALUES (?, ?)", 4, false);
 				int tranID = Tran(db, Mar1, -10, 0, folioID);
-				db.Execute("UPDATE UWMFTransaction SET TranTypeID = 4, BankAccoID = 3");
+				db.Execute("UPDATE UWMFTransaction SET TranTypeID = ?, BankAccoID = ?", 4, 3);
 				MFCommonLibAccessDAL dal = new MFCommonLibAccessDAL(db.DataLib);
 				DataRow row = dal.GetMFTransactionRow(tranID);
 
@@ -221,7 +221,7 @@ namespace BackEnd.Tests
 			{
 				MFCommonLibAccessDAL dal = Setup(db);
 				foreach (int day in new[] { 1, 4, 8 })
-					db.Execute("INSERT INTO SWMFNAV (FundID, NAVDate, NAV) VALUES (10, ?, ?)", Mar1.AddDays(day - 1), 10.0 + day);
+					db.Execute("INSERT INTO SWMFNAV (FundID, NAVDate, NAV) VALUES (?, ?, ?)", 10, Mar1.AddDays(day - 1), 10.0 + day);
 
 				Assert.Equal(14.0, dal.GetNAV(10, Mar1.AddDays(3)));
 				Assert.Equal(0.0, dal.GetNAV(10, Mar1.AddDays(1)));
@@ -264,9 +264,9 @@ namespace BackEnd.Tests
 			{
 				MFCommonLibAccessDAL dal = Setup(db);
 				Folio(db, 30, null);
-				db.Execute("INSERT INTO SWMFNAV (FundID, NAVDate, NAV) VALUES (10, ?, 9)", Mar1.AddDays(3));
+				db.Execute("INSERT INTO SWMFNAV (FundID, NAVDate, NAV) VALUES (?, ?, ?)", 10, Mar1.AddDays(3), 9);
 				foreach (object[] nav in new[] { new object[] { 10, 1, 11.0 }, new object[] { 10, 4, 12.0 }, new object[] { 20, 1, 30.0 }, new object[] { 30, 1, 40.0 } })
-					source.Execute("INSERT INTO SWMFNAV (FundID, NAVDate, NAV, UpdaActi) VALUES (?, ?, ?, 'A')", nav[0], Mar1.AddDays((int)nav[1] - 1), nav[2]);
+					source.Execute("INSERT INTO SWMFNAV (FundID, NAVDate, NAV, UpdaActi) VALUES (?, ?, ?, ?)", nav[0], Mar1.AddDays((int)nav[1] - 1), nav[2], "A");
 
 				Assert.True(dal.TransferNAVToWMagicDB(source.FilePath, 10));
 				Assert.Equal(12.0, dal.GetNAV(10, Mar1.AddDays(3)));
@@ -287,10 +287,10 @@ namespace BackEnd.Tests
 			using (TestDatabase source = new TestDatabase())
 			{
 				MFCommonLibAccessDAL dal = Setup(db);
-				db.Execute("INSERT INTO UWMFDIVIMast (FundID, RecoDate, DIVIRate) VALUES (10, ?, 1)", Mar1);
-				source.Execute("INSERT INTO UWMFDIVIMast (FundID, RecoDate, DIVIRate) VALUES (10, ?, 2)", Mar1);
-				source.Execute("INSERT INTO UWMFDIVIMast (FundID, RecoDate, DIVIRate) VALUES (10, ?, 3)", Mar1.AddDays(7));
-				source.Execute("INSERT INTO UWMFDIVIMast (FundID, RecoDate, DIVIRate) VALUES (20, ?, 4)", Mar1);
+				db.Execute("INSERT INTO UWMFDIVIMast (FundID, RecoDate, DIVIRate) VALUES (?, ?, ?)", 10, Mar1, 1);
+				source.Execute("INSERT INTO UWMFDIVIMast (FundID, RecoDate, DIVIRate) VALUES (?, ?, ?)", 10, Mar1, 2);
+				source.Execute("INSERT INTO UWMFDIVIMast (FundID, RecoDate, DIVIRate) VALUES (?, ?, ?)", 10, Mar1.AddDays(7), 3);
+				source.Execute("INSERT INTO UWMFDIVIMast (FundID, RecoDate, DIVIRate) VALUES (?, ?, ?)", 20, Mar1, 4);
 
 				Assert.True(dal.TransferDIVIToWMagicDB(source.FilePath, 0));
 
@@ -357,18 +357,18 @@ namespace BackEnd.Tests
 				MFCommonLibAccessDAL dal = Setup(db);
 				int second = Folio(db, 10, null);
 				int otherFund = Folio(db, 30, null);
-				db.Execute("INSERT INTO SWTablMast (TablID, TablName) VALUES (12, 'UWMFFolio')");
+				db.Execute("INSERT INTO SWTablMast (TablID, TablName) VALUES (?, ?)", 12, "UWMFFolio");
 				foreach (int folioID in new[] { 1, second, otherFund })
 				{
 					int sipID = Sip(db, Mar1, Mar1.AddYears(1), "M", 1, folioID);
-					db.Execute("INSERT INTO UWAlerts (AlerTypeID, AlertTypeMasterID) VALUES (0, ?)", sipID);
-					db.Execute("INSERT INTO UWAlerts (AlerTypeID, AlertTypeMasterID) VALUES (1, ?)", sipID);
+					db.Execute("INSERT INTO UWAlerts (AlerTypeID, AlertTypeMasterID) VALUES (?, ?)", 0, sipID);
+					db.Execute("INSERT INTO UWAlerts (AlerTypeID, AlertTypeMasterID) VALUES (?, ?)", 1, sipID);
 				}
 
 				Assert.True(dal.DeleteMFAccountFundFolios(1, 10, 9));
 
 				Assert.Equal(otherFund, Convert.ToInt32(db.Scalar("SELECT FoliID FROM UWMFFolio")));
-				Assert.Equal(2L, Convert.ToInt64(db.Scalar("SELECT Count(*) FROM UWAlerts WHERE AlertTypeMasterID = 3")));
+				Assert.Equal(2L, Convert.ToInt64(db.Scalar("SELECT Count(*) FROM UWAlerts WHERE AlertTypeMasterID = ?", 3)));
 				Assert.Equal(2L, Convert.ToInt64(db.Scalar("SELECT Count(*) FROM UWAlerts")));
 				DataTable log = db.Table("SELECT TablID, PrimKeyValue, DeleBy FROM UWTablDataDeleLog ORDER BY PrimKeyValue");
 				Assert.Equal(new[] { 1, second }, log.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["PrimKeyValue"])));

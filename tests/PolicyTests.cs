@@ -18,18 +18,18 @@ namespace BackEnd.Tests
 		/// in fund 1); fund 1 has NAVs on two days, fund 2 on one.</summary>
 		static void Policies(TestDatabase db)
 		{
-			db.Execute("INSERT INTO UWAccoMast (AccoName, GrouID) VALUES ('Anil', 3)");
-			db.Execute("INSERT INTO SWLIPoliStat (PoliStatID, PoliStatName) VALUES (1, 'In force')");
-			db.Execute("INSERT INTO UWLIPolicy (PoliNumb, AccoID, PoliStatCode) VALUES ('P1', 1, 1)");
-			db.Execute("INSERT INTO UWLIPolicy (PoliNumb, AccoID, PoliStatCode) VALUES ('P2', 1, 1)");
-			db.Execute("INSERT INTO SWLIFundMast (FundID, FundName) VALUES (1, 'Equity')");
-			db.Execute("INSERT INTO SWLIFundMast (FundID, FundName) VALUES (2, 'Debt')");
-			db.Execute("INSERT INTO UWLIPoliFundBala (PoliKey, FundID, CBUnits) VALUES (1, 1, 10)");
-			db.Execute("INSERT INTO UWLIPoliFundBala (PoliKey, FundID, CBUnits) VALUES (1, 2, 4)");
-			db.Execute("INSERT INTO UWLIPoliFundBala (PoliKey, FundID, CBUnits) VALUES (2, 1, 3.2)");
-			db.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV) VALUES (1, ?, 12)", Mar5);
-			db.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV) VALUES (1, ?, 15.5)", Apr5);
-			db.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV) VALUES (2, ?, 20)", Mar5);
+			db.Execute("INSERT INTO UWAccoMast (AccoName, GrouID) VALUES (?, ?)", "Anil", 3);
+			db.Execute("INSERT INTO SWLIPoliStat (PoliStatID, PoliStatName) VALUES (?, ?)", 1, "In force");
+			db.Execute("INSERT INTO UWLIPolicy (PoliNumb, AccoID, PoliStatCode) VALUES (?, ?, ?)", "P1", 1, 1);
+			db.Execute("INSERT INTO UWLIPolicy (PoliNumb, AccoID, PoliStatCode) VALUES (?, ?, ?)", "P2", 1, 1);
+			db.Execute("INSERT INTO SWLIFundMast (FundID, FundName) VALUES (?, ?)", 1, "Equity");
+			db.Execute("INSERT INTO SWLIFundMast (FundID, FundName) VALUES (?, ?)", 2, "Debt");
+			db.Execute("INSERT INTO UWLIPoliFundBala (PoliKey, FundID, CBUnits) VALUES (?, ?, ?)", 1, 1, 10);
+			db.Execute("INSERT INTO UWLIPoliFundBala (PoliKey, FundID, CBUnits) VALUES (?, ?, ?)", 1, 2, 4);
+			db.Execute("INSERT INTO UWLIPoliFundBala (PoliKey, FundID, CBUnits) VALUES (?, ?, ?)", 2, 1, 3.2);
+			db.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV) VALUES (?, ?, ?)", 1, Mar5, 12);
+			db.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV) VALUES (?, ?, ?)", 1, Apr5, 15.5);
+			db.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV) VALUES (?, ?, ?)", 2, Mar5, 20);
 		}
 
 		/// <summary>Each row as "policy fund NAV units value".</summary>
@@ -43,10 +43,10 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO SWLIProdCashFlowRule (ProdID, Term, PoliYear, SumAssuPerc) VALUES (5, 20, 10, 15)");
-				db.Execute("INSERT INTO SWLIProdCashFlowRule (ProdID, Term, PoliYear, SumAssuPerc) VALUES (5, 20, 5, 10)");
-				db.Execute("INSERT INTO SWLIProdCashFlowRule (ProdID, Term, PoliYear, SumAssuPerc) VALUES (5, 25, 5, 20)");
-				db.Execute("INSERT INTO SWLIProdCashFlowRule (ProdID, Term, PoliYear, SumAssuPerc) VALUES (6, 20, 5, 30)");
+				db.Execute("INSERT INTO SWLIProdCashFlowRule (ProdID, Term, PoliYear, SumAssuPerc) VALUES (?, ?, ?, ?)", 5, 20, 10, 15);
+				db.Execute("INSERT INTO SWLIProdCashFlowRule (ProdID, Term, PoliYear, SumAssuPerc) VALUES (?, ?, ?, ?)", 5, 20, 5, 10);
+				db.Execute("INSERT INTO SWLIProdCashFlowRule (ProdID, Term, PoliYear, SumAssuPerc) VALUES (?, ?, ?, ?)", 5, 25, 5, 20);
+				db.Execute("INSERT INTO SWLIProdCashFlowRule (ProdID, Term, PoliYear, SumAssuPerc) VALUES (?, ?, ?, ?)", 6, 20, 5, 30);
 				DBParameters parameters = new DBParameters();
 				parameters.Add("Term", 20);
 				parameters.Add("ProdID", 5);
@@ -68,8 +68,8 @@ namespace BackEnd.Tests
 			using (TestDatabase db = new TestDatabase())
 			{
 				for (int i = 0; i < deposits; i++)
-					db.Execute("INSERT INTO UWLIPremDepo (PoliKey, CreaOn, ModiOn) VALUES (1, ?, ?)", Mar5, modified ? Apr5 : Mar5);
-				db.Execute("INSERT INTO UWLIPremDepo (PoliKey, CreaOn, ModiOn) VALUES (2, ?, ?)", Mar5, Apr5);
+					db.Execute("INSERT INTO UWLIPremDepo (PoliKey, CreaOn, ModiOn) VALUES (?, ?, ?)", 1, Mar5, modified ? Apr5 : Mar5);
+				db.Execute("INSERT INTO UWLIPremDepo (PoliKey, CreaOn, ModiOn) VALUES (?, ?, ?)", 2, Mar5, Apr5);
 
 				Assert.Equal(expected, new PolicyCommonLibAccessDAL(db.DataLib).IsPremDepoOrRecordUpdated(1));
 			}
@@ -122,13 +122,13 @@ namespace BackEnd.Tests
 			using (TestDatabase db = new TestDatabase())
 			using (TestDatabase source = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWLIPoliFundBala (PoliKey, FundID, CBUnits) VALUES (1, 1, 10)");
-				db.Execute("INSERT INTO UWLIPoliFundBala (PoliKey, FundID, CBUnits) VALUES (1, 2, 10)");
-				db.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV) VALUES (1, ?, 11)", Mar5);
-				source.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV, UpdaActi) VALUES (1, ?, 12, 'U')", Mar5);
-				source.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV, UpdaActi) VALUES (1, ?, 13, 'I')", Apr5);
-				source.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV, UpdaActi) VALUES (2, ?, 20, 'I')", Apr5);
-				source.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV, UpdaActi) VALUES (3, ?, 30, 'I')", Apr5);
+				db.Execute("INSERT INTO UWLIPoliFundBala (PoliKey, FundID, CBUnits) VALUES (?, ?, ?)", 1, 1, 10);
+				db.Execute("INSERT INTO UWLIPoliFundBala (PoliKey, FundID, CBUnits) VALUES (?, ?, ?)", 1, 2, 10);
+				db.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV) VALUES (?, ?, ?)", 1, Mar5, 11);
+				source.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV, UpdaActi) VALUES (?, ?, ?, ?)", 1, Mar5, 12, "U");
+				source.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV, UpdaActi) VALUES (?, ?, ?, ?)", 1, Apr5, 13, "I");
+				source.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV, UpdaActi) VALUES (?, ?, ?, ?)", 2, Apr5, 20, "I");
+				source.Execute("INSERT INTO SWLINAVHist (FundID, NAVDate, NAV, UpdaActi) VALUES (?, ?, ?, ?)", 3, Apr5, 30, "I");
 				PolicyCommonLibAccessDAL policies = new PolicyCommonLibAccessDAL(db.DataLib);
 
 				using (IDbConnection connection = db.DataLib.GetConnection())
@@ -149,10 +149,10 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO SWLIInsuMast (InsuID, InsuShorName) VALUES (1, 'LIC')");
-				db.Execute("INSERT INTO SWLIProdMast (ProdID, ProdCode, ProdShorName) VALUES (2, 'E', 'Endowment')");
-				db.Execute("INSERT INTO SWLIFundMast (FundID, VMProFundID, FundShorName) VALUES (3, 33, 'Equity')");
-				db.Execute("INSERT INTO SWLIRideMast (RideID, VMProRideID, RideShorName) VALUES (4, 44, 'Accident')");
+				db.Execute("INSERT INTO SWLIInsuMast (InsuID, InsuShorName) VALUES (?, ?)", 1, "LIC");
+				db.Execute("INSERT INTO SWLIProdMast (ProdID, ProdCode, ProdShorName) VALUES (?, ?, ?)", 2, "E", "Endowment");
+				db.Execute("INSERT INTO SWLIFundMast (FundID, VMProFundID, FundShorName) VALUES (?, ?, ?)", 3, 33, "Equity");
+				db.Execute("INSERT INTO SWLIRideMast (RideID, VMProRideID, RideShorName) VALUES (?, ?, ?)", 4, 44, "Accident");
 
 				DataSet master = new PolicyCommonLibAccessDAL(db.DataLib).LifePolicyMasterDataGet(null);
 

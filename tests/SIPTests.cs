@@ -21,7 +21,7 @@ namespace BackEnd.Tests
 		private static void Navs(TestDatabase db, DateTime from, int days, double nav)
 		{
 			for (int i = 0; i < days; i++)
-				db.Execute("INSERT INTO SWMFNAV (FundID, NAVDate, NAV) VALUES (10, ?, ?)", from.AddDays(i), nav);
+				db.Execute("INSERT INTO SWMFNAV (FundID, NAVDate, NAV) VALUES (?, ?, ?)", 10, from.AddDays(i), nav);
 		}
 
 		private static DateTime[] Column(DataTable table, string column)

@@ -20,7 +20,7 @@ namespace BackEnd.Tests
 
 		static object Price(TestDatabase db, int scriID, DateTime date)
 		{
-			return db.Scalar("SELECT Bhav FROM SWSTBhav WHERE ScriID = ? AND ExchType = 1 AND BhavDate = ?", scriID, date);
+			return db.Scalar("SELECT Bhav FROM SWSTBhav WHERE ScriID = ? AND ExchType = ? AND BhavDate = ?", scriID, 1, date);
 		}
 
 		/// <summary>Source file: scrip 10 (invested here on BSE) on two days, scrip 20 (not invested).</summary>
@@ -39,7 +39,7 @@ namespace BackEnd.Tests
 			using (TestDatabase db = new TestDatabase())
 			using (TestDatabase source = Source())
 			{
-				db.Execute("INSERT INTO UWSTTransaction (DemaAccoID, ScriID, ExchID) VALUES (1, 10, 1)");
+				db.Execute("INSERT INTO UWSTTransaction (DemaAccoID, ScriID, ExchID) VALUES (?, ?, ?)", 1, 10, 1);
 				Bhav(db, 10, 1, Mar4, 99);
 
 				Assert.True(new StocksCommonLibAccessDAL(db.DataLib).TransferStockPricesToWMagicDB(source.FilePath, 0, 1));
@@ -56,7 +56,7 @@ namespace BackEnd.Tests
 			using (TestDatabase db = new TestDatabase())
 			using (TestDatabase source = Source())
 			{
-				db.Execute("INSERT INTO UWSTTransaction (DemaAccoID, ScriID, ExchID) VALUES (1, 10, 1)");
+				db.Execute("INSERT INTO UWSTTransaction (DemaAccoID, ScriID, ExchID) VALUES (?, ?, ?)", 1, 10, 1);
 				StocksCommonLibAccessDAL stocks = new StocksCommonLibAccessDAL(db.DataLib);
 				using (IDbConnection connection = db.DataLib.GetConnection())
 				using (IDbTransaction transaction = connection.BeginTransaction())
@@ -64,9 +64,9 @@ namespace BackEnd.Tests
 					Assert.True(stocks.TransferStockPricesToWMagicDB(source.FilePath, 10, 1, transaction));
 					transaction.Commit();
 				}
-				Assert.Equal(2, Convert.ToInt32(db.Scalar("SELECT Count(*) FROM SWSTBhav WHERE ScriID = 10")));
+				Assert.Equal(2, Convert.ToInt32(db.Scalar("SELECT Count(*) FROM SWSTBhav WHERE ScriID = ?", 10)));
 
-				source.Execute("UPDATE SWSTBhav SET Bhav = 150 WHERE ScriID = 10");
+				source.Execute("UPDATE SWSTBhav SET Bhav = ? WHERE ScriID = ?", 150, 10);
 				Assert.True(stocks.TransferStockPricesToWMagicDB(source.FilePath, 10, 1));
 				Assert.Equal(101d, Price(db, 10, Mar4));
 			}
@@ -95,16 +95,16 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO SWTablMast (TablID, TablName) VALUES (30, 'UWSTTransaction')");
-				db.Execute("INSERT INTO UWDemaAccoMast (AccoID) VALUES (1)");
-				db.Execute("INSERT INTO UWDemaAccoMast (AccoID) VALUES (2)");
+				db.Execute("INSERT INTO SWTablMast (TablID, TablName) VALUES (?, ?)", 30, "UWSTTransaction");
+				db.Execute("INSERT INTO UWDemaAccoMast (AccoID) VALUES (?)", 1);
+				db.Execute("INSERT INTO UWDemaAccoMast (AccoID) VALUES (?)", 2);
 				foreach (object[] trade in new[] { new object[] { 1, 10 }, new object[] { 1, 10 }, new object[] { 1, 11 }, new object[] { 2, 10 } })
-					db.Execute("INSERT INTO UWSTTransaction (DemaAccoID, ScriID, ExchID) VALUES (?, ?, 1)", trade);
+					db.Execute("INSERT INTO UWSTTransaction (DemaAccoID, ScriID, ExchID) VALUES (?, ?, ?)", trade[0], trade[1], 1);
 
 				Assert.True(new StocksCommonLibAccessDAL(db.DataLib).DeleteStocksAccountScripTransactions(1, 10));
 
 				Assert.Equal(new[] { "3", "4" }, Column(db.Table("SELECT TranID FROM UWSTTransaction ORDER BY TranID")));
-				Assert.Equal(new[] { "1", "2" }, Column(db.Table("SELECT PrimKeyValue FROM UWTablDataDeleLog WHERE TablID = 30 ORDER BY PrimKeyValue")));
+				Assert.Equal(new[] { "1", "2" }, Column(db.Table("SELECT PrimKeyValue FROM UWTablDataDeleLog WHERE TablID = ? ORDER BY PrimKeyValue", 30)));
 			}
 		}
 

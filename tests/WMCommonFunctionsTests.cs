@@ -18,6 +18,14 @@ namespace BackEnd.Tests
 			return new DateTime(year, month, day);
 		}
 
+		/// <summary>Puts in one row for each run of values, as many as the statement has placeholders.</summary>
+		private static void Rows(TestDatabase db, string sql, params object[] values)
+		{
+			int width = sql.Count(c => c == '?');
+			for (int i = 0; i < values.Length; i += width)
+				db.Execute(sql, values.Skip(i).Take(width).ToArray());
+		}
+
 		private static object[] Values(TestDatabase db, string sql, params object[] values)
 		{
 			return db.Table(sql, values).Rows.Cast<DataRow>().Select(r => r[0]).ToArray();
@@ -26,10 +34,10 @@ namespace BackEnd.Tests
 		/// <summary>SIP 1 (bank 3, payment mode 2) in folio 1, policy 1, fixed income 1, all linked to ECS plan 9.</summary>
 		private static void Plans(TestDatabase db)
 		{
-			db.Execute("INSERT INTO UWMFFolio (AccoID, FundID, FoliNumb) VALUES (1, 10, 'F1')");
-			db.Execute("INSERT INTO UWMFSIP (FoliID, BankAccoID, PaymMode, Amount, ECSID) VALUES (1, 3, 2, 500, 9)");
-			db.Execute("INSERT INTO UWLIPolicy (PoliNumb, ECSID, FirsPremECSDate) VALUES ('P1', 9, ?)", D(2024, 1, 1));
-			db.Execute("INSERT INTO UWFIInveMast (AccoID, ScheCode, ECSID) VALUES (1, 77, 9)");
+			db.Execute("INSERT INTO UWMFFolio (AccoID, FundID, FoliNumb) VALUES (?, ?, ?)", 1, 10, "F1");
+			db.Execute("INSERT INTO UWMFSIP (FoliID, BankAccoID, PaymMode, Amount, ECSID) VALUES (?, ?, ?, ?, ?)", 1, 3, 2, 500, 9);
+			db.Execute("INSERT INTO UWLIPolicy (PoliNumb, ECSID, FirsPremECSDate) VALUES (?, ?, ?)", "P1", 9, D(2024, 1, 1));
+			db.Execute("INSERT INTO UWFIInveMast (AccoID, ScheCode, ECSID) VALUES (?, ?, ?)", 1, 77, 9);
 		}
 
 		[Theory]
@@ -71,16 +79,17 @@ namespace BackEnd.Tests
 		}
 
 		[Theory]
-		[InlineData(Category.MutualFund, "INSERT INTO UWMFTransaction (FoliID, SystematicID) VALUES (1, ?)")]
+		// The insert takes the investment ID first, then the row's other values.
+		[InlineData(Category.MutualFund, "INSERT INTO UWMFTransaction (SystematicID, FoliID) VALUES (?, ?)", 1)]
 		[InlineData(Category.Insurance, "INSERT INTO UWLIPremDepo (PoliKey) VALUES (?)")]
 		[InlineData(Category.FixedIncome, "INSERT INTO UWFIScheTranDeta (InveID) VALUES (?)")]
-		public void GetTransactionCountIn_CountsTransactionsOfInvestment(Category category, string insert)
+		public void GetTransactionCountIn_CountsTransactionsOfInvestment(Category category, string insert, params object[] others)
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute(insert, 3);
-				db.Execute(insert, 3);
-				db.Execute(insert, 4);
+				db.Execute(insert, new object[] { 3 }.Concat(others).ToArray());
+				db.Execute(insert, new object[] { 3 }.Concat(others).ToArray());
+				db.Execute(insert, new object[] { 4 }.Concat(others).ToArray());
 
 				Assert.Equal(2, new WMCommonFunctionsAccessDAL(db.DataLib).GetTransactionCountIn(category, 3));
 			}
@@ -91,9 +100,9 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWLIPremSche (PoliKey, DueDate, Amount) VALUES (1, ?, 100)", D(2024, 6, 1));
-				db.Execute("INSERT INTO UWLIPremSche (PoliKey, DueDate, Amount) VALUES (1, ?, 200)", D(2024, 1, 1));
-				db.Execute("INSERT INTO UWLIPremSche (PoliKey, DueDate, Amount) VALUES (2, ?, 300)", D(2024, 3, 1));
+				db.Execute("INSERT INTO UWLIPremSche (PoliKey, DueDate, Amount) VALUES (?, ?, ?)", 1, D(2024, 6, 1), 100);
+				db.Execute("INSERT INTO UWLIPremSche (PoliKey, DueDate, Amount) VALUES (?, ?, ?)", 1, D(2024, 1, 1), 200);
+				db.Execute("INSERT INTO UWLIPremSche (PoliKey, DueDate, Amount) VALUES (?, ?, ?)", 2, D(2024, 3, 1), 300);
 
 				DataTable schedule = new WMCommonFunctionsAccessDAL(db.DataLib).PremiumScheduleTableGet(1, null);
 
@@ -108,7 +117,7 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWAlerSett (AlerTypeID, SettValue, PrevDays) VALUES (1, 15, 4), (0, NULL, NULL)");
+				Rows(db, "INSERT INTO UWAlerSett (AlerTypeID, SettValue, PrevDays) VALUES (?, ?, ?)", 1, 15, 4, 0, null, null);
 				WMCommonFunctionsAccessDAL dal = new WMCommonFunctionsAccessDAL(db.DataLib);
 
 				Assert.Equal(15, dal.GetAlertSetting(WMAlertTypes.ValuationAlertSIP, null));
@@ -136,7 +145,7 @@ namespace BackEnd.Tests
 
 				new WMCommonFunctionsAccessDAL(db.DataLib).AlertDelete(WMAlertTypes.SIPAlert, 5, null);
 
-				Assert.Equal(new object[] { "1-5", "0-6" }, Values(db, "SELECT AlerTypeID & '-' & AlertTypeMasterID FROM UWAlerts ORDER BY AlerID"));
+				Assert.Equal(new object[] { "1-5", "0-6" }, Values(db, "SELECT AlerTypeID & ? & AlertTypeMasterID FROM UWAlerts ORDER BY AlerID", "-"));
 			}
 		}
 
@@ -178,7 +187,7 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWAlerSett (AlerTypeID, SettValue, PrevDays) VALUES (0, 1, 5)");
+				db.Execute("INSERT INTO UWAlerSett (AlerTypeID, SettValue, PrevDays) VALUES (?, ?, ?)", 0, 1, 5);
 				Alert(db, 0, 1, DateTime.Today.AddDays(dueInDays), status);
 				Alert(db, 1, 1, DateTime.Today);
 
@@ -210,8 +219,8 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO SWLIProdGrouMast (ProdGrouID, ProdGrouName) VALUES (1, 'Endowment'), (2, 'Term'), (3, 'ULIP')");
-				db.Execute("INSERT INTO SWLIProdGrouMapp (ProdID, ProdGrouID) VALUES (8, 1), (8, 3), (9, 2)");
+				Rows(db, "INSERT INTO SWLIProdGrouMast (ProdGrouID, ProdGrouName) VALUES (?, ?)", 1, "Endowment", 2, "Term", 3, "ULIP");
+				Rows(db, "INSERT INTO SWLIProdGrouMapp (ProdID, ProdGrouID) VALUES (?, ?)", 8, 1, 8, 3, 9, 2);
 
 				DataTable groups = new WMCommonFunctionsAccessDAL(db.DataLib).GetProductCategory(8);
 
@@ -226,8 +235,8 @@ namespace BackEnd.Tests
 			{
 				WMCommonFunctionsAccessDAL dal = new WMCommonFunctionsAccessDAL(db.DataLib);
 				Assert.Null(dal.GetGroupOne());
-				db.Execute("INSERT INTO UWGrouMast (GrouName) VALUES ('Family'), ('Office')");
-				db.Execute("INSERT INTO UWAccoMast (AccoName, CustIdenNumb, GrouID) VALUES ('Ravi', 'C1', 1), ('Anil', NULL, 1), ('Mala', '', 1), ('Sita', 'C4', 2)");
+				Rows(db, "INSERT INTO UWGrouMast (GrouName) VALUES (?)", "Family", "Office");
+				Rows(db, "INSERT INTO UWAccoMast (AccoName, CustIdenNumb, GrouID) VALUES (?, ?, ?)", "Ravi", "C1", 1, "Anil", null, 1, "Mala", "", 1, "Sita", "C4", 2);
 
 				Assert.Equal("Family", dal.GetGroupOne()["GrouName"]);
 				Assert.Equal(3, dal.GetGroupAccountsCount(1));
@@ -241,7 +250,7 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWBrokMast (BrokName) VALUES ('Zen'), ('Alpha')");
+				Rows(db, "INSERT INTO UWBrokMast (BrokName) VALUES (?)", "Zen", "Alpha");
 
 				WMCommonFunctionsAccessDAL dal = new WMCommonFunctionsAccessDAL(db.DataLib);
 
@@ -257,9 +266,9 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO UWMFTransaction (FoliID, BankAccoID, TranMode) VALUES (1, 1, 5), (1, 2, 3)");
-				db.Execute("INSERT INTO UWFIScheTranDeta (InveID, BankAccoID, TranModeID) VALUES (1, 3, 1)");
-				db.Execute("INSERT INTO UWSTTransaction (DemaAccoID) VALUES (4)");
+				Rows(db, "INSERT INTO UWMFTransaction (FoliID, BankAccoID, TranMode) VALUES (?, ?, ?)", 1, 1, 5, 1, 2, 3);
+				db.Execute("INSERT INTO UWFIScheTranDeta (InveID, BankAccoID, TranModeID) VALUES (?, ?, ?)", 1, 3, 1);
+				db.Execute("INSERT INTO UWSTTransaction (DemaAccoID) VALUES (?)", 4);
 				WMCommonFunctionsAccessDAL dal = new WMCommonFunctionsAccessDAL(db.DataLib);
 
 				Assert.Equal(new[] { true, false, true, false }, new[] { 1, 2, 3, 4 }.Select(dal.CheckIfTranExistsUnderBank));
@@ -275,7 +284,7 @@ namespace BackEnd.Tests
 			{
 				WMCommonFunctionsAccessDAL dal = new WMCommonFunctionsAccessDAL(db.DataLib);
 				Assert.Throws<Exception>(() => dal.GetAgentInfo());
-				db.Execute("INSERT INTO UWAgenInfo (AgenLiceKey, RepoHead) VALUES (' ', NULL)");
+				db.Execute("INSERT INTO UWAgenInfo (AgenLiceKey, RepoHead) VALUES (?, ?)", " ", null);
 
 				DataRow agent = dal.GetAgentInfo();
 
@@ -289,7 +298,7 @@ namespace BackEnd.Tests
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
-				db.Execute("INSERT INTO SWTablMast (TablID, TablName) VALUES (3, 'UWMFFolio'), (4, 'O''Brien')");
+				Rows(db, "INSERT INTO SWTablMast (TablID, TablName) VALUES (?, ?)", 3, "UWMFFolio", 4, "O'Brien");
 				WMCommonFunctionsAccessDAL dal = new WMCommonFunctionsAccessDAL(db.DataLib);
 
 				Assert.True(dal.SaveTableDataDeleteLog("UWMFFolio", 21, 2, null));
@@ -297,7 +306,7 @@ namespace BackEnd.Tests
 				Assert.False(dal.SaveTableDataDeleteLog(" ", 23, 2, null));
 				Assert.False(dal.SaveTableDataDeleteLog("UWNone", 24, 2, null));
 
-				Assert.Equal(new object[] { "3-21-2", "4-22-2" }, Values(db, "SELECT TablID & '-' & PrimKeyValue & '-' & DeleBy FROM UWTablDataDeleLog ORDER BY DeleLogID"));
+				Assert.Equal(new object[] { "3-21-2", "4-22-2" }, Values(db, "SELECT TablID & ? & PrimKeyValue & ? & DeleBy FROM UWTablDataDeleLog ORDER BY DeleLogID", "-", "-"));
 			}
 		}
 	}
