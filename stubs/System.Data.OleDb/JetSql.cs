@@ -34,19 +34,19 @@ namespace System.Data.OleDb
     }
 
     /// <summary>
-    /// Lexes Jet SQL (skipping 'strings', "strings", [names] and #dates#) and rewrites it for SQLite.
+    /// Lexes Jet SQL (skipping 'strings', [names] and #dates#) and rewrites it for SQLite.
     /// </summary>
     internal static class JetSql
     {
-        private static readonly Regex TokenRx = new Regex(@"\G(?:(?<sp>\s+)|'(?<s>(?:[^']|'')*)'|""(?<q>(?:[^""]|"""")*)""|\[(?<b>[^\]]*)\]"
-            + @"|#(?<d>[^#]*)#|(?<w>[\p{L}_@][\w@$]*)|(?<n>(?:\d+\.?\d*|\.\d+)(?:[eE][+-]?\d+)?)|(?<o><>|<=|>=|\|\||!=|[^'""\[#]))");
+        private static readonly Regex TokenRx = new Regex(@"\G(?:(?<sp>\s+)|'(?<s>(?:[^']|'')*)'|\[(?<b>[^\]]*)\]"
+            + @"|#(?<d>[^#]*)#|(?<w>[\p{L}_@][\w@]*)|(?<n>(?:\d+\.?\d*|\.\d+)(?:[eE][+-]?\d+)?)|(?<o><>|<=|>=|[^'""\[#]))");
 
-        /// <summary>Words that end an operand of &amp;, a LIKE pattern or a FROM item (so are no alias).</summary>
+        /// <summary>Words that end an operand of &amp;.</summary>
         private static readonly HashSet<string> Keywords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
             "AND", "OR", "NOT", "LIKE", "IS", "IN", "BETWEEN", "SELECT", "DISTINCT", "FROM", "WHERE", "AS", "BY", "HAVING",
             "ON", "THEN", "ELSE", "WHEN", "END", "SET", "VALUES", "ORDER", "GROUP", "UNION", "INNER", "LEFT", "RIGHT", "OUTER",
-            "CROSS", "JOIN", "INTO", "LIMIT", "ESCAPE", "=", "<>", "<", ">", "<=", ">=", "!=", ",", ";"
+            "CROSS", "JOIN", "INTO", "LIMIT", "=", "<>", "<", ">", "<=", ">=", ",", ";"
         };
 
         public static OleDbException Syntax(string sql) => new OleDbException("Syntax error in query expression '" + sql + "'.");
@@ -63,11 +63,6 @@ namespace System.Data.OleDb
                 i += m.Length;
                 if (m.Groups["sp"].Success) list.Add(new Tok(TokKind.Space, m.Value));
                 else if (m.Groups["s"].Success) list.Add(new Tok(TokKind.Str, m.Value, m.Groups["s"].Value.Replace("''", "'")));
-                else if (m.Groups["q"].Success)
-                {
-                    string s = m.Groups["q"].Value.Replace("\"\"", "\"");
-                    list.Add(new Tok(TokKind.Str, Quote(s), s));
-                }
                 else if (m.Groups["b"].Success) list.Add(new Tok(TokKind.Bracket, m.Value, m.Groups["b"].Value));
                 else if (m.Groups["d"].Success)
                 {
@@ -164,10 +159,9 @@ namespace System.Data.OleDb
                 bool call = n < t.Count && t[n].IsSym("("), dotted = i > 0 && t[i - 1].IsSym(".");
                 if (k.Kind == TokKind.Bracket && n < t.Count && t[n].IsSym(".") && Regex.IsMatch(k.Value, @"[/\\]|\.(mdb|accdb|db)$", RegexOptions.IgnoreCase))
                 {
-                    int m = Next(t, n), a = Next(t, m);
+                    int m = Next(t, n);
                     if (m >= t.Count || (t[m].Kind != TokKind.Word && t[m].Kind != TokKind.Bracket)) throw Syntax(t);
-                    bool aliased = a < t.Count && (t[a].Kind == TokKind.Bracket || t[a].Is("AS") || (t[a].Kind == TokKind.Word && !Keywords.Contains(t[a].Text)));
-                    t[i] = new Tok(TokKind.Sym, external(k.Value, t[m].Name) + (aliased ? "" : " AS [" + t[m].Name + "]"));
+                    t[i] = new Tok(TokKind.Sym, external(k.Value, t[m].Name));
                     t.RemoveRange(i + 1, m - i);
                 }
                 else if (names != null && !dotted && (k.Kind == TokKind.Word || k.Kind == TokKind.Bracket) && (p = IndexOf(names, k.Name)) >= 0)
@@ -176,16 +170,12 @@ namespace System.Data.OleDb
                 }
                 else if (k.Kind == TokKind.Word && !dotted)
                 {
-                    if (call && k.Text.EndsWith("$")) k.Text = k.Text.TrimEnd('$');
                     switch (k.Text.ToUpperInvariant())
                     {
                         case "TRUE": k.Text = "-1"; break;
                         case "FALSE": k.Text = "0"; break;
-                        case "DISTINCTROW": k.Text = "DISTINCT"; break;
-                        case "MOD": k.Text = "%"; break;
                         case "@@IDENTITY": k.Text = "last_insert_rowid()"; break;
                         case "ISNULL": k.Text = call ? "JetIsNull" : k.Text; break;
-                        case "LIKE": LikePattern(t, n); break;
                     }
                 }
                 else if (k.IsSym("&")) t[i] = new Tok(TokKind.Sym, "||", "&");
@@ -193,9 +183,7 @@ namespace System.Data.OleDb
             }
             int f = Next(t, -1), s = Next(t, f);
             if (f >= t.Count) throw new OleDbException("Invalid SQL statement; expected 'DELETE', 'INSERT', 'PROCEDURE', 'SELECT', or 'UPDATE'.");
-            if ((t[f].Is("CREATE") || t[f].Is("ALTER")) && s < t.Count && t[s].Is("TABLE")) return Table(t, t[f].Is("ALTER"));
-            int from = t[f].Is("DELETE") ? FindTop(t, f, "FROM") : -1;
-            if (from > s) t.RemoveRange(s, from - s);
+            if (t[f].Is("CREATE") && s < t.Count && t[s].Is("TABLE")) return Table(t);
             Top(t);
             for (int i = 0; i < t.Count; i++)
             {
@@ -209,18 +197,6 @@ namespace System.Data.OleDb
                 i += 2;
             }
             return t[f].Is("UPDATE") ? Update(t, f) : Join(t, 0, t.Count);
-        }
-
-        /// <summary>Turns Jet wildcards * and ? into % and _ in the string literals of a LIKE operand.</summary>
-        private static void LikePattern(List<Tok> t, int j)
-        {
-            for (; j < t.Count; j = Next(t, j))
-            {
-                Tok k = t[j];
-                if (k.Kind == TokKind.Str) k.Text = Quote(k.Value.Replace('*', '%').Replace('?', '_'));
-                else if (!(k.IsSym("&") || k.IsSym("+") || k.IsSym(".") || k.Kind == TokKind.Bracket
-                    || (k.Kind == TokKind.Word && !Keywords.Contains(k.Text)))) break;
-            }
         }
 
         /// <summary>Index of the far end of the operand beside the concatenation at i (dir -1 left, 1 right).</summary>
@@ -238,14 +214,13 @@ namespace System.Data.OleDb
             return last;
         }
 
-        /// <summary>SELECT [DISTINCT] TOP n ... becomes SELECT ... LIMIT n at the end of that SELECT.</summary>
+        /// <summary>SELECT TOP n ... becomes SELECT ... LIMIT n at the end of that SELECT.</summary>
         private static void Top(List<Tok> t)
         {
             for (int i = 0; i < t.Count; i++)
             {
                 if (!t[i].Is("SELECT")) continue;
                 int j = Next(t, i);
-                if (j < t.Count && (t[j].Is("DISTINCT") || t[j].Is("ALL"))) j = Next(t, j);
                 if (j >= t.Count || !t[j].Is("TOP")) continue;
                 int n = Next(t, j);
                 if (n >= t.Count || t[n].Kind != TokKind.Number) throw Syntax(t);
@@ -278,38 +253,16 @@ namespace System.Data.OleDb
             return sb.Append(' ').Append(Join(t, where, t.Count)).ToString().TrimEnd();
         }
 
-        /// <summary>CREATE TABLE (all columns) or ALTER TABLE ... ADD [COLUMN] (one column) with Jet types.</summary>
-        private static string Table(List<Tok> t, bool alter)
+        /// <summary>CREATE TABLE with Jet types: its columns, then its CONSTRAINTs as they are.</summary>
+        private static string Table(List<Tok> t)
         {
-            if (alter)
-            {
-                int add = FindTop(t, 0, "ADD"), c = Next(t, add);
-                if (c < t.Count && t[c].Is("COLUMN")) c = Next(t, c);
-                if (add < 0 || c >= t.Count || t[c].Is("CONSTRAINT")) return Join(t, 0, t.Count);
-                bool counter;
-                return Join(t, 0, add) + "ADD COLUMN " + Column(t, c, t.Count, out counter).Replace(" PRIMARY KEY AUTOINCREMENT", "");
-            }
             int open = Scan(t, 0, t.Count, (i, d) => t[i].IsSym("("));
-            if (open < 0) return Join(t, 0, t.Count);
             int close = Close(t, open);
-            string counterName = null;
             var items = new List<string>();
-            var constraints = new List<string>();
             foreach (int[] r in SplitTop(t, open + 1, close))
             {
                 int w = Next(t, r[0] - 1);
-                bool counter = false;
-                if (w >= r[1]) continue;
-                if (Regex.IsMatch(t[w].Text, "^(CONSTRAINT|PRIMARY|UNIQUE|FOREIGN|CHECK)$", RegexOptions.IgnoreCase)) constraints.Add(Join(t, w, r[1]).Trim());
-                else items.Add(Column(t, w, r[1], out counter));
-                if (counter) counterName = t[w].Name;
-            }
-            foreach (string c in constraints)
-            {
-                // The autonumber is the primary key already; a key naming other columns too becomes UNIQUE.
-                Match m = Regex.Match(c, @"^(CONSTRAINT\s+\S+\s+)?PRIMARY\s+KEY\s*\(\s*\[?([^\]\),]+?)\]?\s*\)$", RegexOptions.IgnoreCase);
-                if (counterName != null && m.Success && string.Equals(m.Groups[2].Value, counterName, StringComparison.OrdinalIgnoreCase)) continue;
-                items.Add(counterName != null ? Regex.Replace(c, @"PRIMARY\s+KEY", "UNIQUE", RegexOptions.IgnoreCase) : c);
+                items.Add(t[w].Is("CONSTRAINT") ? Join(t, w, r[1]).Trim() : Column(t, w, r[1]));
             }
             return Join(t, 0, open + 1) + string.Join(", ", items) + Join(t, close, t.Count);
         }
@@ -318,22 +271,17 @@ namespace System.Data.OleDb
         /// Rewrites the column definition starting at name index w: keeps the Jet type name as the
         /// declared type (so it can be read back) and adds a word giving SQLite the right affinity.
         /// </summary>
-        private static string Column(List<Tok> t, int w, int end, out bool counter)
+        private static string Column(List<Tok> t, int w, int end)
         {
             int ty = Next(t, w), after = ty + 1, open = Next(t, ty);
-            counter = false;
             if (ty >= end || t[ty].Kind != TokKind.Word) return Join(t, w, end).Trim();
             if (open < end && t[open].IsSym("(")) after = Close(t, open) + 1;
             string rest = Join(t, after, end).TrimEnd(), type = t[ty].Text.ToUpperInvariant();
             switch (type)
             {
-                case "COUNTER":
-                case "AUTOINCREMENT":
-                    counter = true;
-                    return t[w].Text + " INTEGER PRIMARY KEY AUTOINCREMENT" + Regex.Replace(rest, @"(\bCONSTRAINT\s+\S+\s+)?\bPRIMARY\s+KEY\b", "", RegexOptions.IgnoreCase);
+                case "COUNTER": return t[w].Text + " INTEGER PRIMARY KEY AUTOINCREMENT" + rest;
                 case "LONG": case "BYTE": type += " INTEGER"; break;
-                case "SINGLE": type += " REAL"; break;
-                case "MEMO": case "LONGTEXT": type += " TEXT"; break;
+                case "MEMO": type += " TEXT"; break;
                 default: type = Join(t, ty, after); break;
             }
             // Jet compares, sorts and indexes text without regard to case.
@@ -349,9 +297,9 @@ namespace System.Data.OleDb
             {
                 int a = Next(t, r[0] - 1), b = Next(t, a);
                 string sign = "";
-                if (a < r[1] && (t[a].IsSym("-") || t[a].IsSym("+")) && b < r[1] && t[b].Kind == TokKind.Number)
+                if (a < r[1] && t[a].IsSym("-") && b < r[1] && t[b].Kind == TokKind.Number)
                 {
-                    sign = t[a].Text;
+                    sign = "-";
                     a = b;
                     b = Next(t, b);
                 }
@@ -360,7 +308,6 @@ namespace System.Data.OleDb
                 if (k.Kind == TokKind.Str) args.Add(k.Value);
                 else if (k.Kind == TokKind.Date) args.Add(JetValues.ParseStored(k.Text.Trim('\'')));
                 else if (k.Is("NULL")) args.Add(null);
-                else if (k.Is("TRUE") || k.Is("FALSE")) args.Add(k.Is("TRUE"));
                 else if (k.Kind == TokKind.Number) args.Add(JetValues.ParseNumber(sign + k.Text));
                 else throw Syntax(t);
             }
@@ -384,7 +331,6 @@ namespace System.Data.OleDb
                 {
                     int a = Next(t, r[0] - 1);
                     string type = Join(t, a + 1, r[1]).Trim();
-                    if (a >= r[1]) continue;
                     if (type.Length == 0) throw Syntax(t);
                     pars.Append(t[a].Name).Append('\t').Append(type).Append('\n');
                 }

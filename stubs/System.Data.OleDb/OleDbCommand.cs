@@ -1,6 +1,5 @@
 // Stand-in for the Jet OLE DB provider (System.Data.OleDb cannot run on Linux), written for this project.
 // Commands, parameters and the data adapter.
-using System.Collections;
 using System.Collections.Generic;
 using Microsoft.Data.Sqlite;
 
@@ -9,7 +8,6 @@ namespace System.Data.OleDb
     /// <summary>The OLE DB types the project names.</summary>
     public enum OleDbType
     {
-        Empty = 0,
         Integer = 3,
         DBDate = 133
     }
@@ -31,10 +29,12 @@ namespace System.Data.OleDb
 
         public object Value { get; set; }
         public string ParameterName { get; set; }
-        public OleDbType OleDbType { get; set; }
+        internal OleDbType OleDbType { get; }
+
+        // The rest of IDbDataParameter, which nothing reads.
         public DbType DbType { get; set; }
         public ParameterDirection Direction { get; set; } = ParameterDirection.Input;
-        public bool IsNullable { get; set; }
+        public bool IsNullable => false;
         public string SourceColumn { get; set; }
         public DataRowVersion SourceVersion { get; set; } = DataRowVersion.Current;
         public byte Precision { get; set; }
@@ -43,24 +43,16 @@ namespace System.Data.OleDb
     }
 
     /// <summary>The parameters of an OleDbCommand, in the order they are bound.</summary>
-    public sealed class OleDbParameterCollection : IEnumerable
+    public sealed class OleDbParameterCollection
     {
         private readonly List<OleDbParameter> items = new List<OleDbParameter>();
 
-        public int Count => items.Count;
-        public OleDbParameter this[int index] => items[index];
-        public void Clear() => items.Clear();
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-
-        public OleDbParameter Add(OleDbParameter parameter)
-        {
-            items.Add(parameter);
-            return parameter;
-        }
+        internal int Count => items.Count;
+        internal OleDbParameter this[int index] => items[index];
 
         public int Add(IDbDataParameter parameter)
         {
-            items.Add(parameter as OleDbParameter ?? new OleDbParameter(parameter.ParameterName, parameter.Value));
+            items.Add((OleDbParameter)parameter);
             return items.Count - 1;
         }
     }
@@ -69,25 +61,24 @@ namespace System.Data.OleDb
     /// A Jet SQL command: Text (with ? placeholders, or EXEC saved-query args) or StoredProcedure
     /// (the saved query's name). It runs on the connection's open transaction when there is one.
     /// </summary>
-    public sealed class OleDbCommand : IDisposable
+    public sealed class OleDbCommand
     {
+        private readonly string commandText;
+        private readonly OleDbConnection connection;
+
         public OleDbCommand(string commandText, OleDbConnection connection)
-            : this(commandText, connection, null)
         {
+            this.commandText = commandText;
+            this.connection = connection;
         }
 
+        /// <summary>transaction is the connection's open one, which the command runs on in any case.</summary>
         public OleDbCommand(string commandText, OleDbConnection connection, OleDbTransaction transaction)
+            : this(commandText, connection)
         {
-            CommandText = commandText;
-            Connection = connection;
-            Transaction = transaction;
         }
 
-        public string CommandText { get; set; }
         public CommandType CommandType { get; set; } = CommandType.Text;
-        public int CommandTimeout { get; set; } = 30;
-        public OleDbConnection Connection { get; set; }
-        public OleDbTransaction Transaction { get; set; }
         public OleDbParameterCollection Parameters { get; } = new OleDbParameterCollection();
 
         /// <summary>Runs the command; returns the rows affected.</summary>
@@ -98,13 +89,9 @@ namespace System.Data.OleDb
 
         internal int Fill(DataTable table) => (int)Run(2, table);
 
-        public void Dispose()
-        {
-        }
-
         private object Run(int mode, DataTable table)
         {
-            OleDbConnection c = Connection;
+            OleDbConnection c = connection;
             if (c == null || c.Inner == null) throw new InvalidOperationException("The command requires an open and available Connection.");
             var temps = new List<string>();
             try
@@ -144,25 +131,26 @@ namespace System.Data.OleDb
         /// <summary>Translates the command to SQLite SQL (null when it was carried out here, as CREATE PROCEDURE is).</summary>
         private string Prepare(OleDbConnection c, List<object> values, List<string> temps)
         {
-            string text = (CommandText ?? string.Empty).Trim().TrimEnd(';').Trim();
+            string text = (commandText ?? string.Empty).Trim().TrimEnd(';').Trim();
             Func<string, string, string> external = (path, table) => c.External(path, table, temps);
-            var args = new List<object>();
-            foreach (OleDbParameter p in Parameters) args.Add(p.Value);
-            if (CommandType == CommandType.StoredProcedure) return c.SavedQuery(text, args, values, external);
+            if (CommandType == CommandType.StoredProcedure)
+            {
+                var args = new List<object>();
+                for (int i = 0; i < Parameters.Count; i++) args.Add(Parameters[i].Value);
+                return c.SavedQuery(text, args, values, external);
+            }
             List<Tok> t = JetSql.Lex(text);
-            int f = JetSql.Next(t, -1), s = JetSql.Next(t, f), n = JetSql.Next(t, s);
+            int f = JetSql.Next(t, -1), s = JetSql.Next(t, f);
             if (f < t.Count && (t[f].Is("EXEC") || t[f].Is("EXECUTE")))
             {
                 if (s >= t.Count) throw JetSql.Syntax(text);
-                List<object> execArgs = JetSql.ExecArgs(t, s + 1);
-                return c.SavedQuery(t[s].Name, execArgs.Count > 0 ? execArgs : args, values, external);
+                return c.SavedQuery(t[s].Name, JetSql.ExecArgs(t, s + 1), values, external);
             }
-            if (f < t.Count && s < t.Count && (t[s].Is("PROCEDURE") || t[s].Is("PROC")) && (t[f].Is("CREATE") || t[f].Is("DROP")))
+            if (f < t.Count && s < t.Count && t[f].Is("CREATE") && t[s].Is("PROCEDURE"))
             {
-                if (n >= t.Count) throw JetSql.Syntax(text);
-                string name, body = null;
-                string pars = t[f].Is("DROP") ? null : JetSql.ParseProcedure(t, s, out name, out body);
-                c.SaveQuery(t[n].Name, pars, body);
+                string name, body;
+                string pars = JetSql.ParseProcedure(t, s, out name, out body);
+                c.SaveQuery(name, pars, body);
                 return null;
             }
             int placeholders = 0;
@@ -199,14 +187,7 @@ namespace System.Data.OleDb
             {
                 int col = i;
                 types[i] = JetValues.ClrType(i < declared.Length ? declared[i] : null) ?? JetValues.Infer(rows.ConvertAll(x => x[col]));
-                string name = r.GetName(i);
-                DataColumn existing = table.Columns[name];
-                for (int k = 1; existing != null && Array.IndexOf(columns, existing, 0, i) >= 0; k++)
-                {
-                    name = r.GetName(i) + k;
-                    existing = table.Columns[name];
-                }
-                columns[i] = existing ?? table.Columns.Add(name, types[i]);
+                columns[i] = table.Columns.Add(r.GetName(i), types[i]);
             }
             table.BeginLoadData();
             foreach (object[] row in rows)
@@ -221,24 +202,16 @@ namespace System.Data.OleDb
     }
 
     /// <summary>Fills a DataTable from a select command, columns typed from the Jet column types.</summary>
-    public sealed class OleDbDataAdapter : IDisposable
+    public sealed class OleDbDataAdapter
     {
+        private readonly OleDbCommand selectCommand;
+
         public OleDbDataAdapter(OleDbCommand selectCommand)
         {
-            SelectCommand = selectCommand;
+            this.selectCommand = selectCommand;
         }
 
-        public OleDbCommand SelectCommand { get; set; }
-
-        /// <summary>Adds the result's columns (when missing) and rows to dataTable; returns the rows added.</summary>
-        public int Fill(DataTable dataTable)
-        {
-            if (SelectCommand == null) throw new InvalidOperationException("The SelectCommand property has not been initialized.");
-            return SelectCommand.Fill(dataTable);
-        }
-
-        public void Dispose()
-        {
-        }
+        /// <summary>Adds the result's columns and rows to dataTable (a new one); returns the rows added.</summary>
+        public int Fill(DataTable dataTable) => selectCommand.Fill(dataTable);
     }
 }

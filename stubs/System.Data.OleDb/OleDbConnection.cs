@@ -40,7 +40,6 @@ namespace System.Data.OleDb
 
         public int ConnectionTimeout => 15;
         public string Database => string.Empty;
-        public string DataSource => dataSource;
         public ConnectionState State => Inner != null ? ConnectionState.Open : ConnectionState.Closed;
 
         public void Open()
@@ -66,30 +65,24 @@ namespace System.Data.OleDb
         public void Close()
         {
             if (Inner == null) return;
-            if (Active != null)
-            {
-                try { Active.Rollback(); } catch (Exception) { }
-            }
             Inner.Dispose();
             Inner = null;
         }
 
         public void Dispose() => Close();
-        public OleDbTransaction BeginTransaction() => BeginTransaction(IsolationLevel.ReadCommitted);
         IDbTransaction IDbConnection.BeginTransaction() => BeginTransaction();
-        IDbTransaction IDbConnection.BeginTransaction(IsolationLevel il) => BeginTransaction(il);
+        IDbTransaction IDbConnection.BeginTransaction(IsolationLevel il) => BeginTransaction();
         public void ChangeDatabase(string databaseName) => throw new NotSupportedException();
         public IDbCommand CreateCommand() => throw new NotSupportedException("Use new OleDbCommand(text, connection).");
 
         /// <summary>Begins a deferred SQLite transaction (the write lock is taken at the first write).</summary>
-        public OleDbTransaction BeginTransaction(IsolationLevel isolationLevel)
+        private OleDbTransaction BeginTransaction()
         {
             if (Inner == null) throw new InvalidOperationException("BeginTransaction requires an open and available Connection.");
             if (Active != null) throw new InvalidOperationException("OleDbConnection does not support parallel transactions.");
             try
             {
-                Active = new OleDbTransaction(this, Inner.BeginTransaction(IsolationLevel.Serializable, true),
-                    isolationLevel == IsolationLevel.Unspecified ? IsolationLevel.ReadCommitted : isolationLevel);
+                Active = new OleDbTransaction(this, Inner.BeginTransaction(IsolationLevel.Serializable, true));
             }
             catch (SqliteException e)
             {
@@ -187,7 +180,7 @@ namespace System.Data.OleDb
             }
         }
 
-        private bool HasObject(string name, string type = "%") => (long)Scalar("SELECT COUNT(*) FROM sqlite_master WHERE name = @p1 COLLATE NOCASE AND type LIKE @p2", name, type) > 0;
+        private bool HasTable(string name) => (long)Scalar("SELECT COUNT(*) FROM sqlite_master WHERE name = @p1 COLLATE NOCASE AND type = 'table'", name) > 0;
 
         internal static OleDbException NotFound(string name) => new OleDbException("The Microsoft Jet database engine cannot find the input table or query '"
             + name + "'. Make sure it exists and that its name is spelled correctly.");
@@ -195,24 +188,18 @@ namespace System.Data.OleDb
         /// <summary>A saved query's declared parameters (name, type) and body, or null when there is none.</summary>
         private string[][] LoadQuery(string name, out string body)
         {
-            body = HasObject("MSysJetQueries") ? Scalar("SELECT Body FROM MSysJetQueries WHERE Name = @p1", name) as string : null;
+            body = HasTable("MSysJetQueries") ? Scalar("SELECT Body FROM MSysJetQueries WHERE Name = @p1", name) as string : null;
             return body == null ? null : Array.ConvertAll(((string)Scalar("SELECT Params FROM MSysJetQueries WHERE Name = @p1", name))
                 .Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries), line => line.Split('\t'));
         }
 
         /// <summary>
-        /// Stores CREATE PROCEDURE's saved query in MSysJetQueries (created on demand), or with body null
-        /// drops it. A body that SQLite cannot parse is refused (missing tables and columns are let through).
+        /// Stores CREATE PROCEDURE's saved query in MSysJetQueries (created on demand). A body that
+        /// SQLite cannot parse is refused (missing tables and columns are let through).
         /// </summary>
         internal void SaveQuery(string name, string parameters, string body)
         {
             string old;
-            if (body == null)
-            {
-                if (LoadQuery(name, out old) == null) throw NotFound(name);
-                Scalar("DELETE FROM MSysJetQueries WHERE Name = @p1", name);
-                return;
-            }
             Scalar("CREATE TABLE IF NOT EXISTS MSysJetQueries (Name TEXT PRIMARY KEY COLLATE NOCASE, Params TEXT, Body TEXT)");
             if (LoadQuery(name, out old) != null) throw new OleDbException("Object '" + name + "' already exists.");
             Scalar("INSERT INTO MSysJetQueries (Name, Params, Body) VALUES (@p1, @p2, @p3)", name, parameters, body);
@@ -228,19 +215,17 @@ namespace System.Data.OleDb
 
         /// <summary>
         /// Translates saved query name for running with args bound by position to its declared
-        /// parameters (missing ones NULL); the converted values go to values. A view runs as SELECT *.
+        /// parameters (missing ones NULL); the converted values go to values.
         /// </summary>
         internal string SavedQuery(string name, IList<object> args, List<object> values, Func<string, string, string> external)
         {
             string body;
             string[][] pars = LoadQuery(name, out body);
-            int declared = pars == null ? 0 : pars.Length;
-            if (pars == null && !HasObject(name, "view")) throw NotFound(name);
-            if (args.Count > declared)
+            if (pars == null) throw NotFound(name);
+            if (args.Count > pars.Length)
             {
-                throw new OleDbException("Too many parameters for query '" + name + "': it declares " + declared + ", got " + args.Count + ".");
+                throw new OleDbException("Too many parameters for query '" + name + "': it declares " + pars.Length + ", got " + args.Count + ".");
             }
-            if (pars == null) return "SELECT * FROM [" + name + "]";
             var names = new List<string>();
             foreach (string[] p in pars)
             {
@@ -256,19 +241,16 @@ namespace System.Data.OleDb
     public sealed class OleDbTransaction : IDbTransaction
     {
         private readonly OleDbConnection connection;
-        private readonly IsolationLevel isolationLevel;
         internal SqliteTransaction Inner;
 
-        internal OleDbTransaction(OleDbConnection connection, SqliteTransaction inner, IsolationLevel isolationLevel)
+        internal OleDbTransaction(OleDbConnection connection, SqliteTransaction inner)
         {
             this.connection = connection;
-            this.isolationLevel = isolationLevel;
             Inner = inner;
         }
 
-        public OleDbConnection Connection => connection;
         IDbConnection IDbTransaction.Connection => connection;
-        public IsolationLevel IsolationLevel => isolationLevel;
+        IsolationLevel IDbTransaction.IsolationLevel => IsolationLevel.ReadCommitted;
         public void Commit() => End(true);
         public void Rollback() => End(false);
 
