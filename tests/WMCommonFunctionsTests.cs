@@ -4,6 +4,7 @@ using System.Linq;
 using Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM;
 using Bralerio.Shared.VMGold.WM;
 using Xunit;
+using static BackEnd.Tests.ECSPlanTests;
 
 namespace BackEnd.Tests
 {
@@ -13,11 +14,6 @@ namespace BackEnd.Tests
 	/// </summary>
 	public class WMCommonFunctionsTests
 	{
-		private static DateTime D(int year, int month, int day)
-		{
-			return new DateTime(year, month, day);
-		}
-
 		/// <summary>Puts in one row for each run of values, as many as the statement has placeholders.</summary>
 		private static void Rows(TestDatabase db, string sql, params object[] values)
 		{
