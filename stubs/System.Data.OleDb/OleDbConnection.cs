@@ -188,9 +188,15 @@ namespace System.Data.OleDb
         /// <summary>A saved query's declared parameters (name, type) and body, or null when there is none.</summary>
         private string[][] LoadQuery(string name, out string body)
         {
-            body = HasTable("MSysJetQueries") ? Scalar("SELECT Body FROM MSysJetQueries WHERE Name = @p1", name) as string : null;
-            return body == null ? null : Array.ConvertAll(((string)Scalar("SELECT Params FROM MSysJetQueries WHERE Name = @p1", name))
-                .Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries), line => line.Split('\t'));
+            body = null;
+            if (!HasTable("MSysJetQueries")) return null;
+            using (SqliteCommand cmd = NewCommand("SELECT Body, Params FROM MSysJetQueries WHERE Name = @p1", new object[] { name }))
+            using (SqliteDataReader r = cmd.ExecuteReader())
+            {
+                if (!r.Read()) return null;
+                body = r.GetString(0);
+                return Array.ConvertAll(r.GetString(1).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries), line => line.Split('\t'));
+            }
         }
 
         /// <summary>
