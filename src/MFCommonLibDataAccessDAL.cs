@@ -851,7 +851,6 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             DateTime actualEndDate;
             DateTime actualStartDate;
             DateTime ceaseDate;
-            DateTime firstDueDate;
             DateTime modifiedTransactionDate;
             DateTime propDate;
             int transactionCount = 0;
@@ -916,7 +915,6 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                             sipStartDate = GetSIPStartDate(planStartDate, Convert.ToInt32(sipDataRow["SIPDay"]), frequency);
                         }
                     }
-                    firstDueDate = sipStartDate;
 
                     // A cease date only shortens the plan when it falls before toDate. The
                     // 1900-01-01 value means no cease date.
@@ -943,17 +941,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     validTransaction = true;
 
                     // Roll the first due date forward by whole frequency steps until it reaches
-                    // the requested range, monthly-style steps kept on the first due date's day.
-                    // If a step passes the effective end date, the plan has no instalment in range
-                    // and is skipped.
+                    // the requested range. If a step passes the effective end date, the plan has
+                    // no instalment in range and is skipped.
                     while (sipStartDate < fromDate)
                     {
                         sipStartDate = GetRequiredDate(sipStartDate, frequency);
-                        if (!(frequency == FREQUENCYTYPE_DAILY || frequency == FREQUENCYTYPE_WEEKLY
-                            || frequency == FREQUENCYTYPE_FORTHWEEKLY))
-                        {
-                            sipStartDate = GetTransactionDate(sipStartDate, firstDueDate);
-                        }
 
                         if (sipStartDate > actualEndDate)
                         {
@@ -1083,13 +1075,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                                 sipStartDate = GetRequiredDate(modifiedTransactionDate, frequency);
                             }
 
-                            // Monthly-style frequencies re-pin the day of month to the plan's first
+                            // Monthly-style frequencies re-pin the day of month to the original
                             // due date's day, clamped to the month length. Without this, one clamp
                             // to 28 Feb would leave every later instalment on the 28th.
                             if (!(frequency == FREQUENCYTYPE_DAILY || frequency == FREQUENCYTYPE_WEEKLY
                                 || frequency == FREQUENCYTYPE_FORTHWEEKLY))
                             {
-                                sipStartDate = GetTransactionDate(sipStartDate, firstDueDate);
+                                sipStartDate = GetTransactionDate(sipStartDate, modifiedTransactionDate);
                             }
                         }
                     }

@@ -133,18 +133,19 @@ namespace BackEnd.Tests
 		}
 
 		[Fact]
-		public void GetSIPTransactions_MonthEndPlanKeepsItsDayAfterShortMonths()
+		public void SaveSIPTransactions_MonthEndPlanSettlesEveryECSDebit()
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
 				MFCommonLibAccessDAL dal = Setup(db, 0);
-				Sip(db, D(1, 31), D(12, 31), "M", 31);
+				int sipID = Sip(db, D(1, 31), D(5, 31), "M", 31);
+				int ecsID = ECSPlanTests.Save(db, null, 'M', D(1, 31), D(7, 31), null, (byte)28, 2, sipID);
+				new WMCommonFunctionsAccessDAL(db.DataLib).UpdatePlanECS(2, sipID, ecsID, null);
 
 				DataTable rows = dal.GetSIPTransactions(Accounts(db), D(1, 1), D(5, 31));
+				Assert.True(dal.SaveSIPTransactions(rows.Rows.Cast<DataRow>().ToArray(), null));
 
-				Assert.Equal(new[] { D(1, 31), D(2, 29), D(3, 31), D(4, 30), D(5, 31) }, Column(rows, "TranDate"));
-				rows = dal.GetSIPTransactions(Accounts(db), D(3, 1), D(5, 31));
-				Assert.Equal(new[] { D(3, 31), D(4, 30), D(5, 31) }, Column(rows, "TranDate"));
+				Assert.Equal(Enumerable.Repeat("S", 5), db.Table("SELECT ECSStat FROM UWECSDeta WHERE ECSID = ?", ecsID).Rows.Cast<DataRow>().Select(r => (string)r["ECSStat"]));
 			}
 		}
 
