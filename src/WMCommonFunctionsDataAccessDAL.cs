@@ -1240,8 +1240,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         }
 
         /// <summary>
-        /// Any category other than insurance and fixed income leaves the category at 0; the query
-        /// then matches ECSCate = 0, and fund plans are never found here.
+        /// Any category other than mutual fund, insurance and fixed income leaves the category at
+        /// 0; the query then matches ECSCate = 0.
         /// </summary>
         internal int GetECSID(Bralerio.Shared.VMGold.WM.Category category, int investmentID, IDbTransaction transaction)
         {
@@ -1254,6 +1254,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             {
                 switch (category)
                 {
+                    case Category.MutualFund:
+                        ecsCategory = MUTUAL_FUND;
+                        break;
                     case Category.Insurance:
                         ecsCategory = PREMIUM_POSTING;
                         break;

@@ -395,10 +395,12 @@ namespace BackEnd.Tests
 				int policyPlan = BasePlan(db);
 				int fiPlan = Save(db, null, 'M', D(2024, 1, 1), D(2024, 2, 1), null, null, 4, 5);
 				int second = Save(db, null, 'M', D(2024, 1, 1), D(2024, 2, 1), null, null, 4, 5);
+				int fundPlan = Save(db, null, 'M', D(2024, 1, 1), D(2024, 2, 1), null, null, 2, 6);
 				WMCommonFunctionsAccessDAL dal = new WMCommonFunctionsAccessDAL(db.DataLib);
 
 				Assert.Equal(policyPlan, dal.GetECSID(Category.Insurance, 5, null));
 				Assert.Equal(fiPlan, dal.GetECSID(Category.FixedIncome, 5, null));
+				Assert.Equal(fundPlan, dal.GetECSID(Category.MutualFund, 6, null));
 				Assert.Equal(0, dal.GetECSID(Category.Insurance, 6, null));
 				Assert.Equal(new[] { fiPlan, second }, dal.GetECSListForPlan(4, 5, null).Rows.Cast<DataRow>().Select(r => (int)r["ECSID"]));
 				Assert.Empty(dal.GetECSListForPlan(2, 5, null).Rows);
