@@ -145,7 +145,7 @@ namespace BackEnd.Tests
 				DataTable rows = dal.GetSIPTransactions(Accounts(db), D(1, 1), D(5, 31));
 				Assert.True(dal.SaveSIPTransactions(rows.Rows.Cast<DataRow>().ToArray(), null));
 
-				Assert.Equal(Enumerable.Repeat("S", 5), db.Table("SELECT ECSStat FROM UWECSDeta WHERE ECSID = ?", ecsID).Rows.Cast<DataRow>().Select(r => (string)r["ECSStat"]));
+				Assert.Equal(Enumerable.Repeat("S", 5), StocksTests.Column(db.Table("SELECT ECSStat FROM UWECSDeta WHERE ECSID = ?", ecsID)));
 			}
 		}
 
@@ -187,7 +187,7 @@ namespace BackEnd.Tests
 				DataTable saved = dal.GetAllTransactionsOfFolio(1);
 				Assert.Equal(new[] { 100.0, 200, 300, 400, 500, 580 }, saved.Rows.Cast<DataRow>().Select(r => Convert.ToDouble(r["CBUnits"])));
 				Assert.Equal(5L, Convert.ToInt64(db.Scalar("SELECT Count(*) FROM UWMFTransaction WHERE SystematicID = ?", sipID)));
-				Assert.Equal(new[] { "S", "S", "P" }, db.Table("SELECT ECSStat FROM UWECSDeta ORDER BY DueDate").Rows.Cast<DataRow>().Select(r => (string)r["ECSStat"]));
+				Assert.Equal(new[] { "S", "S", "P" }, StocksTests.Column(db.Table("SELECT ECSStat FROM UWECSDeta ORDER BY DueDate")));
 				Assert.Empty(dal.GetSIPTransactions(plan, null).Rows);
 			}
 		}
