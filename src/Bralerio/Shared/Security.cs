@@ -42,6 +42,7 @@ namespace Bralerio.Shared
                 strKey = strKey.Substring(0, 24);
 
                 retByte = theCoding.GetBytes(strKey);
+                Array.Resize(ref retByte, 24);
                 return retByte;
             }
             catch
@@ -68,6 +69,7 @@ namespace Bralerio.Shared
                 strKey = strKey.Substring(0, 8);
 
                 retByte = theCoding.GetBytes(strKey);
+                Array.Resize(ref retByte, 8);
                 return retByte;
             }
             catch
@@ -421,7 +423,7 @@ namespace Bralerio.Shared
             try
             {
                 fsInput = this.OpenFile(fileNameInput, FileMode.Open, FileAccess.Read);
-                fsOutput = this.OpenFile(fileNameOutput, FileMode.OpenOrCreate, FileAccess.Write);
+                fsOutput = this.OpenFile(fileNameOutput, FileMode.Create, FileAccess.Write);
 
                 memStream = this.EncryptStream256(strKey, fsInput);
                 memStream.WriteTo(fsOutput);
@@ -450,7 +452,7 @@ namespace Bralerio.Shared
             try
             {
                 fsInput = OpenFile(fileNameInput, FileMode.Open, FileAccess.Read);
-                fsOutput = OpenFile(fileNameOutput, FileMode.OpenOrCreate, FileAccess.Write);
+                fsOutput = OpenFile(fileNameOutput, FileMode.Create, FileAccess.Write);
 
                 memStream = this.DecryptStream256(strKey, fsInput);
                 memStream.WriteTo(fsOutput);
