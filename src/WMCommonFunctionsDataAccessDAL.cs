@@ -1434,10 +1434,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                                                        CommandType.Text,
                                                        "EXECUTE spAlertSettingsValueGet " + Convert.ToByte(alertTypeID));
 
-                // A missing setting gives 0. A DBNull result is not caught by this check and
-                // Convert.ToInt32 would throw on it; spAlertSettingsValueGet gives 0 for an empty
-                // setting instead.
-                if (objAlertSetting == null)
+                // A missing setting gives 0, and so does a DBNull result.
+                if (objAlertSetting == null || objAlertSetting == DBNull.Value)
                     return 0;
                 else
                     return Convert.ToInt32(objAlertSetting);

@@ -550,9 +550,8 @@ CREATE PROCEDURE spLifePremiumScheduleGet (prmPoliKey LONG) AS
 	SELECT PremScheID, PoliKey, DueDate, Amount FROM UWLIPremSche WHERE PoliKey = prmPoliKey ORDER BY DueDate;
 
 -- Alerts
--- An empty setting gives 0.
 CREATE PROCEDURE spAlertSettingsValueGet (prmAlerTypeID BYTE) AS
-	SELECT Nz(SettValue, 0) FROM UWAlerSett WHERE AlerTypeID = prmAlerTypeID;
+	SELECT SettValue FROM UWAlerSett WHERE AlerTypeID = prmAlerTypeID;
 CREATE PROCEDURE spAlertsDelete (prmAlerTypeID BYTE, prmAlertTypeMasterID LONG) AS
 	DELETE FROM UWAlerts WHERE AlerTypeID = prmAlerTypeID AND AlertTypeMasterID = prmAlertTypeMasterID;
 CREATE PROCEDURE spAlertUpdateStatus (prmStatusID BYTE, prmAlerTypeID BYTE, prmAlertTypeMasterID LONG, prmDueDate DATETIME) AS
