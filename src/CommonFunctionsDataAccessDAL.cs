@@ -73,8 +73,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 
 				// Both dates are sent as dd/MM/yyyy text, not as DateTime values, so the procedure
 				// receives day-first strings.
-				aprams[1] = new OleDbParameter("@firstDate", firstDate.ToString("dd/MM/yyyy"));
-				aprams[2] = new OleDbParameter("@secondDate", secondDate.ToString("dd/MM/yyyy"));
+				aprams[1] = new OleDbParameter("@firstDate", firstDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+				aprams[2] = new OleDbParameter("@secondDate", secondDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
 
 				result = dataLibrary.ExecuteScalar(CommandType.StoredProcedure, "spDateDiffGet", aprams);
 

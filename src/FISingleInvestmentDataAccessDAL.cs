@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
 using Bralerio.Shared.VMGold;
 using Bralerio.Shared.VMGold.WM;
 using Bralerio.Shared.DataAccess;
@@ -37,11 +38,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             try
             {
                 // The date is formatted as an Access #date# literal with a three-letter month
-                // name, such as #05/Mar/2024#. This avoids day/month swapping, though the month
-                // text depends on the current culture. Returns null when there is no rate row.
+                // name, such as #05/Mar/2024#, in the invariant culture. This avoids day/month
+                // swapping. Returns null when there is no rate row.
                 tmpDataTable = dataLibrary.GetDataTable("EXECUTE "
                     + strSqlCommand
-                    + " #" + investmentDate.ToString("dd/MMM/yyyy") + "#, "
+                    + " #" + investmentDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "#, "
                     + scheCode.ToString());
 
                 if (tmpDataTable.Rows.Count > 0)
@@ -82,8 +83,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 // procedure.
                 dataParameter = new OleDbParameter[3];
                 dataParameter[0] = new OleDbParameter("@unit", "M");
-                dataParameter[1] = new OleDbParameter("@firstDate", investmentDate.ToString("dd/MM/yyyy"));
-                dataParameter[2] = new OleDbParameter("@secondDate", withdrawalDate.ToString("dd/MM/yyyy"));
+                dataParameter[1] = new OleDbParameter("@firstDate", investmentDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+                dataParameter[2] = new OleDbParameter("@secondDate", withdrawalDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
                 tmpScalar = dataLibrary.ExecuteScalar(CommandType.StoredProcedure, "spDateDiffGet", dataParameter);
                 if (tmpScalar != System.DBNull.Value)
                 {
@@ -101,7 +102,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     // #05/Mar/yyyy#, 14 and the scheme code.
                     tmpDataTable = dataLibrary.GetDataTable("EXECUTE "
                         + strSqlCommand
-                        + " #" + investmentDate.ToString("dd/MMM/yyyy") + "#, "
+                        + " #" + investmentDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "#, "
                         + dateDiff.ToString() + ", "
                         + scheCode.ToString());
 

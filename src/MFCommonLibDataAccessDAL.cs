@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
 using Bralerio.Shared;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.VMGold.WM;
@@ -169,11 +170,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 
             try
             {
-                // The date is embedded as dd/MMM/yyyy text, and the month name follows the current
-                // culture.
+                // The date is embedded as dd/MMM/yyyy text, with the invariant culture's month
+                // name.
                 sqlQuery = "EXECUTE spMFProceedingTranCBUnitsGet "
                     + Convert.ToInt32(transactionRow["FoliID"]) + ", '"
-                    + Convert.ToDateTime(transactionRow["TranDate"]).ToString("dd/MMM/yyyy") + "'";
+                    + Convert.ToDateTime(transactionRow["TranDate"]).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'";
 
                 if (transaction == null)
                 {
@@ -246,12 +247,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 if (transaction == null)
                 {
                     nav = dataLibrary.ExecuteScalar(CommandType.Text,
-                    "EXECUTE spNAVGet " + fundID + ", '" + date.ToString("dd/MMM/yyyy") + "'");
+                    "EXECUTE spNAVGet " + fundID + ", '" + date.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 }
                 else
                 {
                     nav = dataLibrary.ExecuteScalar(transaction, CommandType.Text,
-                "EXECUTE spNAVGet " + fundID + ", '" + date.ToString("dd/MMM/yyyy") + "'");
+                "EXECUTE spNAVGet " + fundID + ", '" + date.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 }
 
                 if (nav == null || nav == DBNull.Value)
@@ -322,7 +323,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     sqlQuery = @"SELECT COUNT(TranID) 
                             FROM UWMFTransaction
                             WHERE TranID <> " + tranID + @" AND FoliID= " + folioID + @" AND TranTypeID= " + tranTypeID +
-                                    @" AND Amount= " + amount + @" AND TranDate = #" + tranDate.ToString("dd/MMM/yyyy") +
+                                    @" AND Amount= " + Convert.ToString(amount, CultureInfo.InvariantCulture) + @" AND TranDate = #" + tranDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) +
                                     @"# AND SystematicID = " + systematicID + "";
                 }
                 else
@@ -330,8 +331,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     sqlQuery = @"SELECT COUNT(TranID) 
                             FROM UWMFTransaction
                             WHERE TranID <> " + tranID + @" AND FoliID= " + folioID + @" AND TranTypeID= " + tranTypeID +
-                                    @" AND Amount= " + amount + @" AND PropDate = #" + Convert.ToDateTime(propDate).ToString("dd/MMM/yyyy") +
-                                    @"# AND TranDate = #" + tranDate.ToString("dd/MMM/yyyy") +
+                                    @" AND Amount= " + Convert.ToString(amount, CultureInfo.InvariantCulture) + @" AND PropDate = #" + Convert.ToDateTime(propDate).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) +
+                                    @"# AND TranDate = #" + tranDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) +
                                     @"# AND SystematicID = " + systematicID + "";
                 }
 
@@ -383,13 +384,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 {
                     cbUnits = dataLibrary.ExecuteScalar(CommandType.Text,
                     "EXECUTE spMFPreviousCBUnitsGet " + folioID + ", '" +
-                    transactionDate.ToString("dd/MMM/yyyy") + "'");
+                    transactionDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 }
                 else
                 {
                     cbUnits = dataLibrary.ExecuteScalar(transaction, CommandType.Text,
                 "EXECUTE spMFPreviousCBUnitsGet " + folioID + ", '" +
-                transactionDate.ToString("dd/MMM/yyyy") + "'");
+                transactionDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 }
 
                 if (cbUnits == null || cbUnits == DBNull.Value)
@@ -671,12 +672,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 if (idbTransaction == null)
                 {
                     return dataLibrary.GetDataTable("EXECUTE spMFNAVsOfFundGet " + fundID
-                        + ", '" + fromDate.ToString("dd/MMM/yyyy") + "', '"
-                        + toDate.ToString("dd/MMM/yyyy") + "'", CommandType.Text);
+                        + ", '" + fromDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', '"
+                        + toDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'", CommandType.Text);
                 }
                 return dataLibrary.GetDataTable(idbTransaction, "EXECUTE spMFNAVsOfFundGet " + fundID
-                        + ", '" + fromDate.ToString("dd/MMM/yyyy") + "', '"
-                        + toDate.ToString("dd/MMM/yyyy") + "'", CommandType.Text);
+                        + ", '" + fromDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', '"
+                        + toDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'", CommandType.Text);
             }
             catch (OleDbException)
             {
@@ -699,10 +700,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 if (transaction == null)
                 {
                     return dataLibrary.GetDataTable("EXECUTE spMFTransactionsUptoGet " + folioID
-                        + ", '" + transactionsUptoDate.ToString("dd/MMM/yyyy") + "'");
+                        + ", '" + transactionsUptoDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 }
                 return dataLibrary.GetDataTable(transaction, "EXECUTE spMFTransactionsUptoGet " + folioID
-                        + ", '" + transactionsUptoDate.ToString("dd/MMM/yyyy") + "'");
+                        + ", '" + transactionsUptoDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
             }
             catch (OleDbException)
             {
@@ -1603,12 +1604,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 if (transaction == null)
                 {
                     dataTable = dataLibrary.GetDataTable("EXECUTE spNAVEqualToOrGreaterThanDateGet " + fundID
-                        + ", '" + equalToOrGreaterThanDate.ToString("dd/MMM/yyyy") + "'");
+                        + ", '" + equalToOrGreaterThanDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 }
                 else
                 {
                     dataTable = dataLibrary.GetDataTable(transaction, "EXECUTE spNAVEqualToOrGreaterThanDateGet " + fundID
-                        + ", '" + equalToOrGreaterThanDate.ToString("dd/MMM/yyyy") + "'");
+                        + ", '" + equalToOrGreaterThanDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 }
 
                 if (dataTable == null || dataTable.Rows.Count == 0)
@@ -1642,10 +1643,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 if (transaction == null)
                 {
                     return dataLibrary.GetDataTable("EXECUTE spMFDistinctFoliosGet " + fundID
-                        + ", '" + tillDate.ToString("dd/MMM/yyyy") + "'", CommandType.Text);
+                        + ", '" + tillDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'", CommandType.Text);
                 }
                 return dataLibrary.GetDataTable(transaction, "EXECUTE spMFDistinctFoliosGet " + fundID
-                        + ", '" + tillDate.ToString("dd/MMM/yyyy") + "'", CommandType.Text);
+                        + ", '" + tillDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'", CommandType.Text);
             }
             catch (OleDbException)
             {
@@ -1716,12 +1717,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 if (transaction == null)
                 {
                     isUnique = dataLibrary.ExecuteScalar(CommandType.Text, "EXECUTE spMFTransactionUniqueCheck " + folioID
-                        + ", " + tranTypeID + ", '" + tranDate.ToString("dd/MMM/yyyy") + "'");
+                        + ", " + tranTypeID + ", '" + tranDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 }
                 else
                 {
                     isUnique = dataLibrary.ExecuteScalar(transaction, CommandType.Text, "EXECUTE spMFTransactionUniqueCheck " + folioID
-                        + ", " + tranTypeID + ", '" + tranDate.ToString("dd/MMM/yyyy") + "'");
+                        + ", " + tranTypeID + ", '" + tranDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 }
 
                 if (isUnique == null || isUnique == DBNull.Value || Convert.ToInt32(isUnique) == 0)
@@ -2136,15 +2137,15 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         }
 
         /// <summary>
-        /// cbUnits is formatted with the current culture inside the SQL text, so a comma decimal
-        /// separator would break the statement.
+        /// cbUnits is formatted with the invariant culture inside the SQL text, so the decimal
+        /// separator is always a point.
         /// </summary>
         internal void UpdateCBUnitOfTransaction(int tranId, double cbUnits, IDbTransaction transaction)
         {
             string query = null;
             try
             {
-                query = "EXECUTE spMFCBUnitsUpdate " + cbUnits + ", " + tranId;
+                query = "EXECUTE spMFCBUnitsUpdate " + cbUnits.ToString(CultureInfo.InvariantCulture) + ", " + tranId;
                 if (transaction == null)
                 {
                     dataLibrary.ExecuteNonQuery(CommandType.Text, query);

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
 using Bralerio.Shared.DataAccess;
 using Bralerio.AppServices.Exception;
 using Bralerio.Shared.CommonLibrary;
@@ -207,17 +208,17 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 if (idbTransaction == null)
                 {
                     // Dates go in as "dd/MMM/yyyy", so 5 March 2024 becomes '05/Mar/2024'; the
-                    // month name is written out so day and month cannot be swapped, but ToString
-                    // uses the current culture's month names.
+                    // month name is written out, in the invariant culture, so day and month
+                    // cannot be swapped.
                     return this.dataLibrary.GetDataTable("EXECUTE spSTBhavOfScripGet " + scripID
-                        + ", '" + fromDate.ToString("dd/MMM/yyyy")
-                        + "', '" + toDate.ToString("dd/MMM/yyyy") + "'", CommandType.Text);
+                        + ", '" + fromDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture)
+                        + "', '" + toDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'", CommandType.Text);
                 }
                 else
                 {
                     return this.dataLibrary.GetDataTable(idbTransaction, "EXECUTE spSTBhavOfScripGet " + scripID
-                        + ", '" + fromDate.ToString("dd/MMM/yyyy")
-                        + "', '" + toDate.ToString("dd/MMM/yyyy") + "'", CommandType.Text);
+                        + ", '" + fromDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture)
+                        + "', '" + toDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'", CommandType.Text);
                 }
             }
             catch (OleDbException)
@@ -304,13 +305,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                         // literals; BhavDate must match the day exactly.
                         objPrice = this.dataLibrary.ExecuteScalar(CommandType.Text, @"SELECT TOP 1 Bhav 
                                     FROM SWSTBhav 
-                                    WHERE ScriID = " + scripID + @" AND ExchType = 1 AND BhavDate = #" + date.ToString("dd/MMM/yyyy") + "#");
+                                    WHERE ScriID = " + scripID + @" AND ExchType = 1 AND BhavDate = #" + date.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "#");
                         break;
                     case ExchangeType.NSE:
 
                         objPrice = this.dataLibrary.ExecuteScalar(CommandType.Text, @"SELECT TOP 1 Bhav 
                                     FROM SWSTBhav 
-                                    WHERE ScriID = " + scripID + @" AND ExchType = 2 AND BhavDate = #" + date.ToString("dd/MMM/yyyy") + "#");
+                                    WHERE ScriID = " + scripID + @" AND ExchType = 2 AND BhavDate = #" + date.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "#");
                         break;
                 }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
 using Bralerio.Shared;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.VMGold.Common;
@@ -231,16 +232,16 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 parameters[3] = new OleDbParameter("@amount", amount);
                 parameters[4] = new OleDbParameter("@ecsFreq", ecsFreq);
                 // Dates go to the procedure as day/abbreviated-month/year text, for example
-                // 05/Mar/2024, in the current culture's month names.
-                parameters[5] = new OleDbParameter("@ecsStarDate", ecsStartDate.ToString("dd/MMM/yyyy"));
-                parameters[6] = new OleDbParameter("@ecsExpiDate", ecsExpiryDate.ToString("dd/MMM/yyyy"));
+                // 05/Mar/2024, in the invariant culture's month names.
+                parameters[5] = new OleDbParameter("@ecsStarDate", ecsStartDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture));
+                parameters[6] = new OleDbParameter("@ecsExpiDate", ecsExpiryDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture));
 
                 // A missing cease date is passed through as it came, null or DBNull, rather than
                 // formatted.
                 if (ecsCeaseDate == System.DBNull.Value || ecsCeaseDate == null)
                     parameters[7] = new OleDbParameter("@ecsCeasDate", ecsCeaseDate);
                 else
-                    parameters[7] = new OleDbParameter("@ecsCeasDate", Convert.ToDateTime(ecsCeaseDate).ToString("dd/MMM/yyyy"));
+                    parameters[7] = new OleDbParameter("@ecsCeasDate", Convert.ToDateTime(ecsCeaseDate).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture));
 
                 parameters[8] = new OleDbParameter("@debiDay", debitDay);
 
@@ -583,12 +584,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                         {
                             // Debits already taken after the new expiry date block the shortening,
                             // so that recorded history is never deleted.
-                            transactionsCount = this.dataLibrary.ExecuteScalar(transaction, CommandType.Text, "EXECUTE spECSTransactionsCountGet " + ecsID + ", '" + ecsExpiryDate.ToString("dd/MMM/yyyy") + "'");
+                            transactionsCount = this.dataLibrary.ExecuteScalar(transaction, CommandType.Text, "EXECUTE spECSTransactionsCountGet " + ecsID + ", '" + ecsExpiryDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
 
                             if (transactionsCount == null || transactionsCount == System.DBNull.Value || Convert.ToInt32(transactionsCount) == 0)
                             {
                                 //Delete all ECS Detail transactions greater than previous expired date
-                                this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDebitDetailsDelete " + ecsID + ", '" + ecsExpiryDate.ToString("dd/MMM/yyyy") + "'");
+                                this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDebitDetailsDelete " + ecsID + ", '" + ecsExpiryDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                             }
                             else
                             {
@@ -621,12 +622,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                         // earlier: debits after it are checked and then removed.
                         if (previousECSCeaseDate == null || previousECSCeaseDate == System.DBNull.Value || Convert.ToDateTime(ecsCeaseDate).Date < Convert.ToDateTime(previousECSCeaseDate).Date)
                         {
-                            transactionsCount = this.dataLibrary.ExecuteScalar(transaction, CommandType.Text, "EXECUTE spECSTransactionsCountGet " + ecsID + ", '" + Convert.ToDateTime(ecsCeaseDate).ToString("dd/MMM/yyyy") + "'");
+                            transactionsCount = this.dataLibrary.ExecuteScalar(transaction, CommandType.Text, "EXECUTE spECSTransactionsCountGet " + ecsID + ", '" + Convert.ToDateTime(ecsCeaseDate).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
 
                             if (transactionsCount == null || transactionsCount == System.DBNull.Value || Convert.ToInt32(transactionsCount) == 0)
                             {
                                 //Delete all ECS Detail transactions greater than cease date
-                                this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDebitDetailsDelete " + ecsID + ", '" + Convert.ToDateTime(ecsCeaseDate).ToString("dd/MMM/yyyy") + "'");
+                                this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDebitDetailsDelete " + ecsID + ", '" + Convert.ToDateTime(ecsCeaseDate).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                             }
                             else
                             {
@@ -726,7 +727,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 // would then never end. A start after the end date inserts nothing.
                 while (debitDate <= endDate)
                 {
-                    this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDetailSave " + ecsID + ", '" + debitDate.ToString("dd/MMM/yyyy") + "', '" + propDate.ToString("dd/MMM/yyyy") + "', 'P'");
+                    this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDetailSave " + ecsID + ", '" + debitDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', '" + propDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', 'P'");
 
                     debitDate = this.GetRequiredDate(debitDate, ecsFreq);
                     propDate = this.GetRequiredDate(propDate, ecsFreq);
@@ -880,9 +881,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             try
             {
                 if (transaction == null)
-                    this.dataLibrary.ExecuteNonQuery(CommandType.Text, "EXECUTE spECSDebitTranStatusUpdate '" + status + "', " + ecsID + ", '" + proposedDate.ToString("dd/MMM/yyyy") + "'");
+                    this.dataLibrary.ExecuteNonQuery(CommandType.Text, "EXECUTE spECSDebitTranStatusUpdate '" + status + "', " + ecsID + ", '" + proposedDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 else
-                    this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDebitTranStatusUpdate '" + status + "', " + ecsID + ", '" + proposedDate.ToString("dd/MMM/yyyy") + "'");
+                    this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDebitTranStatusUpdate '" + status + "', " + ecsID + ", '" + proposedDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
             }
             catch (OleDbException)
             {
@@ -1055,9 +1056,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             try
             {
                 if (transaction == null)
-                    count = this.dataLibrary.ExecuteScalar(CommandType.Text, "EXECUTE spECSTransactionsCountGet " + ecsID + ", '" + fromDate.ToString("dd/MMM/yyyy") + "'");
+                    count = this.dataLibrary.ExecuteScalar(CommandType.Text, "EXECUTE spECSTransactionsCountGet " + ecsID + ", '" + fromDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 else
-                    count = this.dataLibrary.ExecuteScalar(transaction, CommandType.Text, "EXECUTE spECSTransactionsCountGet " + ecsID + ", '" + fromDate.ToString("dd/MMM/yyyy") + "'");
+                    count = this.dataLibrary.ExecuteScalar(transaction, CommandType.Text, "EXECUTE spECSTransactionsCountGet " + ecsID + ", '" + fromDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
 
                 if (count == null || count == System.DBNull.Value)
                     return 0;
@@ -1099,7 +1100,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 //Setting ECSID to NULL in the plan 
                 this.UpdateECSIDToNULL(ecsID, transaction);
                 
-                this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDebitDetailsDelete " + ecsID + ", '" + dateGreaterThan.ToString("dd/MMM/yyyy") + "'");
+                this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDebitDetailsDelete " + ecsID + ", '" + dateGreaterThan.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
 
                 this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSPlanDelete " + ecsID);
 
@@ -1166,9 +1167,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             try
             {
                 if (transaction == null)
-                    this.dataLibrary.ExecuteNonQuery(CommandType.Text, "EXECUTE spECSDebitDetailsDelete " + ecsID + ", '" + dateGreaterThan.ToString("dd/MMM/yyyy") + "'");
+                    this.dataLibrary.ExecuteNonQuery(CommandType.Text, "EXECUTE spECSDebitDetailsDelete " + ecsID + ", '" + dateGreaterThan.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
                 else
-                    this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDebitDetailsDelete " + ecsID + ", '" + dateGreaterThan.ToString("dd/MMM/yyyy") + "'");
+                    this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSDebitDetailsDelete " + ecsID + ", '" + dateGreaterThan.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'");
 
                 return true;
             }
@@ -1221,9 +1222,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             try
             {
                 if (transaction == null)
-                    this.dataLibrary.ExecuteNonQuery(CommandType.Text, "EXECUTE spECSCeaseDateUpdate '" + ceaseDate.ToString("dd/MMM/yyyy") + "', " + ecsID);
+                    this.dataLibrary.ExecuteNonQuery(CommandType.Text, "EXECUTE spECSCeaseDateUpdate '" + ceaseDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', " + ecsID);
                 else
-                    this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSCeaseDateUpdate '" + ceaseDate.ToString("dd/MMM/yyyy") + "', " + ecsID);
+                    this.dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spECSCeaseDateUpdate '" + ceaseDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', " + ecsID);
 
                 return true;
             }
@@ -1400,7 +1401,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 parameters[1] = new OleDbParameter("@AlerTypeID", Convert.ToByte(alertTypeID));
                 parameters[2] = new OleDbParameter("@AlertTypeMasterID", AlertTypeMasterID);
                 // The due date is sent as text, so the time of day is dropped.
-                parameters[3] = new OleDbParameter("@DueDate", dueDate.ToString("dd/MMM/yyyy"));
+                parameters[3] = new OleDbParameter("@DueDate", dueDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture));
 
                 if (transaction == null)
                     dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, spName, parameters);
@@ -1518,8 +1519,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             {
                 // The incoming date strings are parsed in the current culture and wrapped in #
                 // delimiters as date literals.
-                fromDate = "#" + Convert.ToDateTime(fromDate).ToString("dd/MMM/yyyy") + "#";
-                toDate = "#" + Convert.ToDateTime(toDate).ToString("dd/MMM/yyyy") + "#";
+                fromDate = "#" + Convert.ToDateTime(fromDate).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "#";
+                toDate = "#" + Convert.ToDateTime(toDate).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "#";
 
                 strSql = "EXECUTE spAlertsGet " + fromDate + "," + toDate;
 
@@ -1636,7 +1637,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             {
                 foreach(DataRow ecsDebitRow in ecsDebitRows)
                 {
-                    spName = "EXECUTE spECSDetailSave " + ecsID + ", '" + Convert.ToDateTime(ecsDebitRow["ECSDueDate"]).ToString("dd/MMM/yyyy") + "', '" + Convert.ToDateTime(ecsDebitRow["ECSPropDate"]).ToString("dd/MMM/yyyy") + "', 'P'";
+                    spName = "EXECUTE spECSDetailSave " + ecsID + ", '" + Convert.ToDateTime(ecsDebitRow["ECSDueDate"]).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', '" + Convert.ToDateTime(ecsDebitRow["ECSPropDate"]).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', 'P'";
 
                     dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, spName);
                 }

@@ -63,7 +63,7 @@ namespace BackEnd.Tests
 				db.Execute("INSERT INTO SWFISchePreMatuAmt (ScheCode, EffeDate, Mont, WithAmou) VALUES (?, ?, ?, ?)", 1, new DateTime(2024, 5, 1), 12, 1060);
 				FISingleInvestmentAccessDAL fi = new FISingleInvestmentAccessDAL(db.DataLib);
 
-				Assert.Equal(1050d, fi.GetFISinglePreMatuWithAmt(1, Mar5, new DateTime(2025, 5, 5))["WithAmou"]);
+				Assert.Equal(1050d, StocksTests.InCulture("de-DE", () => fi.GetFISinglePreMatuWithAmt(1, Mar5, new DateTime(2025, 5, 5)))["WithAmou"]);
 				Assert.Equal(1020d, fi.GetFISinglePreMatuWithAmt(1, Mar5, new DateTime(2024, 9, 1))["WithAmou"]);
 				Assert.Null(fi.GetFISinglePreMatuWithAmt(1, Mar5, new DateTime(2024, 3, 31)));
 			}

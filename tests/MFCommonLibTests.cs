@@ -251,7 +251,7 @@ namespace BackEnd.Tests
 				DataTable all = dal.GetAllTransactionsOfFolio(1);
 				Assert.Equal(new[] { 100.0, 150.0, 120.0 }, all.Rows.Cast<DataRow>().Select(r => Convert.ToDouble(r["CBUnits"])));
 
-				dal.UpdateCBUnitOfTransaction(second, 149.5);
+				StocksTests.InCulture("de-DE", () => { dal.UpdateCBUnitOfTransaction(second, 149.5); return true; });
 				Assert.Equal(149.5, Convert.ToDouble(db.Scalar("SELECT CBUnits FROM UWMFTransaction WHERE TranID = ?", second)));
 			}
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM;
 using Xunit;
 
@@ -83,7 +84,7 @@ namespace BackEnd.Tests
 				Bhav(db, 10, 1, new DateTime(2024, 4, 4), 104);
 				Bhav(db, 11, 1, Mar5, 1);
 
-				DataTable prices = new StocksCommonLibAccessDAL(db.DataLib).GetBhavOfScrip(10, Mar4, Apr3);
+				DataTable prices = InCulture("de-DE", () => new StocksCommonLibAccessDAL(db.DataLib).GetBhavOfScrip(10, Mar4, Apr3));
 
 				Assert.Equal(new[] { "101", "103" }, Column(prices, "Bhav"));
 				Assert.Equal(Mar4, (DateTime)prices.Rows[0]["BhavDate"]);
@@ -124,7 +125,17 @@ namespace BackEnd.Tests
 
 				Assert.Equal(expected, stocks.GetScripPrice(10, exchange, Mar5));
 				Assert.Equal(0d, stocks.GetScripPrice(10, exchange, Apr3));
+				Assert.Equal(expected, InCulture("de-DE", () => stocks.GetScripPrice(10, exchange, Mar5)));
 			}
+		}
+
+		/// <summary>The call's result under another culture, whose month names and date separator differ.</summary>
+		internal static T InCulture<T>(string name, Func<T> call)
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo(name);
+			try { return call(); }
+			finally { CultureInfo.CurrentCulture = culture; }
 		}
 
 		/// <summary>A column's values as text, in row order.</summary>
