@@ -1513,7 +1513,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         /// Moves a date off holidays and weekends according to the fund's date-consideration flag.
         /// 0 leaves the date as is, 1 steps forward over holidays and 2 steps backward. Weekends
         /// always move forward to Monday, then the whole check runs again, because Monday may
-        /// itself be a holiday.
+        /// itself be a holiday; with flag 2, a holiday on that Monday moves it back to Friday.
         /// </summary>
         internal DateTime CheckDate(IDbTransaction idbTransaction, DateTime date, int fundID,
             DataTable holidayDateTable)
@@ -1571,6 +1571,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 {
                     date = date.AddDays(1.00);
                     isChecked = true;
+                }
+                // With flag 2, a Monday holiday steps back over the weekend to Friday; going
+                // forward to it again would never end.
+                if (isChecked && considerFlag == 2)
+                {
+                    holidayDateView.RowFilter = "HoliDate = '" + date.ToString("dd-MMM-yyyy") + "'";
+                    if (holidayDateView.Count > 0)
+                        date = date.AddDays(-3.00);
                 }
                 if (isChecked)
                 {

@@ -75,13 +75,14 @@ namespace BackEnd.Tests
 		[InlineData(1, 3, 9, 3, 11)]
 		[InlineData(1, 4, 9, 4, 10)]
 		[InlineData(2, 4, 9, 4, 8)]
+		[InlineData(2, 4, 1, 3, 29)]
 		[InlineData(1, 3, 15, 3, 18)]
 		public void CheckDate_ShiftsByFundFlagOverHolidaysThenWeekends(byte flag, int month, int day, int toMonth, int toDay)
 		{
 			using (TestDatabase db = new TestDatabase())
 			{
 				MFCommonLibAccessDAL dal = Setup(db, flag);
-				foreach (DateTime holiday in new[] { D(4, 9), D(3, 15) })
+				foreach (DateTime holiday in new[] { D(4, 9), D(3, 15), D(4, 1) })
 					db.Execute("INSERT INTO SWHoliMast (HoliDate) VALUES (?)", holiday);
 				DataTable holidays = new CommonFunctionsAccessDAL(db.DataLib).GetHolidays();
 
