@@ -24,13 +24,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 
 		public int DateDiff(DateDiffType dateDiffType, DateTime firstDate, DateTime secondDate)
 		{
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
 				// The returned int comes from the data layer; the unit is set by dateDiffType.
-				return dataLib.DateDiff (dateDiffType, firstDate, secondDate);
+				return commonFunctionsDataAccessDAL.DateDiff (dateDiffType, firstDate, secondDate);
 			}
 			catch
 			{
@@ -38,7 +38,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -49,14 +49,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// <returns>Temp table name</returns>
 		public string CreateTemp(IDbConnection conn, string tableName)
 		{
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
 				// Returns the name the data layer gives the temp table, which callers must use
 				// rather than the tableName they passed in.
-				return dataLib.CreateTemp (conn, tableName);
+				return commonFunctionsDataAccessDAL.CreateTemp (conn, tableName);
 			}
 			catch
 			{
@@ -64,7 +64,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -77,12 +77,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// <returns></returns>
 		public string CreateTempTable(IDbConnection conn, string tableName, DataTable tblID, string columnName)
 		{
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.CreateTempTable (conn, tableName, tblID, columnName);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
+				return commonFunctionsDataAccessDAL.CreateTempTable (conn, tableName, tblID, columnName);
 			}
 			catch
 			{
@@ -90,7 +90,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -103,12 +103,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// <returns></returns>
 		public string CreateTempTable(IDbConnection conn, string tableName, DataView viewID, string columnName)
 		{
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.CreateTempTable (conn, tableName, viewID, columnName);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
+				return commonFunctionsDataAccessDAL.CreateTempTable (conn, tableName, viewID, columnName);
 			}
 			catch
 			{
@@ -116,21 +116,21 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		/// <param name="commaSeperatedColumnsWithItsType">comma seperated column</param>
 		public void CreateTempTable(IDbConnection conn, string tableName, string commaSeperatedColumnsWithItsType)
 		{			
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
 				// Connection form: the transaction argument is null, so the table is created on
 				// the connection given.
-				dataLib.CreateTempTable(conn, tableName, commaSeperatedColumnsWithItsType,null);
+				commonFunctionsDataAccessDAL.CreateTempTable(conn, tableName, commaSeperatedColumnsWithItsType,null);
 			}
 			catch
 			{
@@ -138,7 +138,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -148,15 +148,15 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// <param name="commaSeperatedColumnsWithItsType">comma seperated column</param>
 		public void CreateTempTable(IDbTransaction transaction, string tableName, string commaSeperatedColumnsWithItsType)
 		{			
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
 				// Transaction form: the connection is passed as null, so the data layer must take
 				// the connection from the transaction, which is why the remark above ties the two
 				// together.
-				dataLib.CreateTempTable(null, tableName, commaSeperatedColumnsWithItsType,transaction);
+				commonFunctionsDataAccessDAL.CreateTempTable(null, tableName, commaSeperatedColumnsWithItsType,transaction);
 			}
 			catch
 			{
@@ -164,7 +164,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -174,13 +174,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// <param name="tableName"></param>
 		public void DropTempTable(IDbConnection conn, string tableName)
 		{			
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
 				// The drop must run on the same connection the table was created on.
-				dataLib.DropTempTable(conn, tableName, null);
+				commonFunctionsDataAccessDAL.DropTempTable(conn, tableName, null);
 			}
 			catch 
 			{
@@ -188,7 +188,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -198,14 +198,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// <param name="tableName"></param>
 		public void DropTempTable(IDbTransaction transaction, string tableName)
 		{			
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
 				// Passing a null connection makes the data layer use the transaction's own
 				// connection.
-				dataLib.DropTempTable(null, tableName,transaction);
+				commonFunctionsDataAccessDAL.DropTempTable(null, tableName,transaction);
 			}
 			catch 
 			{
@@ -213,7 +213,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -223,12 +223,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// <returns>datarow</returns>
 		public DataRow GetApplicationSetting(int settID)
 		{
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetApplicationSetting(settID);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
+				return commonFunctionsDataAccessDAL.GetApplicationSetting(settID);
 			}
 			catch
 			{
@@ -236,20 +236,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public void GetDateDiffrence(string diffrenceType, DateTime startDate, DateTime endDate, ref int count)
 		{
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
 				// The result comes back through count rather than a return value; the steps are
 				// added to whatever count held before the call.
-				dataLib.GetDateDiffrence(diffrenceType, startDate, endDate, ref count);
+				commonFunctionsDataAccessDAL.GetDateDiffrence(diffrenceType, startDate, endDate, ref count);
 			}
 			catch
 			{
@@ -257,19 +257,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		// function to check supported db version
 		public DataTable GetCurrentDBVersion()
 		{
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetCurrentDBVersion();
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
+				return commonFunctionsDataAccessDAL.GetCurrentDBVersion();
 			}
 			catch
 			{
@@ -277,20 +277,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		// function to check supported db version
 		public DataTable GetMinDBVersion(byte applMajorVer,byte applMinorVer, byte applBuildVersion)
 		{
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
 				// The three version bytes are passed separately, each limited to 0 to 255.
-				return dataLib.GetMinDBVersion(applMajorVer, applMinorVer, applBuildVersion);
+				return commonFunctionsDataAccessDAL.GetMinDBVersion(applMajorVer, applMinorVer, applBuildVersion);
 			}
 			catch
 			{
@@ -298,18 +298,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public DataTable GetHolidays(IDbTransaction trans)
 		{
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetHolidays(trans);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
+				return commonFunctionsDataAccessDAL.GetHolidays(trans);
 			}
 			catch
 			{
@@ -317,19 +317,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public DataTable GetHolidays()
 		{
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
 				// Reads holidays without a transaction.
-				return dataLib.GetHolidays(null);
+				return commonFunctionsDataAccessDAL.GetHolidays(null);
 			}
 			catch
 			{
@@ -337,18 +337,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public DataTable GetReportThemeColors(string reportName)
 		{
-			CommonFunctionsDataAccessDAL dataLib = null;
+			CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetReportThemeColors(reportName);
+				commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
+				return commonFunctionsDataAccessDAL.GetReportThemeColors(reportName);
 			}
 			catch
 			{
@@ -356,7 +356,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				commonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -367,12 +367,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         /// </summary>
         public void PopulateTempTable(string tempTableName, string columnName, DataTable dataTable)
         {
-            CommonFunctionsDataAccessDAL dataLib = null;
+            CommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
 
             try
             {
-                dataLib = new CommonFunctionsDataAccessDAL(dataLibrary);
-                dataLib.PopulateTempTable(tempTableName, columnName, dataTable);
+                commonFunctionsDataAccessDAL = new CommonFunctionsDataAccessDAL(dataLibrary);
+                commonFunctionsDataAccessDAL.PopulateTempTable(tempTableName, columnName, dataTable);
             }
             catch
             {
@@ -380,7 +380,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                dataLib = null;
+                commonFunctionsDataAccessDAL = null;
             }
         }
         #endregion

@@ -27,12 +27,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 
         public bool DeleteCustomerAccount(int accoID, IDbTransaction transaction)
         {
-            DeleteFunctionsDataAccessDAL deTranDataAccess = null;
+            DeleteFunctionsDataAccessDAL deleteFunctionsDataAccessDAL = null;
 
             try
             {
-                deTranDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
-                return deTranDataAccess.DeleteCustomerAccount(accoID, transaction);
+                deleteFunctionsDataAccessDAL = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return deleteFunctionsDataAccessDAL.DeleteCustomerAccount(accoID, transaction);
             }
             catch
             {
@@ -40,7 +40,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                deTranDataAccess = null;
+                deleteFunctionsDataAccessDAL = null;
             }
         }
 
@@ -61,12 +61,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 
         public bool DeleteDocument(int RecordID, WMDocumentsType docType, IDbTransaction transaction)
         {
-            DeleteFunctionsDataAccessDAL deTranDataAccess = null;
+            DeleteFunctionsDataAccessDAL deleteFunctionsDataAccessDAL = null;
 
             try
             {
-                deTranDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
-                return deTranDataAccess.DeleteDocument(RecordID, docType, transaction);
+                deleteFunctionsDataAccessDAL = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return deleteFunctionsDataAccessDAL.DeleteDocument(RecordID, docType, transaction);
             }
             catch
             {
@@ -74,18 +74,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                deTranDataAccess = null;
+                deleteFunctionsDataAccessDAL = null;
             }
         }
 
         public bool DeleteECSDetails(int investorID, int ecsCategoryID, IDbTransaction transaction)
         {
-            DeleteFunctionsDataAccessDAL delDataAccess = null;
+            DeleteFunctionsDataAccessDAL deleteFunctionsDataAccessDAL = null;
 
             try
             {
-                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
-                return delDataAccess.DeleteECSDetails(investorID, ecsCategoryID, transaction);
+                deleteFunctionsDataAccessDAL = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return deleteFunctionsDataAccessDAL.DeleteECSDetails(investorID, ecsCategoryID, transaction);
             }
             catch
             {
@@ -93,18 +93,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                delDataAccess = null;
+                deleteFunctionsDataAccessDAL = null;
             }
         }
 
         public bool DeleteNotes(int noteID, IDbTransaction transaction)
         {
-            DeleteFunctionsDataAccessDAL delDataAccess = null;
+            DeleteFunctionsDataAccessDAL deleteFunctionsDataAccessDAL = null;
 
             try
             {
-                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
-                return delDataAccess.DeleteNotes(noteID, transaction);
+                deleteFunctionsDataAccessDAL = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return deleteFunctionsDataAccessDAL.DeleteNotes(noteID, transaction);
             }
             catch
             {
@@ -112,18 +112,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                delDataAccess = null;
+                deleteFunctionsDataAccessDAL = null;
             }
         }
 
         public bool DeleteAMCFromImpoDataMapp(int amcId, IDbTransaction transaction)
         {
-            DeleteFunctionsDataAccessDAL delDataAccess = null;
+            DeleteFunctionsDataAccessDAL deleteFunctionsDataAccessDAL = null;
 
             try
             {
-                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
-                return delDataAccess.DeleteFromImpoDataMapp(amcId, (int)ImportTablesRef.AMC, transaction);
+                deleteFunctionsDataAccessDAL = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return deleteFunctionsDataAccessDAL.DeleteFromImpoDataMapp(amcId, (int)ImportTablesRef.AMC, transaction);
             }
             catch
             {
@@ -131,18 +131,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                delDataAccess = null;
+                deleteFunctionsDataAccessDAL = null;
             }
         }
 
         public bool DeleteFundFromImpoDataMapp(int fundId, IDbTransaction transaction)
         {
-            DeleteFunctionsDataAccessDAL delDataAccess = null;
+            DeleteFunctionsDataAccessDAL deleteFunctionsDataAccessDAL = null;
 
             try
             {
-                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
-                return delDataAccess.DeleteFromImpoDataMapp(fundId, (int)ImportTablesRef.Fund, transaction);
+                deleteFunctionsDataAccessDAL = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return deleteFunctionsDataAccessDAL.DeleteFromImpoDataMapp(fundId, (int)ImportTablesRef.Fund, transaction);
             }
             catch
             {
@@ -150,18 +150,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                delDataAccess = null;
+                deleteFunctionsDataAccessDAL = null;
             }
         }
 
         public bool DeleteBrokerFromImpoDataMapp(int brokerId, IDbTransaction transaction)
         {
-            DeleteFunctionsDataAccessDAL delDataAccess = null;
+            DeleteFunctionsDataAccessDAL deleteFunctionsDataAccessDAL = null;
 
             try
             {
-                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
-                return delDataAccess.DeleteFromImpoDataMapp(brokerId, (int)ImportTablesRef.Brokers, transaction);
+                deleteFunctionsDataAccessDAL = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return deleteFunctionsDataAccessDAL.DeleteFromImpoDataMapp(brokerId, (int)ImportTablesRef.Brokers, transaction);
             }
             catch
             {
@@ -169,18 +169,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                delDataAccess = null;
+                deleteFunctionsDataAccessDAL = null;
             }
         }
 
         public bool DeleteAccountFromImpoDataMapp(int accountId, IDbTransaction transaction)
         {
-            DeleteFunctionsDataAccessDAL delDataAccess = null;
+            DeleteFunctionsDataAccessDAL deleteFunctionsDataAccessDAL = null;
 
             try
             {
-                delDataAccess = new DeleteFunctionsDataAccessDAL(dataLibrary);
-                return delDataAccess.DeleteAccountFromImpoDataMapp(accountId, transaction);
+                deleteFunctionsDataAccessDAL = new DeleteFunctionsDataAccessDAL(dataLibrary);
+                return deleteFunctionsDataAccessDAL.DeleteAccountFromImpoDataMapp(accountId, transaction);
             }
             catch
             {
@@ -188,7 +188,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                delDataAccess = null;
+                deleteFunctionsDataAccessDAL = null;
             }
         }
         #endregion

@@ -30,14 +30,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         // get product category
         public DataTable GetProductCategory(int productId)
         {
-            WMCommonFunctionsDataAccessDAL dataLib = null;
+            WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
             try
             {
                 // A new data-access object per call, so nothing from one call carries over into
                 // the next.
-                dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-                return dataLib.GetProductCategory(productId);
+                wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+                return wmCommonFunctionsDataAccessDAL.GetProductCategory(productId);
             }
             catch
             {
@@ -49,19 +49,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             {
                 // Clearing the local reference has no effect on the value returned in the try
                 // block, which has already been computed.
-                dataLib = null;
+                wmCommonFunctionsDataAccessDAL = null;
             }
         }
 
         // get group one
         public DataRow GetGroupOne()
         {
-            WMCommonFunctionsDataAccessDAL dataLib = null;
+            WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
             try
             {
-                dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-                return dataLib.GetGroupOne();
+                wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+                return wmCommonFunctionsDataAccessDAL.GetGroupOne();
             }
             catch
             {
@@ -69,19 +69,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                dataLib = null;
+                wmCommonFunctionsDataAccessDAL = null;
             }
         }
 
         // get group account count
         public int GetGroupAccountsCount(int groupID)
         {
-            WMCommonFunctionsDataAccessDAL dataLib = null;
+            WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
             try
             {
-                dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-                return dataLib.GetGroupAccountsCount(groupID);
+                wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+                return wmCommonFunctionsDataAccessDAL.GetGroupAccountsCount(groupID);
             }
             catch
             {
@@ -89,19 +89,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                dataLib = null;
+                wmCommonFunctionsDataAccessDAL = null;
             }
         }
 
         // get group account
         public DataTable GetGroupAccounts(int groupID)
         {
-            WMCommonFunctionsDataAccessDAL dataLib = null;
+            WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
             try
             {
-                dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-                return dataLib.GetGroupAccounts(groupID);
+                wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+                return wmCommonFunctionsDataAccessDAL.GetGroupAccounts(groupID);
             }
             catch
             {
@@ -109,18 +109,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                dataLib = null;
+                wmCommonFunctionsDataAccessDAL = null;
             }
         }
 
         public DataTable GetAccountsHavingCustIdenNumbForGroup(int groupID)
         {
-            WMCommonFunctionsDataAccessDAL dataLib = null;
+            WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
             try
             {
-                dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-                return dataLib.GetAccountsHavingCustIdenNumbForGroup(groupID);
+                wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+                return wmCommonFunctionsDataAccessDAL.GetAccountsHavingCustIdenNumbForGroup(groupID);
             }
             catch
             {
@@ -128,7 +128,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                dataLib = null;
+                wmCommonFunctionsDataAccessDAL = null;
             }
         }
 
@@ -152,14 +152,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			, bool autoPost
 			, int modiBy)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib= new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL= new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// The byte debitDay is boxed as object to match the transactional overload; the
 				// trailing null means no transaction.
-				return dataLib.SaveECSPlan(ecsID, ecsDescription, bankAccoID, ecsType, amount, ecsFreq, ecsStartDate ,ecsExpiryDate, ecsCeaseDate, planDueDateFirstECS, debitDay, ecsCategory, investmentID, autoPost, modiBy,null);
+				return wmCommonFunctionsDataAccessDAL.SaveECSPlan(ecsID, ecsDescription, bankAccoID, ecsType, amount, ecsFreq, ecsStartDate ,ecsExpiryDate, ecsCeaseDate, planDueDateFirstECS, debitDay, ecsCategory, investmentID, autoPost, modiBy,null);
 			}
 			catch
 			{
@@ -167,7 +167,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib= null;
+				wmCommonFunctionsDataAccessDAL= null;
 			}
 		}
 
@@ -192,12 +192,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			, int modiBy
 			, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib= new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.SaveECSPlan(ecsID, ecsDescription, bankAccoID, ecsType, amount, ecsFreq, ecsStartDate ,ecsExpiryDate, ecsCeaseDate, planDueDateFirstECS, debitDay, ecsCategory, investmentID, autoPost, modiBy, transaction);
+				wmCommonFunctionsDataAccessDAL= new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.SaveECSPlan(ecsID, ecsDescription, bankAccoID, ecsType, amount, ecsFreq, ecsStartDate ,ecsExpiryDate, ecsCeaseDate, planDueDateFirstECS, debitDay, ecsCategory, investmentID, autoPost, modiBy, transaction);
 			}
 			catch
 			{
@@ -205,7 +205,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib= null;
+				wmCommonFunctionsDataAccessDAL= null;
 			}
 		}
 
@@ -213,14 +213,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		public void UpdateECSTransactionStatus(int ecsDebitTransactionID
 			, char status)
 		{			
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// A null transaction means the status update is not enlisted in any transaction
 				// the caller has open.
-				dataLib.UpdateECSTransactionStatus(ecsDebitTransactionID, status, null);
+				wmCommonFunctionsDataAccessDAL.UpdateECSTransactionStatus(ecsDebitTransactionID, status, null);
 			}
 			catch
 			{
@@ -228,7 +228,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -237,12 +237,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			, char status
 			, IDbTransaction transaction)
 		{			
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				dataLib.UpdateECSTransactionStatus(ecsDebitTransactionID, status, transaction);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL.UpdateECSTransactionStatus(ecsDebitTransactionID, status, transaction);
 			}
 			catch
 			{
@@ -250,7 +250,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -260,14 +260,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			, object ecsID
 			, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// planCategory picks which kind of plan is relinked; ecsID is an object, so a
 				// caller can pass a value that clears the link as well as an id.
-				dataLib.UpdatePlanECS(planCategory, planID, ecsID, transaction);
+				wmCommonFunctionsDataAccessDAL.UpdatePlanECS(planCategory, planID, ecsID, transaction);
 			}
 			catch
 			{
@@ -275,19 +275,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public DataRow GetPlanDetails(int ecsID
 			, int ecsCategory)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetPlanDetails(ecsID, ecsCategory);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.GetPlanDetails(ecsID, ecsCategory);
 			}
 			catch
 			{
@@ -295,19 +295,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public int GetTransactionCountIn(Category category
 			, int investmentID)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetTransactionCountIn(category, investmentID);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.GetTransactionCountIn(category, investmentID);
 			}
 			catch
 			{
@@ -315,20 +315,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public int GetECSTransactionsCount(int ecsID
 			, DateTime fromDate)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// Same count as the transactional overload below, but run with no transaction.
-				return	dataLib.GetECSTransactionsCount(ecsID, fromDate, null);
+				return	wmCommonFunctionsDataAccessDAL.GetECSTransactionsCount(ecsID, fromDate, null);
 			}
 			catch
 			{
@@ -336,7 +336,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -344,12 +344,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			, DateTime fromDate
 			, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return	dataLib.GetECSTransactionsCount(ecsID, fromDate, transaction);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return	wmCommonFunctionsDataAccessDAL.GetECSTransactionsCount(ecsID, fromDate, transaction);
 			}
 			catch
 			{
@@ -357,7 +357,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -368,12 +368,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		public bool DeleteECS(int ecsID
 			, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.DeleteECS(ecsID, transaction);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.DeleteECS(ecsID, transaction);
 			}
 			catch
 			{
@@ -381,20 +381,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public bool DeleteECS(int ecsID)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// Without a transaction the delete cannot be rolled back together with any related
 				// change.
-				return dataLib.DeleteECS(ecsID, null);
+				return wmCommonFunctionsDataAccessDAL.DeleteECS(ecsID, null);
 			}
 			catch
 			{
@@ -402,20 +402,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public bool DeleteECSDebitTransaction(int ecsID, DateTime dateFrom, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// Only the debit entries from dateFrom on are meant to go; whether dateFrom itself
 				// is included is decided in the data layer.
-				return dataLib.DeleteECSDebitTransaction(ecsID, dateFrom, transaction);
+				return wmCommonFunctionsDataAccessDAL.DeleteECSDebitTransaction(ecsID, dateFrom, transaction);
 			}
 			catch
 			{
@@ -423,18 +423,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public DataRow GetLastECSTransactionDetails(int ecsID, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetLastECSTransactionDetails(ecsID, transaction);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.GetLastECSTransactionDetails(ecsID, transaction);
 			}
 			catch
 			{
@@ -442,19 +442,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public bool UpdateECSCeaseDate(int ecsID
 			, DateTime ceaseDate, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.UpdateECSCeaseDate(ecsID, ceaseDate, transaction);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.UpdateECSCeaseDate(ecsID, ceaseDate, transaction);
 			}
 			catch
 			{
@@ -462,7 +462,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -474,13 +474,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			, DateTime proposedDate
 			, char status)
 		{			
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// A null transaction makes this run independently of any open transaction.
-				dataLib.UpdateECSTransactionStatus(ecsID, proposedDate, status, null);
+				wmCommonFunctionsDataAccessDAL.UpdateECSTransactionStatus(ecsID, proposedDate, status, null);
 			}
 			catch
 			{
@@ -488,7 +488,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -497,12 +497,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			, char status
 			, IDbTransaction transaction)
 		{			
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				dataLib.UpdateECSTransactionStatus(ecsID, proposedDate, status, transaction);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL.UpdateECSTransactionStatus(ecsID, proposedDate, status, transaction);
 			}
 			catch
 			{
@@ -510,18 +510,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public int GetECSID(Category category, int investmentID, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib= new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetECSID(category, investmentID, transaction);
+				wmCommonFunctionsDataAccessDAL= new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.GetECSID(category, investmentID, transaction);
 			}
 			catch
 			{
@@ -529,7 +529,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib= null;
+				wmCommonFunctionsDataAccessDAL= null;
 			}
 		}
 
@@ -541,12 +541,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			, int investmentID//policykey, assetkey etc
 			, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib= new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetECSListForPlan(ecsCategory, investmentID, transaction);
+				wmCommonFunctionsDataAccessDAL= new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.GetECSListForPlan(ecsCategory, investmentID, transaction);
 			}
 			catch
 			{
@@ -554,18 +554,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public int GetAlertSetting(WMAlertTypes alertTypeID, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib= new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetAlertSetting(alertTypeID, transaction);
+				wmCommonFunctionsDataAccessDAL= new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.GetAlertSetting(alertTypeID, transaction);
 			}
 			catch
 			{
@@ -573,18 +573,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public void AlertDelete(WMAlertTypes alertTypeID, int alertTypeMasterID, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib= new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				dataLib.AlertDelete(alertTypeID, alertTypeMasterID, transaction);
+				wmCommonFunctionsDataAccessDAL= new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL.AlertDelete(alertTypeID, alertTypeMasterID, transaction);
 			}
 			catch
 			{
@@ -592,7 +592,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -602,12 +602,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			, WMAlertStatus status
 			, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				dataLib.UpdateAlertStatus(alertTypeID, AlertTypeMasterID, dueDate, status, transaction);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL.UpdateAlertStatus(alertTypeID, AlertTypeMasterID, dueDate, status, transaction);
 			}
 			catch
 			{
@@ -615,18 +615,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public int AlertPreviousDaysGet(WMAlertTypes alertTypeID)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.AlertPreviousDaysGet(alertTypeID);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.AlertPreviousDaysGet(alertTypeID);
 			}
 			catch
 			{
@@ -634,18 +634,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public DataTable PremiumScheduleTableGet(int poliKey, IDbTransaction trans)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.PremiumScheduleTableGet(poliKey, trans);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.PremiumScheduleTableGet(poliKey, trans);
 			}
 			catch
 			{
@@ -653,7 +653,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -663,12 +663,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// </summary>
 		public DataTable AlertTableSchemaGet(string fromDate, string toDate)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.AlertTableSchemaGet(fromDate, toDate);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.AlertTableSchemaGet(fromDate, toDate);
 			}
 			catch
 			{
@@ -676,18 +676,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public DataRow GetECSLastDebitRow(int ecsID, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetECSLastDebitRow(ecsID, transaction);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.GetECSLastDebitRow(ecsID, transaction);
 			}
 			catch
 			{
@@ -695,20 +695,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public DataRow GetECSLastDebitRow(int ecsID)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// Same as the overload above, but read outside any transaction, so it may not see
 				// rows a caller has written in a transaction not yet committed.
-				return dataLib.GetECSLastDebitRow(ecsID, null);
+				return wmCommonFunctionsDataAccessDAL.GetECSLastDebitRow(ecsID, null);
 			}
 			catch
 			{
@@ -716,20 +716,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 		
 		//------------ for generating alerts start --------------------------------
 		public bool GenerateAlerts(WMAlertTypes wmAlertType)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// Returns the data layer's result for generating alerts of the given type.
-				return dataLib.GenerateAlerts(wmAlertType);
+				return wmCommonFunctionsDataAccessDAL.GenerateAlerts(wmAlertType);
 			}
 			catch
 			{
@@ -737,18 +737,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 		//------------ for generating alerts end ----------------------------------
 		public DataTable GetBrokers(IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetBrokers(transaction);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.GetBrokers(transaction);
 			}
 			catch
 			{
@@ -756,19 +756,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public DataTable GetBrokers()
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// Reads brokers outside any transaction.
-				return dataLib.GetBrokers(null);
+				return wmCommonFunctionsDataAccessDAL.GetBrokers(null);
 			}
 			catch
 			{
@@ -776,20 +776,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public int SaveECSPlan(DataRow ecsMasterRow, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// The whole master row goes through as it is; its columns must match what the data
 				// layer expects.
-				return dataLib.SaveECSPlan(ecsMasterRow, transaction);
+				return wmCommonFunctionsDataAccessDAL.SaveECSPlan(ecsMasterRow, transaction);
 			}
 			catch
 			{
@@ -797,19 +797,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public int SaveECSPlan(DataRow ecsMasterRow)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// A null transaction saves the master row on its own.
-				return dataLib.SaveECSPlan(ecsMasterRow, null);
+				return wmCommonFunctionsDataAccessDAL.SaveECSPlan(ecsMasterRow, null);
 			}
 			catch
 			{
@@ -817,19 +817,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public DataRow GetECSMasterRow(object ecsID, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// ecsID is an object, so a boxed id or a database null can be passed.
-				return dataLib.GetECSMasterRow(ecsID, transaction);
+				return wmCommonFunctionsDataAccessDAL.GetECSMasterRow(ecsID, transaction);
 			}
 			catch
 			{
@@ -837,18 +837,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public DataRow GetECSMasterRow(object ecsID)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-				return dataLib.GetECSMasterRow(ecsID, null);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				return wmCommonFunctionsDataAccessDAL.GetECSMasterRow(ecsID, null);
 			}
 			catch
 			{
@@ -856,20 +856,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public bool SaveECSDebitEntries(int ecsID, DataRow[] ecsDebitRows, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// All debit rows go in under one transaction, so a rollback takes back the whole
 				// batch together.
-				return dataLib.SaveECSDebitEntries(ecsID, ecsDebitRows, transaction);
+				return wmCommonFunctionsDataAccessDAL.SaveECSDebitEntries(ecsID, ecsDebitRows, transaction);
 			}
 			catch
 			{
@@ -877,20 +877,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
 		public void AlertsUpdateToNull()
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// Runs with no filter and no transaction, so it affects whatever alert rows the
 				// data layer's update reaches.
-				dataLib.AlertsUpdateToNull();
+				wmCommonFunctionsDataAccessDAL.AlertsUpdateToNull();
 			}
 			catch
 			{
@@ -898,7 +898,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -909,14 +909,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// <returns>true if exists</returns>
 		public bool CheckIfTranExistsUnderBank (int bankAccoId)
 		{
-            WMCommonFunctionsDataAccessDAL dataLib = null;
+            WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
              
             try
             {
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// The literal 1 picks the bank account type in the shared check; credit card uses
 				// 2 and demat account uses 3, so these codes must stay distinct.
-				return dataLib.CheckIfTranExistsUnderThisPaymentTypeAccount(1, bankAccoId);
+				return wmCommonFunctionsDataAccessDAL.CheckIfTranExistsUnderThisPaymentTypeAccount(1, bankAccoId);
             }
             catch
             {
@@ -924,7 +924,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                dataLib = null;
+                wmCommonFunctionsDataAccessDAL = null;
             }
 		}
 
@@ -935,13 +935,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// <returns>true if exists</returns>
 		public bool CheckIfTranExistsUnderCreditCard (int creditCardId)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
              
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// The literal 2 picks the credit card type in the shared check.
-				return dataLib.CheckIfTranExistsUnderThisPaymentTypeAccount(2, creditCardId);
+				return wmCommonFunctionsDataAccessDAL.CheckIfTranExistsUnderThisPaymentTypeAccount(2, creditCardId);
 			}
 			catch
 			{
@@ -949,7 +949,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -960,13 +960,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// <returns>true if exists</returns>
 		public bool CheckIfTranExistsUnderDematAccount (int dematAccountId)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
              
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// The literal 3 picks the demat account type in the shared check.
-				return dataLib.CheckIfTranExistsUnderThisPaymentTypeAccount(3, dematAccountId);
+				return wmCommonFunctionsDataAccessDAL.CheckIfTranExistsUnderThisPaymentTypeAccount(3, dematAccountId);
 			}
 			catch
 			{
@@ -974,7 +974,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 
@@ -1000,14 +1000,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		/// <param name="transaction">Null if no transaction</param>
 		public bool SaveTableDataDeleteLog(string tableName, int primaryKeyValue, int deletedBy, IDbTransaction transaction)
 		{
-			WMCommonFunctionsDataAccessDAL dataLib = null;
+			WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
 
 			try
 			{
-				dataLib = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+				wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 				// Writes a log entry for a deleted row; passing the same transaction as the delete
 				// keeps the log and the delete committed together.
-				return dataLib.SaveTableDataDeleteLog(tableName, primaryKeyValue, deletedBy, transaction);
+				return wmCommonFunctionsDataAccessDAL.SaveTableDataDeleteLog(tableName, primaryKeyValue, deletedBy, transaction);
 			}
 			catch
 			{
@@ -1015,7 +1015,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				dataLib = null;
+				wmCommonFunctionsDataAccessDAL = null;
 			}
 		}
 	}
