@@ -176,16 +176,16 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             // To store the Stored procedure name
             string strStoredProcedure = "";
             // Create object for the Common lib DAL
-            WMCommonFunctionsAccessDAL dALCommonLib = null;
+            WMCommonFunctionsAccessDAL wmCommonFunctionsAccessDAL = null;
             // tp find the transaction status in case of exception
             bool transactionSave = true;
-            // This table id is written to the deletion log, together with the table name, to
-            // identify the deleted row.
+            // Sent to SaveTableDataDeleteLog as its deletedBy argument; the log looks up the table
+            // id from the table name.
             const int SI_TRAN_TABLEID = 1;
 
             try
             {
-                dALCommonLib = new WMCommonFunctionsAccessDAL(this.dataLibrary);
+                wmCommonFunctionsAccessDAL = new WMCommonFunctionsAccessDAL(this.dataLibrary);
                 // RowStatus decides between delete and save. Delete needs only InveTranID, and
                 // each deletion is logged on the same transaction, if any, as the delete itself.
                 if (Convert.ToByte(deposite["RowStatus"]) == (byte)RowStatus.Delete)
@@ -198,7 +198,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     {
                         dataLibrary.ExecuteNonQuery(CommandType.StoredProcedure, strStoredProcedure, dataParameter);
                         // Call the method to entry in dilogs table to trac deletion
-                        dALCommonLib.SaveTableDataDeleteLog("UWFIScheTranDeta", Convert.ToInt32(deposite["InveTranID"])
+                        wmCommonFunctionsAccessDAL.SaveTableDataDeleteLog("UWFIScheTranDeta", Convert.ToInt32(deposite["InveTranID"])
                             , SI_TRAN_TABLEID, null);
 
                     }
@@ -206,7 +206,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     {
                         dataLibrary.ExecuteNonQuery(transaction, CommandType.StoredProcedure, strStoredProcedure, dataParameter);
                         // Call the method to entry in dilogs table to trac deletion
-                        dALCommonLib.SaveTableDataDeleteLog("UWFIScheTranDeta", Convert.ToInt32(deposite["InveTranID"])
+                        wmCommonFunctionsAccessDAL.SaveTableDataDeleteLog("UWFIScheTranDeta", Convert.ToInt32(deposite["InveTranID"])
                              , SI_TRAN_TABLEID, transaction);
                     }
                 }
@@ -293,14 +293,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                         // Check it is New transaction Accepted (Receipt) or Withdrawal (Payment) & get the received ECS id
                         if (isInsertData && siTranType == SITranType.Payment)
                         {
-                            ecsID = dALCommonLib.GetECSID(Category.FixedIncome, inveID, transaction);
+                            ecsID = wmCommonFunctionsAccessDAL.GetECSID(Category.FixedIncome, inveID, transaction);
                         }
                         // If it is NEFT or RTGS then update for Pending status
                         if (ecsID > 0)
                         {
                             // The ECS transaction is marked 'S', dated with the row's TranDate.
                             // This runs inside the caller's transaction when one is given.
-                            dALCommonLib.UpdateECSTransactionStatus(ecsID, Convert.ToDateTime(deposite["TranDate"])
+                            wmCommonFunctionsAccessDAL.UpdateECSTransactionStatus(ecsID, Convert.ToDateTime(deposite["TranDate"])
                                 , 'S', transaction);
                         }
                     }
@@ -323,7 +323,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             finally
             {
                 // Clean all the object
-                dALCommonLib = null;
+                wmCommonFunctionsAccessDAL = null;
             }
         }
     }

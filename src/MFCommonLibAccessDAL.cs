@@ -210,15 +210,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 		}
 
-		/// <summary>
-		/// The public name says DIVI but the call goes to TransferDIVToWMagicDB. Renaming either
-		/// one breaks the link.
-		/// </summary>
 		public bool TransferDIVIToWMagicDB(string mdbFilePath, int fundID)
 		{
 			try
 			{
-				return mfCommonLibDataAccessDAL.TransferDIVToWMagicDB(mdbFilePath, fundID);
+				return mfCommonLibDataAccessDAL.TransferDIVIToWMagicDB(mdbFilePath, fundID);
 			}
 			catch
 			{

@@ -434,7 +434,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         }
 
 
-        internal bool TransferDIVToWMagicDB(string mdbFilePath, int fundID)
+        internal bool TransferDIVIToWMagicDB(string mdbFilePath, int fundID)
         {
             bool transferStatus = false;
 
@@ -850,7 +850,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             DateTime planStartDate = new DateTime(1900, 1, 1);
             DateTime planEndDate = new DateTime(1900, 1, 1);
             DateTime actualEndDate;
-            DateTime actualStartDate;
+            DateTime rangeEndDate;
             DateTime ceaseDate;
             DateTime modifiedTransactionDate;
             DateTime propDate;
@@ -865,7 +865,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             DataRow addedTransaction = null;
             bool refreshSIPsInView = false;
 
-            CommonFunctionsAccessDAL oleDbCommonFunctions = null;
+            CommonFunctionsAccessDAL commonFunctionsAccessDAL = null;
 
             try
             {
@@ -894,8 +894,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 
                 inwardTransactions = CreateInwardTransactionTable(transaction);
 
-                oleDbCommonFunctions = new CommonFunctionsAccessDAL(dataLibrary);
-                holidays = oleDbCommonFunctions.GetHolidays(transaction);
+                commonFunctionsAccessDAL = new CommonFunctionsAccessDAL(dataLibrary);
+                holidays = commonFunctionsAccessDAL.GetHolidays(transaction);
 
                 foreach (DataRow sipDataRow in sips.Rows)
                 {
@@ -932,11 +932,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     // Otherwise it stops at toDate.
                     if (toDate > actualEndDate)
                     {
-                        actualStartDate = actualEndDate;
+                        rangeEndDate = actualEndDate;
                     }
                     else
                     {
-                        actualStartDate = toDate;
+                        rangeEndDate = toDate;
                     }
 
                     validTransaction = true;
@@ -957,10 +957,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 
                     if (validTransaction)
                     {
-                        // actualStartDate is the upper bound of generation: toDate, capped at the
-                        // plan's effective end. Instalments are produced from the first due date
-                        // up to and including this bound.
-                        while (sipStartDate <= actualStartDate)
+                        // rangeEndDate is toDate, capped at the plan's effective end. Instalments
+                        // are produced from the first due date up to and including it.
+                        while (sipStartDate <= rangeEndDate)
                         {
                             // transactionCount is the number of calendar days left in the plan,
                             // counting both ends. For a due date of 10 Jan and an end date of 12
@@ -1096,7 +1095,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             finally
             {
                 sips = null;
-                oleDbCommonFunctions = null;
+                commonFunctionsAccessDAL = null;
                 holidays = null;
             }
         }
@@ -1400,13 +1399,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         internal bool SaveSIPTransactions(DataRow[] transactionRows, IDbTransaction transaction)
         {
             double previousCBUnits = 0.0;
-            WMCommonFunctionsAccessDAL oleDbCommonFunctions = null;
+            WMCommonFunctionsAccessDAL wmCommonFunctionsAccessDAL = null;
             DateTime dateReceived = new DateTime(1900, 1, 1);
             bool rollback = false;
             bool isTransactionNew = false;
             try
             {
-                oleDbCommonFunctions = new WMCommonFunctionsAccessDAL(dataLibrary);
+                wmCommonFunctionsAccessDAL = new WMCommonFunctionsAccessDAL(dataLibrary);
 
                 foreach (DataRow tranRow in transactionRows)
                 {
@@ -1436,7 +1435,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                             dateReceived = Convert.ToDateTime(tranRow["PropDate"]);
                         }
 
-                        oleDbCommonFunctions.UpdateECSTransactionStatus(Convert.ToInt32(tranRow["ECSID"]),
+                        wmCommonFunctionsAccessDAL.UpdateECSTransactionStatus(Convert.ToInt32(tranRow["ECSID"]),
                             dateReceived, 'S', transaction);
                     }
                     if (isTransactionNew)
@@ -1475,7 +1474,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                         transaction = null;
                     }
                 }
-                oleDbCommonFunctions = null;
+                wmCommonFunctionsAccessDAL = null;
             }
         }
 
@@ -1871,15 +1870,15 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 
         private void DeleteFolioECS(DataTable ecsIDTable, IDbTransaction transaction)
         {
-            WMCommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
+            WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
             try
             {
                 if (ecsIDTable != null)
                 {
-                    commonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+                    wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
                     foreach (DataRow row in ecsIDTable.Rows)
                     {
-                        commonFunctionsDataAccessDAL.DeleteECS(Convert.ToInt32(row["ECSID"]), transaction);
+                        wmCommonFunctionsDataAccessDAL.DeleteECS(Convert.ToInt32(row["ECSID"]), transaction);
                     }
                 }
             }
@@ -1889,7 +1888,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                commonFunctionsDataAccessDAL = null;
+                wmCommonFunctionsDataAccessDAL = null;
             }
         }
 
@@ -1905,7 +1904,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         {
             bool beginTransaction = false, rollback = false;
             DataTable dataTable = null;
-            WMCommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
+            WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
             try
             {
                 if (transaction == null)
@@ -1922,13 +1921,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     {
                         // Alerts are looked up from UWMFSIP by folio, so this must run before the
                         // folio delete can remove those plans.
-                        DeleteAlertsForFolio(Convert.ToInt32(row["FoliID"]), transaction, ref commonFunctionsDataAccessDAL);
+                        DeleteAlertsForFolio(Convert.ToInt32(row["FoliID"]), transaction, ref wmCommonFunctionsDataAccessDAL);
                         DeleteMFFolio(Convert.ToInt32(row["FoliID"]), transaction);
-                        if (commonFunctionsDataAccessDAL == null)
+                        if (wmCommonFunctionsDataAccessDAL == null)
                         {
-                            commonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+                            wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
                         }
-                        commonFunctionsDataAccessDAL.SaveTableDataDeleteLog("UWMFFolio",
+                        wmCommonFunctionsDataAccessDAL.SaveTableDataDeleteLog("UWMFFolio",
                             Convert.ToInt32(row["FoliID"]), userID, transaction);
                     }
                 }
@@ -1961,12 +1960,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     transaction = null;
                 }
                 dataTable = null;
-                commonFunctionsDataAccessDAL = null;
+                wmCommonFunctionsDataAccessDAL = null;
             }
         }
 
 
-        private void DeleteAlertsForFolio(int foliID, IDbTransaction transaction, ref WMCommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL)
+        private void DeleteAlertsForFolio(int foliID, IDbTransaction transaction, ref WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL)
         {
             DataTable dataTable = null;
             try
@@ -1974,11 +1973,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 dataTable = dataLibrary.GetDataTable(transaction, "SELECT SipID FROM UWMFSIP WHERE FoliID = " + foliID);
                 foreach (DataRow row in dataTable.Rows)
                 {
-                    if (commonFunctionsDataAccessDAL == null)
+                    if (wmCommonFunctionsDataAccessDAL == null)
                     {
-                        commonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+                        wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
                     }
-                    DeleteAlerts(Convert.ToInt32(row["SIPID"]), transaction, commonFunctionsDataAccessDAL);
+                    DeleteAlerts(Convert.ToInt32(row["SIPID"]), transaction, wmCommonFunctionsDataAccessDAL);
                 }
             }
             catch
@@ -2001,7 +2000,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         internal bool DeleteSIPPlan(int sipID, IDbTransaction transaction)
         {
             bool beginTransaction = false, rollback = false;
-            WMCommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
+            WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
             try
             {
                 if (transaction == null)
@@ -2013,8 +2012,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, "EXECUTE spMFSIPDelete " + sipID);
                 DeleteSIPECS(sipID, transaction);
 
-                commonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
-                DeleteAlerts(sipID, transaction, commonFunctionsDataAccessDAL);
+                wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+                DeleteAlerts(sipID, transaction, wmCommonFunctionsDataAccessDAL);
 
                 if (beginTransaction)
                 {
@@ -2044,7 +2043,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     transaction.Dispose();
                     transaction = null;
                 }
-                commonFunctionsDataAccessDAL = null;
+                wmCommonFunctionsDataAccessDAL = null;
             }
         }
 
@@ -2052,12 +2051,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         /// <summary>
         /// Both the SIP alert and the SIP valuation alert are keyed by the plan ID.
         /// </summary>
-        private bool DeleteAlerts(int sipID, IDbTransaction transaction, WMCommonFunctionsDataAccessDAL commonFunctionsDAL)
+        private bool DeleteAlerts(int sipID, IDbTransaction transaction, WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL)
         {
             try
             {
-                commonFunctionsDAL.AlertDelete(WMAlertTypes.SIPAlert, sipID, transaction);
-                commonFunctionsDAL.AlertDelete(WMAlertTypes.ValuationAlertSIP, sipID, transaction);
+                wmCommonFunctionsDataAccessDAL.AlertDelete(WMAlertTypes.SIPAlert, sipID, transaction);
+                wmCommonFunctionsDataAccessDAL.AlertDelete(WMAlertTypes.ValuationAlertSIP, sipID, transaction);
                 return true;
             }
             catch
@@ -2069,21 +2068,19 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 
         private void DeleteSIPECS(int sipID, IDbTransaction transaction)
         {
-            WMCommonFunctionsDataAccessDAL commonFunctionsDataAccessDAL = null;
+            WMCommonFunctionsDataAccessDAL wmCommonFunctionsDataAccessDAL = null;
             DataTable dataTable = null;
             try
             {
-                commonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
+                wmCommonFunctionsDataAccessDAL = new WMCommonFunctionsDataAccessDAL(dataLibrary);
 
-                // 2 is passed as the plan kind for the ECS lookup, matching the MUTUAL_FUND
-                // constant's value.
-                dataTable = commonFunctionsDataAccessDAL.GetECSListForPlan(2, sipID, transaction);
+                dataTable = wmCommonFunctionsDataAccessDAL.GetECSListForPlan(MUTUAL_FUND, sipID, transaction);
 
                 if (dataTable != null)
                 {
                     foreach (DataRow row in dataTable.Rows)
                     {
-                        commonFunctionsDataAccessDAL.DeleteECS(Convert.ToInt32(row["ECSID"]), transaction);
+                        wmCommonFunctionsDataAccessDAL.DeleteECS(Convert.ToInt32(row["ECSID"]), transaction);
                     }
                 }
             }
@@ -2093,7 +2090,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             }
             finally
             {
-                commonFunctionsDataAccessDAL = null;
+                wmCommonFunctionsDataAccessDAL = null;
                 dataTable = null;
             }
         }
