@@ -30,9 +30,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			try
 			{
 				sqlQuery = "EXEC spCheckIfPortFolioExists " + accoID.ToString();
-				resVal = (object)dataLibrary.ExecuteScalar(CommandType.Text, sqlQuery);
+				resVal = dataLibrary.ExecuteScalar(CommandType.Text, sqlQuery);
 
-				if(resVal != (object)System.DBNull.Value && resVal != null)
+				if(resVal != System.DBNull.Value && resVal != null)
 				{
 					portFolioExists = true;
 				}
@@ -66,10 +66,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			try
 			{
 				//executing this query
-				objResult = (object)dataLibrary.ExecuteScalar(CommandType.Text, sqlQuery);
+				objResult = dataLibrary.ExecuteScalar(CommandType.Text, sqlQuery);
 			
 				//check for return value from query execution
-				if(objResult != (object)System.DBNull.Value)
+				if(objResult != System.DBNull.Value)
 				{
 					result = Convert.ToInt16(objResult);
 					if(result > 0)
@@ -106,9 +106,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			try
 			{
 				sqlQuery = "SELECT Count(*) FROM UWAccoMast";
-				resVal = (object)dataLibrary.ExecuteScalar(CommandType.Text, sqlQuery);
+				resVal = dataLibrary.ExecuteScalar(CommandType.Text, sqlQuery);
 
-				if(resVal != (object)System.DBNull.Value && resVal != null)
+				if(resVal != System.DBNull.Value && resVal != null)
 				{
 					totalAccountsCount = this.GetTotalAccountsAllowed();
 
@@ -172,7 +172,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			{
 				resultObj= dataLibrary.ExecuteScalar(CommandType.Text, "EXECUTE spTotalAccountsAllowed");
 
-				if(resultObj == null || resultObj == (object)DBNull.Value)
+				if(resultObj == null || resultObj == DBNull.Value)
 					return 0;
 
 				return Convert.ToInt32(resultObj);
@@ -224,7 +224,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             {
 				parameters = new IDbDataParameter[2];
 				parameters[0] = new OleDbParameter("@HeadMembID", OleDbType.Integer);
-				parameters[0].Value = headMembID == null ? (object)DBNull.Value : headMembID;
+				parameters[0].Value = headMembID == null ? DBNull.Value : headMembID;
 				parameters[1] = new OleDbParameter("@GrouID", OleDbType.Integer);
 				parameters[1].Value = groupID;
 				

@@ -54,29 +54,29 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 		{
 			// Three parameters in a fixed order: unit, first date, second date. The stored
 			// procedure binds them by position.
-			IDbDataParameter[] aprams = null;
+			IDbDataParameter[] parameters = null;
 			int dateDiff = 0;
 			object result = 0;
 
 			try
 			{
-				aprams = new OleDbParameter[3];
+				parameters = new OleDbParameter[3];
 
 				// Any DateDiffType other than Day, Month or Year leaves slot 0 null, and the array
 				// is still passed to the stored procedure.
 				if (dateDiffType == DateDiffType.Day)
-					aprams[0] = new OleDbParameter("@unit", "D");
+					parameters[0] = new OleDbParameter("@unit", "D");
 				else if (dateDiffType == DateDiffType.Month)
-					aprams[0] = new OleDbParameter("@unit", "M");
+					parameters[0] = new OleDbParameter("@unit", "M");
 				else if (dateDiffType == DateDiffType.Year)
-					aprams[0] = new OleDbParameter("@unit", "YYYY");
+					parameters[0] = new OleDbParameter("@unit", "YYYY");
 
 				// Both dates are sent as dd/MM/yyyy text, not as DateTime values, so the procedure
 				// receives day-first strings.
-				aprams[1] = new OleDbParameter("@firstDate", firstDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
-				aprams[2] = new OleDbParameter("@secondDate", secondDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+				parameters[1] = new OleDbParameter("@firstDate", firstDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
+				parameters[2] = new OleDbParameter("@secondDate", secondDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
 
-				result = dataLibrary.ExecuteScalar(CommandType.StoredProcedure, "spDateDiffGet", aprams);
+				result = dataLibrary.ExecuteScalar(CommandType.StoredProcedure, "spDateDiffGet", parameters);
 
 				// A DBNull result gives 0.
 				if (result != DBNull.Value)
@@ -88,7 +88,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 			}
 			finally
 			{
-				aprams = null;
+				parameters = null;
 			}
 
 			return dateDiff;
@@ -155,7 +155,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
 					else
 						strData = tblID.Rows[idIndex][columnName].ToString();
 
-					strQueryInsert = "INSERT INTO " + strQuery.ToString() + " VALUES (" + Convert.ToDouble(strData).ToString(CultureInfo.InvariantCulture) + ")";
+					strQueryInsert = "INSERT INTO " + strQuery + " VALUES (" + Convert.ToDouble(strData).ToString(CultureInfo.InvariantCulture) + ")";
 					dataLibrary.ExecuteNonQuery(conn, CommandType.Text, strQueryInsert);
 				}
 
@@ -191,7 +191,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     else
                         strData = viewID[idIndex].Row[columnName].ToString();
 
-                    strQueryInsert = "Insert Into " + strQuery.ToString() + " values  (" + Convert.ToDouble(strData).ToString(CultureInfo.InvariantCulture) + ")";
+                    strQueryInsert = "Insert Into " + strQuery + " values  (" + Convert.ToDouble(strData).ToString(CultureInfo.InvariantCulture) + ")";
                     dataLibrary.ExecuteNonQuery(conn, CommandType.Text, strQueryInsert);
                 }
             }
@@ -243,7 +243,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             string strQuery = "";
             try
             {
-                strQuery = "DROP TABLE " + tableName.ToString() + "";
+                strQuery = "DROP TABLE " + tableName;
                 if (transaction == null)
                     dataLibrary.ExecuteNonQuery(conn, CommandType.Text, strQuery);
                 else

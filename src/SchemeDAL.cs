@@ -52,7 +52,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     // Returns the first matching row, or null if there is none.
                     strSqlQueryText = "SELECT  *  FROM  UWScheme WHERE ScheInfo = '" + EscapeSqlText(otheInfo) + "'";
                 }
-                tmpDataTable = dataLibrary.GetDataTable(strSqlQueryText.ToString());
+                tmpDataTable = dataLibrary.GetDataTable(strSqlQueryText);
                 if (tmpDataTable.Rows.Count > 0)
                 {
                     tmpDataRow = tmpDataTable.Rows[0];
@@ -92,7 +92,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                 // Sql query to get the data
                 strSqlQueryText = "SELECT  *  FROM  UWScheme WHERE ScheID =" + schemeId;
                 // Create and fill the data table
-                tmpDataTable = dataLibrary.GetDataTable(strSqlQueryText.ToString());
+                tmpDataTable = dataLibrary.GetDataTable(strSqlQueryText);
                 if (tmpDataTable.Rows.Count > 0)
                 {
                     tmpDataRow = tmpDataTable.Rows[0];

@@ -1244,7 +1244,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         /// Any category other than mutual fund, insurance and fixed income leaves the category at
         /// 0; the query then matches ECSCate = 0.
         /// </summary>
-        internal int GetECSID(Bralerio.Shared.VMGold.WM.Category category, int investmentID, IDbTransaction transaction)
+        internal int GetECSID(Category category, int investmentID, IDbTransaction transaction)
         {
             object ecsID = null;
             byte ecsCategory = 0;
@@ -1629,7 +1629,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
         /// </summary>
         internal bool SaveECSDebitEntries(Int32 ecsID, DataRow[] ecsDebitRows, IDbTransaction transaction)
         {
-            string spName = "";
+            string query = "";
 
             #region Method Body
 
@@ -1637,9 +1637,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             {
                 foreach(DataRow ecsDebitRow in ecsDebitRows)
                 {
-                    spName = "EXECUTE spECSDetailSave " + ecsID + ", '" + Convert.ToDateTime(ecsDebitRow["ECSDueDate"]).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', '" + Convert.ToDateTime(ecsDebitRow["ECSPropDate"]).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', 'P'";
+                    query = "EXECUTE spECSDetailSave " + ecsID + ", '" + Convert.ToDateTime(ecsDebitRow["ECSDueDate"]).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', '" + Convert.ToDateTime(ecsDebitRow["ECSPropDate"]).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', 'P'";
 
-                    dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, spName);
+                    dataLibrary.ExecuteNonQuery(transaction, CommandType.Text, query);
                 }
 
                 return true;
