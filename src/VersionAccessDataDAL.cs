@@ -239,7 +239,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
             WMCommonFunctionsAccessDAL wmCommonFuncAccessDAL = new WMCommonFunctionsAccessDAL(this.dataLibrary);
             DataTable dtblTransactions = null;
             // Passed to SaveTableDataDeleteLog as 1 for every row this method logs.
-            int shrDeleteYN = 1;
+            int deletedBy = 1;
             string sqlSelect="";
 
             try
@@ -257,7 +257,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     foreach (DataRow drowTransaction in dtblTransactions.Rows)
                     {
                         //Save the data as log before deleting
-                        wmCommonFuncAccessDAL.SaveTableDataDeleteLog("UWSTTransaction", Convert.ToInt32(drowTransaction["TranID"]), shrDeleteYN, null);
+                        wmCommonFuncAccessDAL.SaveTableDataDeleteLog("UWSTTransaction", Convert.ToInt32(drowTransaction["TranID"]), deletedBy, null);
                     }
                     // The delete runs only after all rows are logged; an empty result logs
                     // nothing, and the procedure still runs.
@@ -269,7 +269,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.WM
                     foreach (DataRow drowTransaction in dtblTransactions.Rows)
                     {
                         //Save the data as log before deleting
-                        wmCommonFuncAccessDAL.SaveTableDataDeleteLog("UWSTTransaction", Convert.ToInt32(drowTransaction["TranID"]), shrDeleteYN, idbTransaction);
+                        wmCommonFuncAccessDAL.SaveTableDataDeleteLog("UWSTTransaction", Convert.ToInt32(drowTransaction["TranID"]), deletedBy, idbTransaction);
                     }
                     this.dataLibrary.ExecuteNonQuery(idbTransaction, CommandType.Text, "EXECUTE spSTAccountScripTransactionsDelete " + accountID + ", " + scripID);
                 }
